@@ -1,0 +1,33 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+
+using SXCL;
+using SXCL.Core;
+
+using TeldeRen;
+using TeldeRen.Db;
+using TeldeRen.Db.Manage;
+
+public partial class Main_User_AjaxEdit : System.Web.UI.Page
+{
+    public string VerityId;
+    public string IPSignIn;
+    public Hash TheUser;
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        Response.Cache.SetNoStore();
+
+        VerityId = Current.VerityId();
+        IPSignIn = Global.IPSignIn.ToString();
+        TheUser = TeldeRen.Db.User.Detail(Base.ToInt(Request.Params["UserId"]));
+
+        rExtands.DataSource = TeldeRen.Db.User.EditInputs(TheUser.GetInt("UserId")).ToDataTable("Extands");
+        DataBind();
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+using SXCL;
+using SXCL.Core;
+using TeldeRen;
+using TeldeRen.Db;
+
+public partial class Main_Global_Broswer_AjaxFolderPopem : System.Web.UI.Page
+{
+  protected DataList rPopems;
+  public string VerityId;
+  public string Result;
+  public string SetChild;
+  public Hash TheFolder;
+  protected void Page_Load(object sender, EventArgs e)
+  {
+    Response.Cache.SetNoStore();
+    int i = Base.ToInt(Request.Params["index"], -1);
+    int f = Base.ToInt(Request.Params["FolderId"]);
+    Result r = Global.Result;
+    VerityId = Current.VerityId();
+    this.Result = r.Code == -11111 ? "" : "<div class=\"" + (r.Code == 0 ? "success" : "failed") + "\">" + r.Message + "</div>";
+    this.SetChild = Base.ToInt(Request.Params["SetChild"], 1).ToString();
+    this.TheFolder = Resource.Folder.Detail(f);
+    this.rPopems.DataSource = Resource.Popem.All(f, 2).ToDataTable("Popem");
+    this.rPopems.EditItemIndex = i;
+    this.DataBind();
+  }
+}

@@ -1,0 +1,29 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+
+using SXCL;
+using SXCL.Core;
+
+using TeldeRen;
+using TeldeRen.Db;
+
+public partial class Main_User_AjaxSafe : System.Web.UI.Page
+{
+    public string VerityId;
+    public Hash TheUser;
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        Response.Cache.SetNoStore();
+
+        VerityId = Current.VerityId();
+        TheUser = TeldeRen.Db.User.Detail(Base.ToInt(Request.Params["UserId"]));
+
+        DataBind();
+    }
+}

@@ -1,0 +1,26 @@
+using System;
+using System.Data.SqlClient;
+using System.Web;
+using System.Web.SessionState;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.HtmlControls;
+
+using TeldeRen.Db.Manage;
+
+public partial class Main_Manage_Arrest_ArrestUrl : System.Web.UI.Page
+{
+	protected Main_Master_hucManage hucManage;
+	protected Repeater rArrestUrls;
+
+	public string VerityId;
+
+	protected void Page_Load(object sender, System.EventArgs e)
+	{	
+		VerityId = SXCL.Current.VerityId ();
+
+		rArrestUrls.DataSource = TeldeRen.Db.Manage.Arrest.AllUrl().ToDataTable ("ArrestUrl");
+
+		DataBind ();
+	}
+}

@@ -1,0 +1,33 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+
+using SXCL;
+using SXCL.Core;
+using SXCL.Security;
+
+using TeldeRen;
+using TeldeRen.Db;
+using Manage = TeldeRen.Db.Manage;
+
+public partial class Main_Manage_Default : System.Web.UI.Page
+{
+    public string SystemName;
+    public Hash Serial;
+    public Hash GlobalStat;
+
+    protected void Page_Load(object sender, EventArgs e)
+    {
+        Table UploadWeek = Manage.Config.UploadWeek();
+
+        SystemName = Global.Name;
+        Serial = SXCL.Security.Serial.SerialId(Global.SerialId);
+        GlobalStat = Manage.Config.Stats();
+
+        DataBind();
+    }
+}

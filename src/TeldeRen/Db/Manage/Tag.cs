@@ -1,0 +1,232 @@
+using System;
+using System.Web;
+using System.Text;
+using System.Data.SqlClient;
+using SXCL;
+using SXCL.Base;
+using SXCL.Core;
+using SXCL.Data;
+
+namespace TeldeRen.Db.Manage
+{
+	public class Tag
+	{
+		
+		
+		/// <summary>
+		/// 判断指定标签是否存在
+		/// </summary>
+		public static bool Exists( string tag )
+		{
+			using( SqlProvider provider = new SqlProvider( Global.ConnectionString ) )
+			{
+				// Synonyms are stored wrapped in parentheses (see Edit), so this pattern matches a
+				// whole synonym rather than part of one.
+				return Base.ToInt( provider.DoScalar("TS_TAG","Count(*)",false,"Name='"+Base.SqlFilter(tag)+"'","Synonym Like '%("+Base.SqlFilter(tag)+")%'") ) > 0;
+			}
+		}
+		
+		
+		/// <summary>
+		/// 标签详细，通过标签编号
+		/// </summary>
+		public static Hash Detail( int id )
+		{
+			using( SqlProvider provider = new SqlProvider( Global.ConnectionString ) )
+			{
+				return provider.DoReader("TS_TAG","*",true,"TagId="+id);
+			}
+		}
+		
+		
+		/// <summary>
+		/// 标签详细，通过标签名称
+		/// </summary>
+		public static Hash Detail( string tag )
+		{
+			using( SqlProvider provider = new SqlProvider( Global.ConnectionString ) )
+			{
+				return provider.DoReader("TS_TAG","Top 1 *",false,"Name='"+Base.SqlFilter(tag)+"'","Synonym Like '%("+Base.SqlFilter(tag)+")%'","TagId Asc");
+			}
+		}
+		
+		
+		/// <summary>
+		/// 标签列表
+		/// </summary>
+		public static Table List( string keyword, string code, int pageId, int pageSize )
+		{
+			using( SqlProvider provider = new SqlProvider( Global.ConnectionString ) )
+			{
+				// Each entry pairs an initial letter with the character that starts that letter's
+				// pinyin range. The entries must stay in ascending order, because each range ends
+				// where the next entry begins.
+				String zdStr = "A_吖,B_八,C_嚓,D_咑,E_妸,F_发,G_旮,H_铪,J_丌,K_咔,L_垃,M_嘸,N_拏,O_噢,P_妑,Q_七,R_呥,S_仨,T_他,W_屲,X_夕,Y_丫,Z_帀";
+				char[] sep={Convert.ToChar(",")};
+				String[] zd = zdStr.Split(sep);
+
+				string sql = "Select * From TS_TAG Where TagId>0 ";
+				string sql2 = "Select Count(*) From TS_TAG Where TagId>0 ";
+				if(!Base.IsNull(keyword)){
+					sql = sql + " And Name Like '%"+Base.SqlFilter(keyword)+"%' ";
+					sql2 = sql2 + " And Name Like '%"+Base.SqlFilter(keyword)+"%' ";
+				}
+				if(!Base.IsNull(code)){
+					// Names starting with the letter itself match here. The Or clauses below add
+					// the matching Chinese range, and the parenthesis opened here is closed after
+					// the loop.
+					sql = sql + " And (Name Like '" + Base.SqlFilter(code) +"%' ";
+					sql2 = sql2 + " And (Name Like '" + Base.SqlFilter(code) +"%' ";
+					for(int i=0; i<zd.Length; i++){
+						// A code such as "B" selects "B_八" and produces Name>='八' And Name<'嚓'.
+						if(zd[i].StartsWith(code, StringComparison.InvariantCultureIgnoreCase))
+						{
+							String[] onezd = zd[i].Split(Convert.ToChar("_"));
+							if(onezd.Length == 2 && onezd[1] != "")
+							{
+								sql = sql + " Or (Name>='" + onezd[1] + "' ";
+								sql2 = sql2 + " Or (Name>='" + onezd[1] + "' ";
+								// The last entry has no following entry, so its range has no upper
+								// bound.
+								if(i < zd.Length-1 )
+								{
+									String[] onezd1 = zd[i+1].Split(Convert.ToChar("_"));
+									if(onezd1.Length == 2 && onezd1[1] != ""){
+										sql = sql + " And Name<'" + onezd1[1] + "' ";
+										sql2 = sql2 + " And Name<'" + onezd1[1] + "' ";
+									}
+								}
+								sql += " ) ";
+								sql2 += " ) ";
+							}
+						}
+					}
+					sql += " ) ";
+					sql2 += " ) ";
+				}
+				// Only the row query is ordered; the count query stays unordered.
+				sql += "Order By Name Asc";
+				return provider.SqlSelect( sql, sql2, pageId, pageSize, null );
+			}
+		}
+		
+		
+		/// <summary>
+		/// 添加新的标签
+		/// </summary>
+		public static Result Add( Hash querys )
+		{
+			if( Current.VerityId( querys.GetString("VerityId"),60 ) )
+			{
+				int count = 0;
+				string[] names = Base.ToStrings( querys.GetString("Name") );
+				for( int i = 0; i < names.Length; i++ )
+				{
+					// Exists runs before each insert, so a name repeated within the same batch is
+					// added only once.
+					if(!Base.IsNull(names[i]) && !Exists(names[i]))
+					{
+						using( SqlProvider provider = new SqlProvider( Global.ConnectionString ) )
+						{
+							Hash values = new Hash();
+							values["Name"] = names[i];
+							if( provider.DoInsert("TS_TAG",values) > 0 )
+							{
+								Log.Append( "添加新的标签(" + names[i] + ")" );
+								count++;
+							}
+						}
+					}
+				}
+				// The call succeeds if at least one name was inserted, even when others were
+				// skipped.
+				if( count > 0 )
+					return new Result( 0, "添加新的标签成功" );
+				else 
+					return new Result( 1, "添加新的标签失败" );
+			}
+			else
+				return new Result( 1, "不安全的网页请求，请返回上一页重试" );
+		}
+		
+		
+		/// <summary>
+		/// 更改标签信息
+		/// </summary>
+		public static Result Edit( Hash querys )
+		{
+			if( Current.VerityId(querys.GetString("VerityId"),60) )
+			{
+				int id = Base.ToInt( querys.GetInt("TagId") );
+				Hash detail = Tag.Detail( id );
+				if( detail.GetInt("TagId") > 0 )
+				{
+					using( SqlProvider provider = new SqlProvider( Global.ConnectionString ) )
+					{
+						Hash values = new Hash();
+						// For the entries a and b this stores "(a)(b)", the format Exists and
+						// Detail search for. The value replaces all earlier synonyms.
+						values["Synonym"] = "(" + string.Join( ")(", Base.ToStrings(querys.GetString("Synonym")) ) + ")";
+
+						if( provider.DoUpdate("TS_TAG",values,true,"TagId="+detail.GetInt("TagId")) > 0 )
+						{
+							Log.Append( "修改标签(" + detail.GetString("Name") + ")信息" );
+							return new Result(0,"修改标签信息成功");
+						}
+						else
+							return new Result(1,"修改标签信息失败");
+					}
+				}
+				else
+					return new Result(1,"修改标签信息失败，标签不存在或已删除");
+			}
+			else
+				return new Result( 1, "不安全的网页请求，请返回上一页重试" );
+		}
+		
+		
+		/// <summary>
+		/// 删除标签
+		/// </summary>
+		public static Result Delete( Hash querys )
+		{
+			if( Current.VerityId(querys.GetString("VerityId"),60) )
+			{
+				if( querys.IsNull("TagId") )
+				{
+					return new Result(1,"删除标签失败，没有选择任何标签");
+				}
+				using( SqlProvider provider = new SqlProvider( Global.ConnectionString ) )
+				{
+					int count = 0;
+					string[] list = Base.ToStrings( querys.GetString("TagId") );
+					for( int i = 0; i < list.Length; i++ )
+					{
+						if(!Base.IsNull(list[i]))
+						{
+							// The detail is read before the delete so the log entry can still show
+							// the tag's name.
+							Hash detail = Tag.Detail( Base.ToInt(list[i]) );
+
+							if( provider.DoDelete("TS_TAG",true,"TagId="+Base.ToInt(list[i])) > 0 )
+							{
+								
+								// File links are removed only when the tag row itself was deleted.
+								provider.DoDelete("TR_FILE_TAG",true,"TagId="+Base.ToInt(list[i]));
+								
+								Log.Append( "删除标签(" + detail.GetString("Name") + ")" );
+								count++;
+							}
+						}
+					}
+					if( count > 0 )
+						return new Result(0,"删除 "+count+" 个标签成功");
+					else
+						return new Result(1,"删除标签失败");
+				}
+			}
+			else
+				return new Result( 1, "不安全的网页请求，请返回上一页重试" );
+		}
+	}
+}
