@@ -1,47 +1,88 @@
 using System;
-using System.Collections.Generic;
+using System.Data.SqlClient;
 using System.Web;
+using System.Web.SessionState;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
-using SXCL;
-using SXCL.Core;
-using TeldeRen.Model;
+
 using TeldeRen.Db.Resource;
-using TeldeRen.Db.Manage;
-using TeldeRen.Db;
 
-
-public partial class Main_Personal_Default : System.Web.UI.Page
+public partial class _Default : System.Web.UI.Page
 {
-    public string VerityId;
-    public string HeaderUrl;
+	protected Repeater rTreeNodes;
+	protected Repeater rListItems;
 
-    public Hash Ticket;
+	public bool Annoyone;
+	public bool Treat;
 
-    protected Main_Master_hucPersonal hucPersonal;
+	public string PageNext;
 
+	public string ClipNodeId;
+	public string ClipCount;
+	public string ClipMode;
 
-    protected void Page_Load(object sender, EventArgs e)
-    {
+	public string RootNode;
+	public string RootNodeChilds;
 
-        Response.Cache.SetNoStore();
+	public string NodePath;
 
+	public string ListViewMode;
+	public string ListViewCount;
 
-        Hash RootFolder = Folder.Detail();
+	protected void Page_Load(object sender, System.EventArgs e)
+	{	
+		SXCL.Core.Hash ticket = TeldeRen.Global.GetTicket ();
+		if (TeldeRen.Db.Manage.Arrest.IsWarningIP(SXCL.Current.UserAddress)) 
+		{ 
+			Response.Redirect(SXCL.Current.Virtual + "Main/Global/Errors/Disabled_IP.htm"); return;
+		}
 
-        VerityId = Current.VerityId();
-        Ticket = TeldeRen.Db.User.Detail(TeldeRen.Global.GetTicket().GetInt("UserId"));
+		int Mode = SXCL.Base.ToInt(Request.Params["Mode"]);
+		int CatalogType = SXCL.Base.ToInt(Request.Params["Type"]);
+		int NodeId = SXCL.Base.ToInt(Request.Params["ResourceId"]);
+		int NodeType = SXCL.Base.ToInt(Request.Params["ResourceType"]);
+		int FolderId = NodeId;
+		string Keyword = SXCL.Base.ToString(Request.Params["Keyword"]);
+		string Tags = SXCL.Base.ToString(Request.Params["Tags"]);
+		string OrderBy = SXCL.Base.ToString(Server.UrlDecode(SXCL.Current.Cookie("LISTVIEWORDER")), "First Desc");
+		string[] Clipboard = SXCL.Base.ToString(SXCL.Current.Session("SOLLEVEX_BROSWER_CLIPBOARD")).Split(Convert.ToChar("#"));
 
-        this.Ticket["DefaultPath"] = "<a href=\"../../Default.aspx?ResourceId=" + RootFolder.GetInt("FolderId")
-                                   + "&ResourceType=2\" target=\"_blank\">" + Resource.NodePath(RootFolder.GetInt("StorageId"), RootFolder.GetInt("FolderId"), "{2}") + "</a>";
+		Annoyone = TeldeRen.Global.Ananyone;
 
-        this.Ticket["Age"] = this.Ticket.IsNull("Birthday") ? "未知" : (DateTime.Now.Year - this.Ticket.GetDateTime("Birthday").Year).ToString();
+		if (NodeId > 0) 
+		{
+			int StorageId = 0;
+			int ParentId = 0;
 
-        rLogs.DataSource = TeldeRen.Db.Resource.Log.List(this.Ticket.GetInt("UserId"), this.Ticket.GetInt("UserId")
-                                                         , 0, 0, "", DateTime.Now.AddDays(1).ToString("yyyy-MM-dd"), 1, 10
-                                                    ).ToDataTable("Log");
+			if (NodeType == 1) { StorageId = NodeId; ParentId = 0; }
+			if (NodeType == 2) { StorageId = TeldeRen.Db.Resource.Folder.Detail(NodeId).GetInt("StorageId"); ParentId = NodeId; }
 
-        this.DataBind();
-    }
+			if (TeldeRen.Db.Resource.Popem.Exists(NodeId, NodeType, ticket.GetInt("UserId"), ticket.GetInt("GradeId"), ticket.GetInt("Popem")))
+				NodePath = TeldeRen.Db.Resource.Resource.NodePath(StorageId, ParentId);
+			else 
+			{
+				FolderId = 0;
+				TeldeRen.Global.Result = new SXCL.Core.Result (1, "您没有对路径[" + TeldeRen.Db.Resource.Resource.NodePath(StorageId, ParentId, "{2}") + "]的访问权限");
+			}
+		}
+
+		SXCL.Core.Table trees = TeldeRen.Db.Resource.Resource.TreeNodes (0, 0, FolderId, "Name Asc, ResourceId Asc");
+		SXCL.Core.Table items = TeldeRen.Db.Resource.Resource.ListItems (0, 0, Mode, CatalogType, Keyword, Tags, 1, 30, OrderBy);
+
+		ListViewMode = SXCL.Base.ToInt(SXCL.Current.Cookie("LISTVIEWMODE"), 1).ToString();
+		ListViewCount = items.ItemCount.ToString ();
+		ClipMode = Clipboard.Length == 3 ? Clipboard[0] : "0";
+		ClipCount = Clipboard.Length == 3 ? Clipboard[2].Split(Convert.ToChar(",")).Length.ToString() : "0";
+		ClipNodeId = Clipboard.Length == 3 ? Clipboard[1] : "";
+
+		RootNode = trees.Count > 0 ? "<img src=\"themes/icons/icon_tree_minus.gif\" class=\"ui-tree-node-expand\" />" : "<img src=\"themes/icons/icon_tree_space.gif\" class=\"ui-tree-node-expand\" />";
+		RootNodeChilds = trees.Count.ToString();
+		PageNext = items.PageCount > 1 ? ("<li class=\"loading\" dataOfPageId=\"2\">正在读取数据，请等待...</li>") : "";
+		
+		rTreeNodes.DataSource = trees.ToDataTable("TreeNodes");
+		rListItems.DataSource = items.ToDataTable ("ListItems");
+
+		DataBind ();
+	}
 }
