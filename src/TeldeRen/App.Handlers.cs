@@ -184,4 +184,50 @@ namespace TeldeRen
         }
         #endregion
     }
+
+    /// <summary>
+    /// 命令处理器：调用表单指定的 Db 类（Class）的命令方法（Command），写出操作结果
+    /// </summary>
+    public class Command : IHttpHandler, System.Web.SessionState.IRequiresSessionState
+    {
+        public bool IsReusable { get { return true; } }
+
+        public void ProcessRequest(HttpContext Context)
+        {
+            Context.Response.Cache.SetNoStore();
+            Hash querys = new Hash();
+            foreach (string key in Context.Request.QueryString.AllKeys) if (key != null) querys[key] = Context.Request.QueryString[key];
+            foreach (string key in Context.Request.Form.AllKeys) if (key != null) querys[key] = Context.Request.Form[key];
+            string name = querys.GetString("Class");
+            Type type = System.Text.RegularExpressions.Regex.IsMatch(name, @"^[A-Za-z]+(\.[A-Za-z]+)?$") ? Type.GetType("TeldeRen.Db." + name) : null;
+            System.Reflection.MethodInfo method = (type == null) ? null : type.GetMethod(querys.GetString("Command"), System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static, null, new Type[] { typeof(Hash) }, null);
+            if (method == null) method = (type == null) ? null : type.GetMethod(querys.GetString("Command"), System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static, null, Type.EmptyTypes, null);
+            if (method == null || (method.ReturnType != typeof(Result) && method.ReturnType != typeof(void)))
+            {
+                Context.Response.Write(Global.GetJSON(new Result(1, "不安全的网页请求")));
+                return;
+            }
+            Result refused = Guard(name.StartsWith("Manage.") || name == "Resource.Log" ? 3 : name == "User" ? 2 : name == "Personal" ? 1 : 0);
+            if (refused != null)
+            {
+                Context.Response.Write(Global.GetJSON(refused));
+                return;
+            }
+            object result = method.Invoke(null, method.GetParameters().Length == 1 ? new object[] { querys } : null);
+            if (result != null) Context.Response.Write(Global.GetJSON((Result)result));
+        }
+
+        /// <summary>
+        /// 与发出命令的页面相同的守卫（hucPersonal、用户管理页、hucManage）：登录、同一 IP、权限不低于 popem
+        /// </summary>
+        private static Result Guard(int popem)
+        {
+            if (popem <= 0) return null;
+            Hash ticket = Global.GetTicket(false);
+            if (ticket.GetInt("UserId") <= 0) return new Result(1, "尚未登录或登录已过期，请重新登录");
+            if (!(Global.IPSignIn || Global.AnySignIn || Db.Member.SameIP(ticket.GetInt("UserId"), Current.UserAddress))) return new Result(1, "您的帐号在别处登录了");
+            if (popem > 1 && ticket.GetInt("Popem") < popem) return new Result(1, popem > 2 ? "您不具备系统配置操作权限" : "您不具备用户管理权限");
+            return null;
+        }
+    }
 }

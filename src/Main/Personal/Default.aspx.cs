@@ -6,7 +6,6 @@ using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using SXCL;
 using SXCL.Core;
-using TeldeRen.Model;
 using TeldeRen.Db.Resource;
 using TeldeRen.Db.Manage;
 using TeldeRen.Db;

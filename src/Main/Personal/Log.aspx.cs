@@ -5,7 +5,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using SXCL;
 using SXCL.Core;
-using TeldeRen.Model;
 using TeldeRen.Db.Resource;
 using TeldeRen.Db.Manage;
 

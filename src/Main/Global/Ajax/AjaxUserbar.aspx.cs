@@ -4,7 +4,6 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using SXCL;
 using SXCL.Core;
-using TeldeRen.Model;
 using TeldeRen.Db.Resource;
 
 public partial class Main_Global_Ajax_AjaxUserbar : System.Web.UI.Page

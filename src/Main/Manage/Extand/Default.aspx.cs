@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using System.Web.UI;
-using TeldeRen.Model;
 using TeldeRen.Db.Manage;
 
 public partial class Main_Manage_Extand_Default : System.Web.UI.Page

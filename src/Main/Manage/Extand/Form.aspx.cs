@@ -2,7 +2,6 @@ using System;
 using System.Web.UI.WebControls;
 using System.Web.UI;
 using SXCL;
-using TeldeRen.Model;
 using TeldeRen.Db.Manage;
 
 

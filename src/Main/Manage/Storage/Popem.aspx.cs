@@ -1,7 +1,6 @@
 using System;
 using System.Web;
 using System.Web.UI;
-using TeldeRen.Model;
 using TeldeRen.Db.Resource;
 using SXCL;
 using SXCL.Core;

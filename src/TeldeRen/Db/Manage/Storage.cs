@@ -9,7 +9,7 @@ using SXCL.IO;
 using SXCL.Web;
 using TeldeRen.Db;
 using TeldeRen.Db.Resource;
-using Global = TeldeRen.Db.Global;
+using Global = TeldeRen.Global;
 
 namespace TeldeRen.Db.Manage
 {

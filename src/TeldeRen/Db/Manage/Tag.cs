@@ -3,7 +3,6 @@ using System.Web;
 using System.Text;
 using System.Data.SqlClient;
 using SXCL;
-using SXCL.Base;
 using SXCL.Core;
 using SXCL.Data;
 

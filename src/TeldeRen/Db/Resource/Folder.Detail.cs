@@ -293,7 +293,7 @@ namespace TeldeRen.Db.Resource
                 if (folder.GetInt("FolderId") > 0)
                 {
                     Db.Resource.Popem.SetShare(1, folder.GetInt("FolderId"), 2, querys.GetInt("SetChild"));
-                    string[] arrPopemOwners = querys.GetString("OwnerId").Split(Convert.ToChar("|"));
+                    string[] arrPopemOwners = querys.GetString("OwnerId").Split(System.Convert.ToChar("|"));
                     if (arrPopemOwners.Length == 2)
                     {
                         if (Db.Resource.Popem.Exists(folder.GetInt("FolderId"), 2, Base.ToInt(arrPopemOwners[0]), Base.ToInt(arrPopemOwners[1])))

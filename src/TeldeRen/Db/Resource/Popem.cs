@@ -8,7 +8,6 @@ using SXCL.Core;
 using SXCL.Data;
 using SXCL.Web;
 
-using TeldeRen.Model;
 using TeldeRen.Db.Manage;
 
 namespace TeldeRen.Db.Resource
