@@ -5,9 +5,9 @@ using System.Web.SessionState;
 using TeldeRen.Db;
 using TeldeRen.Db.Manage;
 
-namespace ASP
+namespace TeldeRen
 {
-	public class global_asax : HttpApplication
+	public class GlobalApplication : HttpApplication
 	{
 		void Application_Start(Object sender, EventArgs e)
 		{

@@ -346,6 +346,14 @@ namespace TeldeRen
 
 
         /// <summary>
+        /// 获得认证票据（启用Cookie自动登录）
+        /// </summary>
+        public static Hash GetTicket()
+        {
+            return GetTicket(true);
+        }
+
+        /// <summary>
         /// 获得认证票据
         /// </summary>
         /// <param name="usedCookie">是否启用Cookie自动登录</param>

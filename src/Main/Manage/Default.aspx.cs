@@ -8,6 +8,7 @@ using System.Web.UI.HtmlControls;
 
 using SXCL;
 using SXCL.Core;
+using Table = SXCL.Core.Table;
 using SXCL.Security;
 
 using TeldeRen;

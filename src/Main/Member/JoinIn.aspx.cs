@@ -6,6 +6,7 @@ using SXCL;
 
 public partial class Main_Member_JoinIn : System.Web.UI.Page
 {
+    protected Repeater rExtands;
     public string VerityId;
 
     protected void Page_Load(object sender, EventArgs e)

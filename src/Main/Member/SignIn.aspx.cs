@@ -6,6 +6,7 @@ using SXCL;
 
 public partial class Main_Member_SignIn : System.Web.UI.Page
 {
+    protected Literal lResult;
     public string VerityId;
 
     protected void Page_Load(object sender, EventArgs e)

@@ -7,6 +7,7 @@ using SXCL.Core;
 
 public partial class Main_Personal_Base : System.Web.UI.Page
 {
+    protected Repeater rExtands;
     protected Main_Master_hucPersonal hucPersonal;
     public string VerityId;
     public Hash Ticket;

@@ -13,6 +13,7 @@ using TeldeRen.Db;
 
 public partial class Main_Personal_Default : System.Web.UI.Page
 {
+    protected Repeater rLogs;
     public string VerityId;
     public string HeaderUrl;
 

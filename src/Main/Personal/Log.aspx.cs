@@ -10,6 +10,7 @@ using TeldeRen.Db.Manage;
 
 public partial class Main_Personal_Log : System.Web.UI.Page
 {
+    protected Repeater rLogs;
     public string PagesHTML;
     public string ResourceType;
     public string ResourceTypeName;
@@ -34,7 +35,7 @@ public partial class Main_Personal_Log : System.Web.UI.Page
         Hash Ticket = TeldeRen.Global.GetTicket();
         int UserId = Ticket.GetInt("UserId");
 
-        SXCL.Core.Table Pages = Log.List(UserId, UserId, Base.ToInt(ActionId), Base.ToInt(ResourceType), StartDate, EndDate, PageId, 20);
+        SXCL.Core.Table Pages = TeldeRen.Db.Resource.Log.List(UserId, UserId, Base.ToInt(ActionId), Base.ToInt(ResourceType), StartDate, EndDate, PageId, 20);
 
         rLogs.DataSource = Pages.ToDataTable("Log");
         PagesHTML = Pages.ToPageHTML("<a {1} class=\"page-previous\">上一页</a>|<a {1} class=\"page-item\">[{0}]</a>|<a {1} class=\"page-next\">下一页</a>", "PageId={0}");

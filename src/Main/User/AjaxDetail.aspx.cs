@@ -14,6 +14,7 @@ using TeldeRen.Db;
 
 public partial class Main_User_AjaxDetail : System.Web.UI.Page
 {
+    protected Repeater rExtands;
     public Hash TheUser;
 
     protected void Page_Load(object sender, EventArgs e)

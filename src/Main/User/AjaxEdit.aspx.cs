@@ -15,6 +15,7 @@ using TeldeRen.Db.Manage;
 
 public partial class Main_User_AjaxEdit : System.Web.UI.Page
 {
+    protected Repeater rExtands;
     public string VerityId;
     public string IPSignIn;
     public Hash TheUser;

@@ -17,6 +17,7 @@ using Manage = TeldeRen.Db.Manage;
 
 public partial class Main_User_AjaxGrades : System.Web.UI.Page
 {
+    protected Repeater rGrades;
     protected void Page_Load(object sender, EventArgs e)
     {
         Response.Cache.SetNoStore();

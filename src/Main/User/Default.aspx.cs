@@ -11,6 +11,7 @@ using System.Web.UI.HtmlControls;
 
 using SXCL;
 using SXCL.Core;
+using Table = SXCL.Core.Table;
 
 using TeldeRen;
 using TeldeRen.Db;
@@ -18,6 +19,7 @@ using Manage = TeldeRen.Db.Manage;
 
 public partial class Main_User_Default : System.Web.UI.Page
 {
+    protected Repeater rUsers;
     public string PagesHTML;
     public string ParentId;
     public string ParentName;

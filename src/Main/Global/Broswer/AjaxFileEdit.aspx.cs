@@ -9,9 +9,11 @@ using SXCL;
 using SXCL.Core;
 using TeldeRen;
 using TeldeRen.Db;
+using Resource = TeldeRen.Db.Resource;
 
 public partial class Main_Global_Broswer_AjaxFileEdit : System.Web.UI.Page
 {
+  protected Repeater rAttributes;
   public string VerityId;
   public string FileId;
   public Hash TheFile;

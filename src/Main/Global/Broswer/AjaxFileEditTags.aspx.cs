@@ -11,6 +11,7 @@ using TeldeRen.Db.Manage;
 
 public partial class Main_Global_Broswer_AjaxFileEditTags : System.Web.UI.Page
 {
+  protected Repeater rTags;
   public string Code;
   protected void Page_Load(object sender, EventArgs e)
   {

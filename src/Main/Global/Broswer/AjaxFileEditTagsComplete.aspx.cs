@@ -11,6 +11,7 @@ using TeldeRen.Db.Manage;
 
 public partial class Main_Global_Broswer_AjaxFileEditTagsComplete : System.Web.UI.Page
 {
+  protected Repeater rTags;
   protected void Page_Load(object sender, EventArgs e)
   {
     Response.Cache.SetNoStore();

@@ -8,9 +8,11 @@ using System.Web.UI.HtmlControls;
 using SXCL;
 using TeldeRen;
 using TeldeRen.Db;
+using Resource = TeldeRen.Db.Resource;
 
 public partial class Main_Global_Broswer_AjaxFileUpload : System.Web.UI.Page
 {
+  protected Repeater rAttributes;
   public string VerityId;
   public string StorageId;
   public string FolderId;

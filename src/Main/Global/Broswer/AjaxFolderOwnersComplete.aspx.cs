@@ -8,9 +8,11 @@ using System.Web.UI.HtmlControls;
 using SXCL;
 using TeldeRen;
 using TeldeRen.Db;
+using Resource = TeldeRen.Db.Resource;
 
 public partial class Main_Global_Broswer_AjaxFolderOwnersComplete : System.Web.UI.Page
 {
+  protected Repeater rOwners;
   protected void Page_Load(object sender, EventArgs e)
   {
     Response.Cache.SetNoStore();

@@ -9,6 +9,7 @@ using SXCL;
 using SXCL.Core;
 using TeldeRen;
 using TeldeRen.Db;
+using Resource = TeldeRen.Db.Resource;
 
 public partial class Main_Global_Broswer_AjaxFolderPopem : System.Web.UI.Page
 {

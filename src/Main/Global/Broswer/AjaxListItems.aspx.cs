@@ -7,11 +7,14 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using SXCL;
 using SXCL.Core;
+using Table = SXCL.Core.Table;
 using TeldeRen;
 using TeldeRen.Db;
+using Resource = TeldeRen.Db.Resource;
 
 public partial class Main_Global_Broswer_AjaxListItems : System.Web.UI.Page
 {
+  protected Repeater rListItems;
   public string ListViewCount;
   public string PageNext;
   public string PageColumn;

@@ -9,12 +9,14 @@ using System.Web.UI.HtmlControls;
 
 using SXCL;
 using SXCL.Core;
+using Table = SXCL.Core.Table;
 
 using TeldeRen;
 using TeldeRen.Db;
 
 public partial class Main_Manage_Action_Default : System.Web.UI.Page
 {
+    protected Repeater rActions;
     public string PagesHTML;
     public string ResourceType;
     public string ResourceTypeName;

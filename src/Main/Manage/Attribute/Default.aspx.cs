@@ -14,6 +14,7 @@ using TeldeRen.Db;
 
 public partial class Main_Manage_Attribute_Default : System.Web.UI.Page
 {
+    protected Repeater rAttributes;
     protected void Page_Load(object sender, EventArgs e)
     {
         rAttributes.DataSource = TeldeRen.Db.Manage.Attribute.All().ToDataTable("Attribute");

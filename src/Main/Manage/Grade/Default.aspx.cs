@@ -16,6 +16,7 @@ using Manage = TeldeRen.Db.Manage;
 
 public partial class Main_Manage_Grade_Default : System.Web.UI.Page
 {
+    protected Repeater rGrades;
     protected void Page_Load(object sender, EventArgs e)
     {
         rGrades.DataSource = Manage.Grade.List(0,"1000000").ToDataTable("Grade");

@@ -7,6 +7,7 @@ using SXCL;
 
 public partial class Main_Manage_Storage_AjaxComplete : System.Web.UI.Page
 {
+    protected Repeater rOwners;
     protected void Page_Load(object sender, EventArgs e)
     {
         Response.Cache.SetNoStore();

@@ -7,6 +7,7 @@ using TeldeRen.Db.Resource;
 
 public partial class Main_Manage_Storage_AjaxOwner : System.Web.UI.Page
 {
+    protected Repeater rOwners;
     protected void Page_Load(object sender, EventArgs e)
     {
         Response.Cache.SetNoStore();

@@ -7,6 +7,7 @@ using SXCL.Core;
 
 public partial class Main_Manage_Storage_Popem : System.Web.UI.Page
 {
+    protected System.Web.UI.WebControls.DataList rPopems;
     public string VerityId;
     public string SetChild;
     public Hash TheStorage;

@@ -7,6 +7,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using SXCL;
 using SXCL.Core;
+using Table = SXCL.Core.Table;
 using TeldeRen;
 using TeldeRen.Db.Manage;
 

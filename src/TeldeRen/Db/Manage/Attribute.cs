@@ -89,6 +89,14 @@ namespace TeldeRen.Db.Manage {
         }
 
 
+        // 获取文件扩展属性输入项
+        public static SXCL.Core.Table Inputs(string columns, string where, bool and) {
+            using (SqlProvider database = new SqlProvider(Global.ConnectionString)) {
+                return database.DoSelect("TS_ATTRIBUTE", columns, and, where, "AttributeId Asc");
+            }
+        }
+
+
         // 添加新的文件扩展属性
         public static SXCL.Core.Result Add(SXCL.Core.Hash querys) {
 

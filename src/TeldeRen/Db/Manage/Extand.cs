@@ -91,6 +91,17 @@ namespace TeldeRen.Db.Manage
             }
         }
 
+        /// <summary>
+        /// 获取属性输入项
+        /// </summary>
+        public static Table Inputs(string columns, string where, bool and)
+        {
+            using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
+            {
+                return provider.DoSelect("TS_EXTAND", columns, and, where, "ExtandId Asc");
+            }
+        }
+
         #endregion
 
         #region 管理相关

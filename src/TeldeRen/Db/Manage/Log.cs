@@ -24,7 +24,7 @@ namespace TeldeRen.Db.Manage
         {
             if (e != null)
             {
-                string file = Current.PhysicalPath + "Data\\Logs\\error_" + DateTime.Now.ToString("yyyy_MM_dd") + ".xml";
+                string file = Current.PhysicalPath + "Data/Logs/error_" + DateTime.Now.ToString("yyyy_MM_dd") + ".xml";
                 XmlDocument xmlDoc = new XmlDocument();
                 // No resolver is set, so external entities or DTDs in an existing log file are not
                 // fetched while loading.
@@ -82,7 +82,7 @@ namespace TeldeRen.Db.Manage
             {
                 // The XML file is written before the database insert, so a failed insert still
                 // leaves the entry on disk and the return value reflects only the insert.
-                string file = Current.PhysicalPath + "Data\\Logs\\manage_" + DateTime.Now.ToString("yyyy_MM_dd") + ".xml";
+                string file = Current.PhysicalPath + "Data/Logs/manage_" + DateTime.Now.ToString("yyyy_MM_dd") + ".xml";
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
                 if (File.Exists(file))

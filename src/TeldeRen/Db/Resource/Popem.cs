@@ -73,6 +73,12 @@ namespace TeldeRen.Db.Resource
             }
         }
 
+        /// 判断资源对个人或用户组是否可见（同快捷访问的检查）
+        public static bool Exists(int id, int type, int userId, int gradeId, int popem)
+        {
+            return Exists(id, type, userId, gradeId, popem, "ResourceId");
+        }
+
         public static bool Exists(int id, int type, int ownerId, int ownerType)
         {
             using (SqlProvider da = new SqlProvider(Global.ConnectionString))

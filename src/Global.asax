@@ -1,0 +1,1 @@
+<%@ Application Inherits="TeldeRen.GlobalApplication" Language="C#" %>
