@@ -18,7 +18,7 @@ database() {
     local root="$1"
     [ -f "$root/Data/TeldeRen.db" ] && return 0
     mkdir -p "$root/Data/Storage" "$root/Data/Logs" "$root/Data/Header" "$root/Data/Thumb"
-    sed "s|@STORAGEPATH@|$root/Data/Storage/|g" "$here/src/Data/Schema.sql" | sqlite3 "$root/Data/TeldeRen.db"
+    sed "s|@STORAGEPATH@|$root/Data/Storage/|g" "$root/Data/Schema.sql" | sqlite3 "$root/Data/TeldeRen.db"
 }
 
 serve() {

@@ -1,0 +1,38 @@
+<%@ Page Language="C#" Inherits="_Default" MasterPageFile="~/Main/Master/hucMain.master" %>
+<asp:Content ContentPlaceHolderID="cphBody" runat="server">
+<div id="toolbar">
+	<form method="get" action="Default.aspx" style="display:inline">
+		关键字 <input type="text" name="Keyword" /> 标签 <input type="text" name="Tags" /> <input type="submit" value="搜索" />
+	</form>
+	┊ <a href="javascript:goFolderCreate();">新建文件夹</a>
+	┊ <a href="javascript:goFileUpload();">上传文件</a>
+	┊ 剪贴板：<span id="clipboard" dataOfClipMode="<%# ClipMode %>" dataOfClipNodeId="<%# ClipNodeId %>"><%# ClipMode == "1" ? "剪切" : (ClipMode == "2" ? "复制" : "空") %> <%# ClipCount %> 个资源</span>
+</div>
+<div id="tree">
+	<div class="root"><%# RootNode %> <a href="Default.aspx">全部资源</a> (<%# RootNodeChilds %>)</div>
+	<ul id="treeNodes">
+<asp:Repeater ID="rTreeNodes" runat="server"><ItemTemplate>
+		<li id="node_<%# Eval("ResourceId") %>_<%# Eval("ResourceType") %>" class="share<%# Eval("IconUrl") %>">
+			<a href="javascript:goNode(<%# Eval("StorageId") %>,<%# Eval("FolderId") %>,<%# Eval("ResourceId") %>,<%# Eval("ResourceType") %>,<%# Eval("CanPassword") %>);" title="<%# Eval("Name") %>"><%# Eval("SortName") %></a> (<%# Eval("Childs") %>)
+			<ul></ul>
+		</li>
+</ItemTemplate></asp:Repeater>
+	</ul>
+</div>
+<div id="list" class="mode<%# ListViewMode %>">
+	<div id="listCount">共 <%# ListViewCount %> 个项目</div>
+	<ul id="listItems">
+<asp:Repeater ID="rListItems" runat="server"><ItemTemplate>
+		<li class="item share<%# Eval("ShareIcon") %>">
+			<span class="icon"><img src="<%# Eval("IconUrl") %>" alt="" /></span>
+			<span class="manage"><%# Eval("Manage") %><%# Eval("ResourceType").ToString() == "3" ? "<a href=\"Download/" + Eval("ResourceId") + ".ldd\">下载</a>" : "" %></span>
+			<span class="last"><%# Eval("Last") %></span>
+			<span class="owner"><%# Eval("OwnerName") %></span>
+			<span class="title"><a href="javascript:goItem(<%# Eval("ResourceId") %>,<%# Eval("ResourceType") %>,<%# Eval("StorageId") %>);"><%# Eval("SubName") %></a> <span class="tooltip"><%# Eval("Tooltip") %></span></span>
+		</li>
+</ItemTemplate></asp:Repeater>
+		<%# PageNext %>
+	</ul>
+</div>
+<script type="text/javascript">var Annoyone = <%# Annoyone.ToString().ToLower() %>; doNodePath('<%# NodePath %>');</script>
+</asp:Content>

@@ -1,0 +1,8 @@
+<%@ Page Language="C#" Inherits="Main_Manage_Storage_AjaxComplete" %>
+<ul>
+<asp:Repeater ID="rOwners" runat="server">
+<ItemTemplate>
+<li dataOfOwnerId="<%# Eval("OwnerId") %>|<%# Eval("OwnerType") %>"><%# SXCL.Base.ToInt(Eval("OwnerType")) == 2 ? "[用户]" : "[分组]" %> <%# Eval("Name") %> (<%# Eval("OwnerId") %>|<%# Eval("OwnerType") %>)</li>
+</ItemTemplate>
+</asp:Repeater>
+</ul>

@@ -1,0 +1,1 @@
+<%@ Page Language="C#" Inherits="Main_User_AjaxPopem" %><%= Popem %>
