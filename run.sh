@@ -1,7 +1,7 @@
 #!/usr/bin/env bash
 # The project's one entry point.
 #   bash run.sh build                 build the site (src/bin) and the tests
-#   bash run.sh test                  build, then run the tests
+#   bash run.sh test [-class NAME]    build, then run the tests (or one test class)
 #   bash run.sh start [PORT]          build if needed, make the database if absent, serve src/ on 127.0.0.1:PORT (8080)
 #   bash run.sh serve ROOT PORT       serve a web root (used by start and by the tests' harness)
 set -euo pipefail
@@ -63,8 +63,9 @@ case "${1:-}" in
     build) build ;;
     test)
         build
+        shift
         status=0
-        mono "$here/tests/bin/xunit.console.exe" "$here/tests/bin/Tests.dll" -parallel none -noshadow -xml "$here/tests/bin/results.xml" || status=$?
+        mono "$here/tests/bin/xunit.console.exe" "$here/tests/bin/Tests.dll" "$@" -parallel none -noshadow -xml "$here/tests/bin/results.xml" || status=$?
         python3 - "$here/tests/bin/results.xml" <<'PY' || status=1
 import sys, xml.etree.ElementTree as ET
 a = ET.parse(sys.argv[1]).getroot().find('assembly')

@@ -25,7 +25,7 @@ public class Site : IDisposable
         Copy(Path.Combine(Repo, "src"), Root);
         int port = FreePort();
         Url = "http://127.0.0.1:" + port + "/";
-        server = Process.Start(new ProcessStartInfo("setsid", "bash \"" + Path.Combine(Repo, "run.sh") + "\" serve \"" + Root + "\" " + port) { UseShellExecute = false });
+        server = Process.Start(new ProcessStartInfo("bash", "\"" + Path.Combine(Repo, "run.sh") + "\" serve \"" + Root + "\" " + port) { UseShellExecute = false });
         for (int i = 0; i < 240; i++)
         {
             try { using (var c = new TcpClient("127.0.0.1", port + 1)) using (var d = new TcpClient("127.0.0.1", port)) break; }
@@ -68,7 +68,7 @@ public class Site : IDisposable
 
     public void Dispose()
     {
-        try { Process.Start("kill", "-TERM -" + server.Id).WaitForExit(); server.WaitForExit(10000); } catch { }
+        try { if (server.Id > 1) Process.Start("kill", "-TERM " + server.Id).WaitForExit(); server.WaitForExit(10000); } catch { }
         try { Directory.Delete(Root, true); } catch { }
     }
 }

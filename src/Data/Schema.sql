@@ -1,7 +1,7 @@
 -- Schema and first rows of the database, in plain SQLite DDL (the code's T-SQL runs on it through
 -- SXCL.Data.SqlProvider). Dates are text 'yyyy-MM-dd HH:mm:ss' in local time.
--- Placeholders replaced before loading: @ADMINPASSWORD@ (the cipher text of the administrator's
--- password) and @STORAGEPATH@ (the folder of the default storage).
+-- @STORAGEPATH@ is replaced before loading by the folder of the default storage (run.sh).
+-- The administrator's password 'admin' is stored as SXCL.Security.MD5.Encrypt stores it.
 
 CREATE TABLE TU_USER (
   UserId INTEGER PRIMARY KEY AUTOINCREMENT,
@@ -212,7 +212,7 @@ VALUES (1, '默认网络硬盘', '系统默认的网络硬盘', '@STORAGEPATH@',
 
 -- The super administrator; its Capacity equals the sum of all storages, as Storage.Capacity keeps it.
 INSERT INTO TU_USER (UserId, Username, Password, Nick, Email, Sex, GradeId, Popem, Capacity, Used, State, Status)
-VALUES (1, 'admin', '@ADMINPASSWORD@', '管理员', 'admin@localhost', 1, 1000000, 4, 10737418240, 0, 0, 0);
+VALUES (1, 'admin', 'pgknV2O3eL2bPQelmeuizg', '管理员', 'admin@localhost', 1, 1000000, 4, 10737418240, 0, 0, 0);
 
 -- As registration does: the administrator's private folder in the default storage.
 INSERT INTO TR_FOLDER (FolderId, StorageId, ParentId, Name, Remark, OwnerId, OwnerGradeId, Share, Path)

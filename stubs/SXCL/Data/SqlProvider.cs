@@ -31,7 +31,7 @@ namespace SXCL.Data
             connection.Open();
             using (SqliteCommand command = connection.CreateCommand())
             {
-                command.CommandText = "PRAGMA busy_timeout=5000; PRAGMA journal_mode=WAL;";
+                command.CommandText = "PRAGMA busy_timeout=5000;";
                 command.ExecuteNonQuery();
             }
         }
@@ -46,6 +46,8 @@ namespace SXCL.Data
             if (file != ":memory:" && !Path.IsPathRooted(file)) file = Path.Combine(WebRoot(), file);
             builder.Remove(key);
             builder["Data Source"] = file;
+            // Open sets the journal mode (Delete unless given); WAL lets readers and a writer meet.
+            if (!builder.ContainsKey("Journal Mode")) builder["Journal Mode"] = "WAL";
             return builder.ConnectionString;
         }
 
@@ -371,7 +373,7 @@ namespace SXCL.Data
         private const char LitOpen = '\u0001', LitClose = '\u0002';
 
         /// <summary>Turns the T-SQL forms the project uses into SQLite's; quoted literals are left as written.</summary>
-        public static string Translate(string sql)
+        private static string Translate(string sql)
         {
             if (string.IsNullOrEmpty(sql)) return sql;
             List<string> literals = new List<string>();
