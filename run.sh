@@ -3,6 +3,7 @@
 #   bash run.sh build                 build the site (src/bin) and the tests
 #   bash run.sh test [-class NAME]    build, then run the tests (or one test class)
 #   bash run.sh start [PORT]          build if needed, make the database if absent, serve src/ on 127.0.0.1:PORT (8080)
+#                                     with the transcoder stand-in (stubs/Transcoder) beside it
 #   bash run.sh serve ROOT PORT       serve a web root (used by start and by the tests' harness)
 set -euo pipefail
 here="$(cd "$(dirname "$0")" && pwd)"
@@ -11,6 +12,7 @@ export MONO_IOMAP=all
 build() {
     dotnet build "$here/src/TeldeRen.csproj" -v q -nologo
     dotnet build "$here/tests/Tests.csproj" -v q -nologo
+    dotnet build "$here/stubs/Transcoder/Transcoder.csproj" -v q -nologo
 }
 
 # Makes ROOT/Data/TeldeRen.db from the schema when it is absent; the default storage lives in ROOT/Data/Storage.
@@ -54,7 +56,7 @@ CONF
     local fpid=$!
     nginx -c "$run/nginx.conf" -p "$run" &
     local npid=$!
-    trap "kill $fpid $npid 2>/dev/null; wait 2>/dev/null; rm -rf '$run'; exit 0" INT TERM EXIT
+    trap "kill $fpid $npid ${transcoder:-} 2>/dev/null; wait 2>/dev/null; rm -rf '$run'; exit 0" INT TERM EXIT
     echo "Serving $root at http://127.0.0.1:$port/ (Ctrl-C stops)"
     wait
 }
@@ -73,8 +75,11 @@ print('%s passed, %s failed' % (a.get('passed'), int(a.get('failed')) + int(a.ge
 PY
         exit $status ;;
     start)
-        [ -f "$here/src/bin/TeldeRen.dll" ] || build
+        [ -f "$here/src/bin/TeldeRen.dll" ] && [ -f "$here/stubs/Transcoder/bin/Transcoder.exe" ] || build
+        database "$here/src"
+        mono "$here/stubs/Transcoder/bin/Transcoder.exe" "$here/src" &
+        transcoder=$!
         serve "$here/src" "${2:-8080}" ;;
     serve) serve "$2" "$3" ;;
-    *) sed -n '2,7p' "$0"; exit 2 ;;
+    *) sed -n '2,8p' "$0"; exit 2 ;;
 esac

@@ -59,7 +59,10 @@ public partial class _Default : System.Web.UI.Page
 			if (NodeType == 2) { StorageId = TeldeRen.Db.Resource.Folder.Detail(NodeId).GetInt("StorageId"); ParentId = NodeId; }
 
 			if (TeldeRen.Db.Resource.Popem.Exists(NodeId, NodeType, ticket.GetInt("UserId"), ticket.GetInt("GradeId"), ticket.GetInt("Popem")))
+			{
 				NodePath = TeldeRen.Db.Resource.Resource.NodePath(StorageId, ParentId);
+				FolderId = StorageId; // TreeNodes(0,0,required) lists storages: required is the storage id
+			}
 			else 
 			{
 				FolderId = 0;

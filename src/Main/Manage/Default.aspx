@@ -1,5 +1,7 @@
 <%@ Page Language="C#" Inherits="Main_Manage_Default" MasterPageFile="~/Main/Master/hucMain.master" %>
+<%@ Register TagPrefix="uc" TagName="hucManage" Src="~/Main/Master/hucManage.ascx" %>
 <asp:Content ContentPlaceHolderID="cphBody" runat="server">
+<uc:hucManage ID="hucManage" runat="server" Selected="Manage" />
 <h2>系统信息 - <%# SystemName %></h2>
 <h3>授权信息</h3>
 <table>
@@ -23,6 +25,10 @@
 <tr><td>可用空间</td><td><%# SXCL.Base.ToSize(GlobalStat.GetLong("Useable")) %></td></tr>
 <tr><td>图像/音频/视频/文档/程序/其它</td><td><%# GlobalStat.GetInt("Type1") %> / <%# GlobalStat.GetInt("Type2") %> / <%# GlobalStat.GetInt("Type3") %> / <%# GlobalStat.GetInt("Type4") %> / <%# GlobalStat.GetInt("Type5") %> / <%# GlobalStat.GetInt("Type6") %></td></tr>
 <tr><td>匿名共享/共享/私有文件</td><td><%# GlobalStat.GetInt("Share0") %> / <%# GlobalStat.GetInt("Share1") %> / <%# GlobalStat.GetInt("Share2") %></td></tr>
+</table>
+<h3>最近七天上传</h3>
+<table>
+<asp:Repeater ID="rUploadWeek" runat="server" DataSource='<%# UploadWeek.ToDataTable("UploadWeek") %>'><ItemTemplate><tr><td><%# Eval("Week") %></td><td><%# Eval("Files") %></td></tr></ItemTemplate></asp:Repeater>
 </table>
 <p>
 <a href="Config/Default.aspx">系统配置</a> | <a href="Config/MathineId.aspx">机器码</a> |

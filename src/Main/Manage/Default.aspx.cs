@@ -20,10 +20,11 @@ public partial class Main_Manage_Default : System.Web.UI.Page
     public string SystemName;
     public Hash Serial;
     public Hash GlobalStat;
+    public Table UploadWeek;
 
     protected void Page_Load(object sender, EventArgs e)
     {
-        Table UploadWeek = Manage.Config.UploadWeek();
+        UploadWeek = Manage.Config.UploadWeek();
 
         SystemName = Global.Name;
         Serial = SXCL.Security.Serial.SerialId(Global.SerialId);

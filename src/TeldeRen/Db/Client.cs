@@ -383,14 +383,14 @@ namespace TeldeRen.Db
             else
             {
                 string fileId = querys.GetString("FileId");
-                string ext = querys.GetString("Extension").Replace(".", "");
+                string ext = querys.GetString("Extension").Replace(".", "").ToUpper();
                 if (!IsFileNamePart(fileId) || !IsFileNamePart(ext))
                 {
                     HttpContext.Current.Response.Write("1");
                     return;
                 }
                 string pdir = Plus.GetPhysicalPath(storage.GetString("Path"), ext);
-                string path = Plus.GetPhysicalPath(pdir, fileId + "." + ext + ".tmp");
+                string path = Plus.GetPhysicalPath(pdir, fileId + "." + ext.ToLower() + ".tmp");
                 Plus.FileDelete(path);
                 HttpContext.Current.Response.Write("0");
             }

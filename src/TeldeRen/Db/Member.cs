@@ -138,7 +138,7 @@ namespace TeldeRen.Db
                     {
                         if (Base.IsNull(Global.SmtpServer)) { return new Result(1, "当前系统没有配置 SMTP 邮件服务器"); }
                         WebMail webMail = new WebMail(Global.SmtpServer, Global.SmtpAccount, Global.SmtpPassword);
-                        if (webMail.Send(Global.SmtpEmail, Global.Name, data.GetString("Email"), "", ""))
+                        if (webMail.Send(Global.SmtpEmail, Global.Name, data.GetString("Email"), Global.Name + " 找回密码", "用户名：" + data.GetString("Username") + "<br/>登录密码：" + MD5.Decrypt(data.GetString("Password"))))
                         {
                             return new Result(0, "找回丢失的密码成功");
                         }

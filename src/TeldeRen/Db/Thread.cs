@@ -1108,6 +1108,47 @@ namespace TeldeRen.Db
         }
 
         /// <summary>
+        /// 粘贴、移动、删除：以用户命名启动后台任务，参数同任务所读
+        /// </summary>
+        public static Result Patse(Hash querys) { return TaskStart(querys, TaskPatse); }
+        public static Result Move(Hash querys) { return TaskStart(querys, TaskMove); }
+        public static Result Delete(Hash querys) { return TaskStart(querys, TaskDelete); }
+
+        private static Result TaskStart(Hash querys, Action<Task> callback)
+        {
+            if (Current.VerityId(querys.GetString("VerityId"), 60))
+            {
+                Hash ticket = Global.GetTicket(true);
+                Hash args = new Hash();
+                args["ConnectionString"] = Global.ConnectionString;
+                args["PhysicalPath"] = Current.PhysicalPath;
+                args["UserId"] = ticket.GetInt("UserId");
+                args["GradeId"] = ticket.GetInt("GradeId");
+                args["Popem"] = ticket.GetInt("Popem");
+                args["SOLLEVEX_BROSWER_CLIPBOARD"] = Base.ToString(Current.Session("SOLLEVEX_BROSWER_CLIPBOARD"));
+                args["Resources"] = querys.GetString("Resources");
+                args["TargetId"] = querys.GetString("TargetId");
+                args["IsConvert"] = querys.GetString("IsConvert");
+                System.Web.HttpContext.Current.Items["Argument"] = args;
+                Current.GlobalTaskStart("Task_" + ticket.GetInt("UserId"), callback);
+                return new Result(0, "任务已开始");
+            }
+            return new Result(1, "不安全的网页请求，请返回上一页重试");
+        }
+
+        /// <summary>
+        /// 读取当前用户任务的状态行
+        /// </summary>
+        public static Result Status()
+        {
+            Task task = Current.Application("Task_" + Global.GetTicket(true).GetInt("UserId")) as Task;
+            if (task == null) return new Result(1, "没有正在执行的任务");
+            string text = string.Empty;
+            foreach (Result status in (task.Argument as ArrayList ?? new ArrayList()).ToArray()) text = text + status.Message + "<br />";
+            return new Result(0, text);
+        }
+
+        /// <summary>
         /// TaskStat
         /// </summary>
         /// <param name="task">task</param>

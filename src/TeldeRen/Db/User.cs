@@ -77,5 +77,106 @@ namespace TeldeRen.Db
         {
             return Extand.Inputs("ExtandId, Name, Remark, Type, Required, [Values], (Select ExtandValue From TU_EXTAND Where ExtandId=TS_EXTAND.ExtandId And UserId=" + id + ") As [Default]", "ExtandId>0", true);
         }
+
+        /// <summary>
+        /// 管理员添加新用户（如同注册，但不以新用户登录）：表单提交 Username、Password、Nick、Email、Sex、GradeId、Popem、Status 和 VerityId
+        /// </summary>
+        public static Result Create(Hash querys)
+        {
+            if (!Current.VerityId(querys.GetString("VerityId"), 60))
+            {
+                return new Result(1, "不安全的网页请求，请返回上一页重试");
+            }
+            if (Member.Exists(querys.GetString("Username"))) { return new Result(1, "用户名 <label>" + querys.GetString("Username") + "</label> 已被使用"); }
+            if (querys.GetString("Email").Trim() != "" && Member.Exists(querys.GetString("Username"), querys.GetString("Email"))) { return new Result(1, "电子邮箱 <label>" + querys.GetString("Email") + "</label> 已被使用"); }
+            using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
+            {
+                int gradeId = querys.GetInt("GradeId") > 0 ? querys.GetInt("GradeId") : Grade.DefaultId();
+                querys["Sex"] = querys.GetInt("Sex", 1);
+                querys["Password"] = SXCL.Security.MD5.Encrypt(querys.GetString("Password"));
+                querys["GradeId"] = gradeId;
+                querys["Capacity"] = Grade.Detail(gradeId).GetLong("Capacity");
+                if (provider.DoInsert("TU_USER", querys) > 0)
+                {
+                    Hash user = Detail(querys.GetString("Username"), "");
+                    int storageId = Storage.DefaultId();
+                    if (storageId > 0)
+                    {
+                        Hash storage = new Hash();
+                        storage["StorageId"] = storageId;
+                        storage["ParentId"] = 0;
+                        storage["Name"] = querys.GetString("Username") + "的资源";
+                        storage["Remark"] = querys.GetString("Username") + "的私人存储空间";
+                        storage["OwnerId"] = user.GetInt("UserId");
+                        storage["OwnerGradeId"] = gradeId;
+                        storage["Share"] = 2;
+                        storage["Path"] = storageId.ToString() + ">";
+                        provider.DoInsert("TR_FOLDER", storage);
+                    }
+                    return new Result(0, "添加新用户成功");
+                }
+                return new Result(1, "添加新用户失败，数据库错误");
+            }
+        }
+
+        /// <summary>
+        /// 管理员修改用户资料（资料、分组、权限、状态与自定义记录项目）：表单提交 UserId、Nick、Email、Sex、GradeId、Popem、Status、Address、UserExtand.* 和 VerityId
+        /// </summary>
+        public static Result Edit(Hash querys)
+        {
+            if (!Current.VerityId(querys.GetString("VerityId"), 60))
+            {
+                return new Result(1, "不安全的网页请求，请返回上一页重试");
+            }
+            Hash user = Detail(querys.GetInt("UserId"));
+            if (user.GetInt("UserId") <= 0)
+            {
+                return new Result(1, "要修改的用户不存在");
+            }
+            if (querys.GetString("Email").Trim() != "" && Member.Exists(user.GetString("Username"), querys.GetString("Email")))
+            {
+                return new Result(1, "电子邮箱[" + querys.GetString("Email") + "]已被使用");
+            }
+            using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
+            {
+                querys["Sex"] = querys.GetInt("Sex", 1);
+                if (provider.DoUpdate("TU_USER", querys, true, "UserId=" + user.GetInt("UserId")) > 0)
+                {
+                    provider.DoDelete("TU_EXTAND", true, "UserId=" + user.GetInt("UserId"));
+                    Hash node = querys.GetSubHash("UserExtand");
+                    foreach (string id in node.Keys)
+                    {
+                        Hash querys2 = new Hash();
+                        querys2.Add("UserId", user.GetInt("UserId"));
+                        querys2.Add("ExtandId", Base.ToInt(id));
+                        querys2.Add("ExtandValue", node.GetString(id));
+                        provider.DoInsert("TU_EXTAND", querys2);
+                    }
+                    return new Result(0, "修改用户资料成功");
+                }
+                return new Result(1, "修改用户资料失败");
+            }
+        }
+
+        /// <summary>
+        /// 管理员重设用户的登录密码：表单提交 UserId、Password 和 VerityId
+        /// </summary>
+        public static Result Safe(Hash querys)
+        {
+            if (!Current.VerityId(querys.GetString("VerityId"), 60))
+            {
+                return new Result(1, "不安全的网页请求，请返回上一页重试");
+            }
+            using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
+            {
+                Hash querys2 = new Hash();
+                querys2.Add("Password", SXCL.Security.MD5.Encrypt(querys.GetString("Password")));
+                if (provider.DoUpdate("TU_USER", querys2, true, "UserId=" + querys.GetInt("UserId")) > 0)
+                {
+                    return new Result(0, "重设用户密码成功");
+                }
+                return new Result(1, "重设用户密码失败，要修改的用户不存在");
+            }
+        }
     }
 }

@@ -1,5 +1,7 @@
 <%@ Page Language="C#" Inherits="Main_Manage_Action_Default" MasterPageFile="~/Main/Master/hucMain.master" %>
+<%@ Register TagPrefix="uc" TagName="hucManage" Src="~/Main/Master/hucManage.ascx" %>
 <asp:Content ContentPlaceHolderID="cphBody" runat="server">
+<uc:hucManage ID="hucManage" runat="server" Selected="Action" />
 <h2>操作日志 - <%# Username %> <%# ActionName %> <%# ResourceTypeName %></h2>
 <form id="fFilter" method="get" action="Default.aspx">
 用户编号：<input type="text" name="UserId" value="<%# Request.Params["UserId"] %>" size="6" />

@@ -1,5 +1,7 @@
 <%@ Page Language="C#" Inherits="Main_Manage_Attribute_Default" MasterPageFile="~/Main/Master/hucMain.master" %>
+<%@ Register TagPrefix="uc" TagName="hucManage" Src="~/Main/Master/hucManage.ascx" %>
 <asp:Content ContentPlaceHolderID="cphBody" runat="server">
+<uc:hucManage ID="hucManage" runat="server" Selected="Attribute" />
 <h2>文件扩展属性</h2>
 <p><a href="Form.aspx">添加新文件扩展属性</a></p>
 <form id="fUp" method="post" action="<%= ResolveUrl("~/Command.ashx") %>">

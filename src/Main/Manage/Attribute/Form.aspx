@@ -1,5 +1,7 @@
 <%@ Page Language="C#" Inherits="Main_Manage_Attribute_Form" MasterPageFile="~/Main/Master/hucMain.master" %>
+<%@ Register TagPrefix="uc" TagName="hucManage" Src="~/Main/Master/hucManage.ascx" %>
 <asp:Content ContentPlaceHolderID="cphBody" runat="server">
+<uc:hucManage ID="hucManage" runat="server" Selected="Attribute" />
 <h2><%# Guide %></h2>
 <form method="post" action="<%= ResolveUrl("~/Command.ashx") %>">
 <input type="hidden" name="VerityId" value="<%# VerityId %>" />

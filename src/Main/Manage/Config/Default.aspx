@@ -1,5 +1,7 @@
 <%@ Page Language="C#" Inherits="Main_Manage_Config_Default" MasterPageFile="~/Main/Master/hucMain.master" %>
+<%@ Register TagPrefix="uc" TagName="hucManage" Src="~/Main/Master/hucManage.ascx" %>
 <asp:Content ContentPlaceHolderID="cphBody" runat="server">
+<uc:hucManage ID="hucManage" runat="server" Selected="Config" />
 <h2>系统配置</h2>
 <form id="fConfig" method="post" action="<%= ResolveUrl("~/Command.ashx") %>">
 <input type="hidden" name="VerityId" value="<%# VerityId %>" />

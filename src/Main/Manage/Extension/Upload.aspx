@@ -1,5 +1,7 @@
 <%@ Page Language="C#" Inherits="Main_Manage_Extension_Upload" MasterPageFile="~/Main/Master/hucMain.master" %>
+<%@ Register TagPrefix="uc" TagName="hucManage" Src="~/Main/Master/hucManage.ascx" %>
 <asp:Content ContentPlaceHolderID="cphBody" runat="server">
+<uc:hucManage ID="hucManage" runat="server" Selected="Extension" />
 <h2>修改文件类型 - <%# Extension["Extension"] %></h2>
 <form method="post" action="<%= ResolveUrl("~/Command.ashx") %>" enctype="multipart/form-data">
 <input type="hidden" name="VerityId" value="<%# VerityId %>" />

@@ -1,4 +1,6 @@
 <%@ Page Language="C#" Inherits="Main_Manage_Grade_AjaxForm" %>
+<%@ Register TagPrefix="uc" TagName="hucManage" Src="~/Main/Master/hucManage.ascx" %>
+<uc:hucManage ID="hucManage" runat="server" Visible="false" />
 <form method="post" action="<%= ResolveUrl("~/Command.ashx") %>">
 <input type="hidden" name="VerityId" value="<%# VerityId %>" />
 <input type="hidden" name="Class" value="Manage.Grade" />

@@ -1,5 +1,7 @@
 <%@ Page Language="C#" Inherits="Main_Manage_Grade_Default" MasterPageFile="~/Main/Master/hucMain.master" %>
+<%@ Register TagPrefix="uc" TagName="hucManage" Src="~/Main/Master/hucManage.ascx" %>
 <asp:Content ContentPlaceHolderID="cphBody" runat="server">
+<uc:hucManage ID="hucManage" runat="server" Selected="Grade" />
 <h2>用户分组</h2>
 <p><a href="AjaxForm.aspx?ParentId=0">添加新分组</a></p>
 <form id="fSetDefault" method="post" action="<%= ResolveUrl("~/Command.ashx") %>">

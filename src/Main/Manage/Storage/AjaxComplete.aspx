@@ -1,4 +1,6 @@
 <%@ Page Language="C#" Inherits="Main_Manage_Storage_AjaxComplete" %>
+<%@ Register TagPrefix="uc" TagName="hucManage" Src="~/Main/Master/hucManage.ascx" %>
+<uc:hucManage ID="hucManage" runat="server" Visible="false" />
 <ul>
 <asp:Repeater ID="rOwners" runat="server">
 <ItemTemplate>

@@ -1,5 +1,7 @@
 <%@ Page Language="C#" Inherits="Main_Manage_Tag_Form" MasterPageFile="~/Main/Master/hucMain.master" %>
+<%@ Register TagPrefix="uc" TagName="hucManage" Src="~/Main/Master/hucManage.ascx" %>
 <asp:Content ContentPlaceHolderID="cphBody" runat="server">
+<uc:hucManage ID="hucManage" runat="server" Selected="Tag" />
 <h2><%# TheTag.GetString("Command") == "Edit" ? "修改标签同义词 - " + TheTag.GetString("Name") : "添加新标签" %></h2>
 <form method="post" action="<%= ResolveUrl("~/Command.ashx") %>">
 <input type="hidden" name="VerityId" value="<%# VerityId %>" />
