@@ -28,7 +28,7 @@ serve() {
     root="$(cd "$1" && pwd)"; port="$2"; fport=$((port + 1))
     database "$root"
     run="$(mktemp -d)"
-    mkdir -p "$run/tmp"
+    mkdir -p "$run/tmp"; chmod 711 "$run"   # nginx workers (nobody) keep large request bodies in $run/tmp
     cat > "$run/nginx.conf" <<CONF
 worker_processes 1;
 daemon off;
@@ -46,6 +46,7 @@ http {
         location / {
             include /etc/nginx/fastcgi_params;
             fastcgi_param PATH_INFO "";
+            fastcgi_param HTTP_HOST \$host:\$server_port;
             fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
             fastcgi_pass 127.0.0.1:$fport;
         }

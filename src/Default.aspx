@@ -2,11 +2,15 @@
 <asp:Content ContentPlaceHolderID="cphBody" runat="server">
 <div id="toolbar">
 	<form method="get" action="Default.aspx" style="display:inline">
-		关键字 <input type="text" name="Keyword" /> 标签 <input type="text" name="Tags" /> <input type="submit" value="搜索" />
+		<input type="hidden" name="Mode" value="1" />关键字 <input type="text" name="Keyword" /> 标签 <input type="text" name="Tags" />
+		<select name="Type"><option value="0">全部</option><option value="1">图像</option><option value="2">音频</option><option value="3">视频</option><option value="4">文档</option><option value="5">程序</option><option value="6">其它</option></select> <input type="submit" value="搜索" />
 	</form>
 	┊ <a href="javascript:goFolderCreate();">新建文件夹</a>
 	┊ <a href="javascript:goFileUpload();">上传文件</a>
+	┊ <form method="post" action="<%= ResolveUrl("~/Command.ashx") %>" style="display:inline"><input type="hidden" name="VerityId" value="<%= SXCL.Current.VerityId() %>" /><input type="hidden" name="Class" value="Resource.Resource" /><input type="hidden" name="Command" value="Short" /><input type="hidden" name="ResourceType" value="2" />快速访问 <input type="text" name="ResourceId" /> <input type="submit" value="转到" /></form>
 	┊ 剪贴板：<span id="clipboard" dataOfClipMode="<%# ClipMode %>" dataOfClipNodeId="<%# ClipNodeId %>"><%# ClipMode == "1" ? "剪切" : (ClipMode == "2" ? "复制" : "空") %> <%# ClipCount %> 个资源</span>
+	┊ <a href="javascript:doClipboard('Cut');">剪切</a> <a href="javascript:doClipboard('Copy');">复制</a> <a href="javascript:doTask('Patse');">粘贴</a> <a href="javascript:doTask('Move');">移动</a> <a href="javascript:doTask('Delete');">删除</a>
+	<div id="taskStatus" style="display:none"></div>
 </div>
 <div id="tree">
 	<div class="root"><%# RootNode %> <a href="Default.aspx">全部资源</a> (<%# RootNodeChilds %>)</div>

@@ -116,7 +116,7 @@ namespace TeldeRen
             if (rFile.GetInt("FileId") > 0)
             {
                 //检测下载权限，如果没有下载权限，则不允许下载
-                if (Db.Resource.Popem.Exists(rFile.GetInt("FileId"), 3, userTicket.GetInt("OwnerId"), userTicket.GetInt("GradeId"), userTicket.GetInt("Popem"), "Download"))
+                if (Db.Resource.Popem.Exists(rFile.GetInt("FileId"), 3, userTicket.GetInt("UserId"), userTicket.GetInt("GradeId"), userTicket.GetInt("Popem"), "Download"))
                 {
                     //提取存储的已经绝对路径化的路径
                     Hash storage = Db.Manage.Storage.Detail(rFile.GetInt("StorageId"));
@@ -156,7 +156,7 @@ namespace TeldeRen
             if (rFile.GetInt("FileId") > 0)
             {
                 //检测预览权限，如果没有预览权限，则不允许预览
-                if (Db.Resource.Popem.Exists(rFile.GetInt("FileId"), 3, userTicket.GetInt("OwnerId"), userTicket.GetInt("GradeId"), userTicket.GetInt("Popem"), "ResourceId"))
+                if (Db.Resource.Popem.Exists(rFile.GetInt("FileId"), 3, userTicket.GetInt("UserId"), userTicket.GetInt("GradeId"), userTicket.GetInt("Popem"), "ResourceId"))
                 {
                     //提取存储的已经绝对路径化的路径
                     Hash storage = Db.Manage.Storage.Detail(rFile.GetInt("StorageId"));

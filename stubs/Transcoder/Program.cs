@@ -44,10 +44,11 @@ public static class Transcoder
     {
         string value = XDocument.Load(Path.Combine(root, "Data", "Config", "App.Config")).Descendants("add")
             .Where(a => (string)a.Attribute("key") == "ConnectionString").Select(a => (string)a.Attribute("value")).First();
-        var builder = new SqliteConnectionStringBuilder(value);
-        string file = builder.DataSource.Replace('\\', '/');
+        var builder = new System.Data.Common.DbConnectionStringBuilder { ConnectionString = value };
+        string file = Convert.ToString(builder["Data Source"]).Replace('\\', '/');
         if (!Path.IsPathRooted(file)) file = Path.Combine(root, file);
-        builder.DataSource = file;
+        builder["Data Source"] = file;
+        // As the site opens it (SXCL's SqlProvider): Open sets the journal mode, WAL lets readers and a writer meet.
         builder["Journal Mode"] = "WAL";
         return builder.ConnectionString;
     }
@@ -56,7 +57,7 @@ public static class Transcoder
     public static void Pass(string root)
     {
         string connectionString = ConnectionString(root);
-        if (!File.Exists(new SqliteConnectionStringBuilder(connectionString).DataSource)) return;
+        if (!File.Exists(Convert.ToString(new System.Data.Common.DbConnectionStringBuilder { ConnectionString = connectionString }["Data Source"]))) return;
         using (var connection = new SqliteConnection(connectionString))
         {
             connection.Open();

@@ -261,9 +261,9 @@ namespace TeldeRen.Db
                 if (hashFolder.GetInt("FolderId") > 0)
                 {
                     bool isDelete = true;
-                    string sql = "Select * From (Select FolderId As ResourceId,2 As ResourceType From TR_FOLDER Where StorageId=" + hashFolder.GetInt("StorageId") + " And ParentId=" + hashFolder.GetInt("FolderId") + " ";
+                    string sql = "Select * From (Select FolderId As ResourceId,2 As ResourceType,Null As Treat,Null As TreatRemark From TR_FOLDER Where StorageId=" + hashFolder.GetInt("StorageId") + " And ParentId=" + hashFolder.GetInt("FolderId") + " ";
                     sql = sql + " UNION ";
-                    sql = sql + " Select FileId As ResourceId,3 As ResourceType From TR_FILE Where StorageId=" + hashFolder.GetInt("StorageId") + " And ParentId=" + hashFolder.GetInt("FolderId") + " ) A ";
+                    sql = sql + " Select FileId As ResourceId,3 As ResourceType,Treat,TreatRemark From TR_FILE Where StorageId=" + hashFolder.GetInt("StorageId") + " And ParentId=" + hashFolder.GetInt("FolderId") + " ) A ";
                     Table tableResource = sqlProvider.SqlSelect(sql);
                     for (int i = 0; i < tableResource.Count; i++)
                     {
@@ -276,7 +276,7 @@ namespace TeldeRen.Db
                         {
                             if (tableResource[i].GetInt("Treat") == 0 && tableResource[i].GetString("TreatRemark") == "正在处理..")
                             {
-                                result = new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行删除操作</label>");
+                                result = new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行删除操作</label>");
                                 isDelete = false;
                             }
                             else
@@ -299,17 +299,17 @@ namespace TeldeRen.Db
                         }
                         else
                         {
-                            return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 删除失败</label>");
+                            return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 删除失败</label>");
                         }
                     }
                     else
                     {
-                        return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 删除失败，有子文件或文件夹无法删除</label>");
+                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 删除失败，有子文件或文件夹无法删除</label>");
                     }
                 }
                 else
                 {
-                    return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹不存在或已删除</label>");
+                    return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹不存在或已删除</label>");
                 }
             }
             finally
@@ -358,12 +358,12 @@ namespace TeldeRen.Db
                     }
                     else
                     {
-                        return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 删除失败</label>");
+                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 删除失败</label>");
                     }
                 }
                 else
                 {
-                    return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件不存在或已删除</label>");
+                    return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件不存在或已删除</label>");
                 }
             }
             finally
@@ -459,7 +459,7 @@ namespace TeldeRen.Db
                         AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">资源移动失败，目标路径不正确</label>"));
                     }
                 }
-                AppendStatus(task, new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源移动完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看删除日志"));
+                AppendStatus(task, new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源移动完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看移动日志"));
             }
             catch (Exception ex)
             {
@@ -495,7 +495,7 @@ namespace TeldeRen.Db
                     hashInsert["Share"] = hashInsert.GetInt("ParentId") > 0 ? targetFolder.GetInt("Share") : targetStorage.GetInt("Share");
                     if (hashInsert.GetString("Path") == hashFolder.GetString("Path") || hashInsert.GetString("Path").StartsWith(hashFolder.GetString("Path") + hashFolder.GetString("FolderId") + "/"))  //自身文件夹下不允许移动
                     {
-                        return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败，无法移动文件夹至源路径或下级路径</label>");
+                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败，无法移动文件夹至源路径或下级路径</label>");
                     }
                     Hash hashNewFolder = sqlProvider.SqlReader("Select Top 1 * From TR_FOLDER Where StorageId=" + hashInsert.GetInt("StorageId") + " And ParentId=" + hashInsert.GetInt("ParentId") + " And Name=@Name Order By FolderId Asc", new SqlParameter[] { new SqlParameter("@Name", hashFolder.GetString("Name") ?? string.Empty) });
                     if (hashNewFolder.GetInt("FolderId") <= 0)  //如目标路径无同名文件夹则进行插入操作
@@ -515,9 +515,9 @@ namespace TeldeRen.Db
                         bool isCreateFolder = Resource.Popem.Exists(hashNewFolder.GetInt("FolderId"), 2, hashArgument.GetInt("UserId"), hashArgument.GetInt("GradeId"), hashArgument.GetInt("Popem"), "Create");
                         bool isUploadFile = Resource.Popem.Exists(hashNewFolder.GetInt("FolderId"), 2, hashArgument.GetInt("UserId"), hashArgument.GetInt("GradeId"), hashArgument.GetInt("Popem"), "Upload");
                         bool isDelete = true;
-                        string sql = "Select * From (Select FolderId As ResourceId,2 As ResourceType,Name From TR_FOLDER Where StorageId=" + hashFolder.GetInt("StorageId") + " And ParentId=" + hashFolder.GetInt("FolderId") + " ";
+                        string sql = "Select * From (Select FolderId As ResourceId,2 As ResourceType,Name,Null As Treat,Null As TreatRemark From TR_FOLDER Where StorageId=" + hashFolder.GetInt("StorageId") + " And ParentId=" + hashFolder.GetInt("FolderId") + " ";
                         sql = sql + " UNION ";
-                        sql = sql + " Select FileId As ResourceId,3 As ResourceType,Name From TR_FILE Where StorageId=" + hashFolder.GetInt("StorageId") + " And ParentId=" + hashFolder.GetInt("FolderId") + " ) A ";
+                        sql = sql + " Select FileId As ResourceId,3 As ResourceType,Name,Treat,TreatRemark From TR_FILE Where StorageId=" + hashFolder.GetInt("StorageId") + " And ParentId=" + hashFolder.GetInt("FolderId") + " ) A ";
                         Table tableResource = sqlProvider.SqlSelect(sql);
                         for (int i = 0; i < tableResource.Count; i++)
                         {
@@ -530,7 +530,7 @@ namespace TeldeRen.Db
                                 }
                                 else
                                 {
-                                    result = new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + tableResource[i].GetString("Name") + " ] 移动失败，目标路径不允许创建文件夹</label>");
+                                    result = new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + tableResource[i].GetString("Name") + " ] 移动失败，目标路径不允许创建文件夹</label>");
                                 }
                             }
                             else
@@ -539,7 +539,7 @@ namespace TeldeRen.Db
                                 {
                                     if (tableResource[i].GetInt("Treat") == 0 && tableResource[i].GetString("TreatRemark") == "正在处理..")
                                     {
-                                        result = new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行移动操作</label>");
+                                        result = new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行移动操作</label>");
                                         isDelete = false;
                                     }
                                     else
@@ -549,7 +549,7 @@ namespace TeldeRen.Db
                                 }
                                 else
                                 {
-                                    result = new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + tableResource[i].GetString("Name") + " ] 移动失败，目标路径不允许上传文件</label>");
+                                    result = new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + tableResource[i].GetString("Name") + " ] 移动失败，目标路径不允许上传文件</label>");
                                 }
                             }
                             AppendStatus(task, result);
@@ -564,22 +564,22 @@ namespace TeldeRen.Db
                             }
                             else
                             {
-                                return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败</label>");
+                                return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败</label>");
                             }
                         }
                         else
                         {
-                            return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败，有子文件或文件夹无法移动</label>");
+                            return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败，有子文件或文件夹无法移动</label>");
                         }
                     }
                     else
                     {
-                        return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败，无法创建目标文件夹</label>");
+                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败，无法创建目标文件夹</label>");
                     }
                 }
                 else
                 {
-                    return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹不存在或已删除</label>");
+                    return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹不存在或已删除</label>");
                 }
             }
             finally
@@ -616,17 +616,17 @@ namespace TeldeRen.Db
                     hashInsert["Share"] = hashInsert.GetInt("ParentId") > 0 ? targetFolder.GetInt("Share") : targetStorage.GetInt("Share");
                     if (hashInsert.GetString("Path") == hashFile.GetString("Path"))  //自身文件夹下不允许移动
                     {
-                        return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，无法移动文件至源路径及下级路径</label>");
+                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，无法移动文件至源路径及下级路径</label>");
                     }
                     Hash hashTargetStorage = sqlProvider.SqlReader("Select Used, Capacity From TR_STORAGE Where StorageId=" + targetStorage.GetInt("StorageId"));  //获取目标网络硬盘的可用空间
                     if (hashFile.GetInt("StorageId") != targetStorage.GetInt("StorageId") && hashInsert.GetLong("Length") + hashTargetStorage.GetLong("Used") > hashTargetStorage.GetLong("Capacity"))
                     {
-                        return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，目标网络硬盘空间已满</label>");
+                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，目标网络硬盘空间已满</label>");
                     }
                     Hash hashUser = sqlProvider.SqlReader("Select Used, Capacity From TU_USER Where UserId=" + hashArgument.GetInt("UserId"));  //获取操作者的可用空间
                     if (hashFile.GetInt("OwnerId") != hashInsert.GetInt("OwnerId") && hashInsert.GetLong("Length") + hashUser.GetLong("Used") > hashUser.GetLong("Capacity"))
                     {
-                        return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，个人空间已满</label>");
+                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，个人空间已满</label>");
                     }
                     if (hashFile.GetInt("StorageId") != targetStorage.GetInt("StorageId"))  //不是在同一个网络硬盘内移动
                     {
@@ -677,7 +677,7 @@ namespace TeldeRen.Db
                             }
                             else
                             {
-                                return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败</label>");
+                                return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败</label>");
                             }
                         }
                         else
@@ -698,7 +698,7 @@ namespace TeldeRen.Db
                             }
                             else
                             {
-                                return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败</label>");
+                                return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败</label>");
                             }
                         }
                     }
@@ -711,13 +711,13 @@ namespace TeldeRen.Db
                         }
                         else
                         {
-                            return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败</label>");
+                            return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败</label>");
                         }
                     }
                 }
                 else
                 {
-                    return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件不存在或已删除</label>");
+                    return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件不存在或已删除</label>");
                 }
             }
             finally
@@ -823,7 +823,7 @@ namespace TeldeRen.Db
                         AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">资源粘贴失败，剪贴板内容不正确</label>"));
                     }
                 }
-                AppendStatus(task, new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源粘贴完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看删除日志"));
+                AppendStatus(task, new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源粘贴完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看粘贴日志"));
             }
             catch (Exception ex)
             {
@@ -860,7 +860,7 @@ namespace TeldeRen.Db
                     hashInsert["Share"] = hashInsert.GetInt("ParentId") > 0 ? targetFolder.GetInt("Share") : targetStorage.GetInt("Share");
                     if (hashInsert.GetString("Path") == hashFolder.GetString("Path") || hashInsert.GetString("Path").StartsWith(hashFolder.GetString("Path") + hashFolder.GetString("FolderId") + "/")) //自身文件夹下不允许移动
                     {
-                        return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败，无法粘贴文件夹至源路径及下级路径</label>");
+                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败，无法粘贴文件夹至源路径及下级路径</label>");
                     }
                     Hash hashNewFolder = sqlProvider.SqlReader("Select Top 1 * From TR_FOLDER Where StorageId=" + hashInsert.GetInt("StorageId") + " And ParentId=" + hashInsert.GetInt("ParentId") + " And Name=@Name Order By FolderId Asc", new SqlParameter[] { new SqlParameter("@Name", hashFolder.GetString("Name") ?? string.Empty) });
                     if (hashNewFolder.GetInt("FolderId") <= 0)  //如目标路径无同名文件夹则进行插入操作
@@ -880,9 +880,9 @@ namespace TeldeRen.Db
                         bool isCreateFolder = Resource.Popem.Exists(hashNewFolder.GetInt("FolderId"), 2, hashArgument.GetInt("UserId"), hashArgument.GetInt("GradeId"), hashArgument.GetInt("Popem"), "Create");
                         bool isUploadFile = Resource.Popem.Exists(hashNewFolder.GetInt("FolderId"), 2, hashArgument.GetInt("UserId"), hashArgument.GetInt("GradeId"), hashArgument.GetInt("Popem"), "Upload");
                         bool isDelete = true;
-                        string sql = "Select * From (Select FolderId As ResourceId,2 As ResourceType From TR_FOLDER Where StorageId=" + hashFolder.GetInt("StorageId") + " And ParentId=" + hashFolder.GetInt("FolderId") + " ";
+                        string sql = "Select * From (Select FolderId As ResourceId,2 As ResourceType,Name,Null As Treat,Null As TreatRemark From TR_FOLDER Where StorageId=" + hashFolder.GetInt("StorageId") + " And ParentId=" + hashFolder.GetInt("FolderId") + " ";
                         sql = sql + " UNION ";
-                        sql = sql + " Select FileId As ResourceId,3 As ResourceType From TR_FILE Where StorageId=" + hashFolder.GetInt("StorageId") + " And ParentId=" + hashFolder.GetInt("FolderId") + " ) A ";
+                        sql = sql + " Select FileId As ResourceId,3 As ResourceType,Name,Treat,TreatRemark From TR_FILE Where StorageId=" + hashFolder.GetInt("StorageId") + " And ParentId=" + hashFolder.GetInt("FolderId") + " ) A ";
                         Table tableResource = sqlProvider.SqlSelect(sql);
                         for (int i = 0; i < tableResource.Count; i++)
                         {
@@ -895,7 +895,7 @@ namespace TeldeRen.Db
                                 }
                                 else
                                 {
-                                    result = new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + tableResource[i].GetString("Name") + " ] 粘贴失败，目标路径不允许创建文件夹</label>");
+                                    result = new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + tableResource[i].GetString("Name") + " ] 粘贴失败，目标路径不允许创建文件夹</label>");
                                 }
                             }
                             else
@@ -904,7 +904,7 @@ namespace TeldeRen.Db
                                 {
                                     if (tableResource[i].GetInt("Treat") == 0 && tableResource[i].GetString("TreatRemark") == "正在处理..")
                                     {
-                                        result = new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行粘贴操作</label>");
+                                        result = new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行粘贴操作</label>");
                                         isDelete = false;
                                     }
                                     else
@@ -914,7 +914,7 @@ namespace TeldeRen.Db
                                 }
                                 else
                                 {
-                                    result = new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + tableResource[i].GetString("Name") + " ] 粘贴失败，目标路径不允许上传文件</label>");
+                                    result = new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + tableResource[i].GetString("Name") + " ] 粘贴失败，目标路径不允许上传文件</label>");
                                 }
                             }
                             AppendStatus(task, result);
@@ -931,7 +931,7 @@ namespace TeldeRen.Db
                                 }
                                 else
                                 {
-                                    return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败</label>");
+                                    return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败</label>");
                                 }
                             }
                             else
@@ -941,17 +941,17 @@ namespace TeldeRen.Db
                         }
                         else
                         {
-                            return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败，有子文件或文件夹无法移动</label>");
+                            return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败，有子文件或文件夹无法移动</label>");
                         }
                     }
                     else
                     {
-                        return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败，无法创建目标文件夹</label>");
+                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败，无法创建目标文件夹</label>");
                     }
                 }
                 else
                 {
-                    return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹不存在或已删除</label>");
+                    return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹不存在或已删除</label>");
                 }
             }
             finally
@@ -989,17 +989,17 @@ namespace TeldeRen.Db
                     hashInsert["Share"] = hashInsert.GetInt("ParentId") > 0 ? targetFolder.GetInt("Share") : targetStorage.GetInt("Share");
                     if (hashInsert.GetString("Path") == hashFile.GetString("Path"))  //自身文件夹下不允许粘贴
                     {
-                        return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，无法粘贴文件至源路径及下级路径</label>");
+                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，无法粘贴文件至源路径及下级路径</label>");
                     }
                     Hash hashTargetStorage = sqlProvider.SqlReader("Select Used, Capacity From TR_STORAGE Where StorageId=" + targetStorage.GetInt("StorageId"));  //获取目标网络硬盘的可用空间
                     if (hashFile.GetInt("StorageId") != targetStorage.GetInt("StorageId") && hashInsert.GetLong("Length") + hashTargetStorage.GetLong("Used") > hashTargetStorage.GetLong("Capacity"))
                     {
-                        return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，目标网络硬盘空间已满</label>");
+                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，目标网络硬盘空间已满</label>");
                     }
                     Hash hashUser = sqlProvider.SqlReader("Select Used, Capacity From TU_USER Where UserId=" + hashArgument.GetInt("UserId"));  //获取操作者的可用空间
                     if (hashFile.GetInt("OwnerId") != hashInsert.GetInt("OwnerId") && hashInsert.GetLong("Length") + hashUser.GetLong("Used") > hashUser.GetLong("Capacity"))
                     {
-                        return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，个人空间已满</label>");
+                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，个人空间已满</label>");
                     }
                     if (hashFile.GetInt("StorageId") != targetStorage.GetInt("StorageId"))  //不是在同一个网络硬盘内粘贴
                     {
@@ -1053,7 +1053,7 @@ namespace TeldeRen.Db
                             }
                             else
                             {
-                                return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败</label>");
+                                return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败</label>");
                             }
                         }
                         else
@@ -1076,7 +1076,7 @@ namespace TeldeRen.Db
                             }
                             else
                             {
-                                return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败</label>");
+                                return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败</label>");
                             }
                         }
                     }
@@ -1092,13 +1092,13 @@ namespace TeldeRen.Db
                         }
                         else
                         {
-                            return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败</label>");
+                            return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败</label>");
                         }
                     }
                 }
                 else
                 {
-                    return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件不存在或已删除</label>");
+                    return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件不存在或已删除</label>");
                 }
             }
             finally

@@ -8,7 +8,7 @@
 	<h3>上传文件</h3>
 	<p>文件：<input type="file" name="FileData" onchange="this.form.Filename.value = this.value.replace(/^.*[\\\/]/, '');" /></p>
 	<p>文件名：<input type="text" name="Filename" /></p>
-	<p><label><input type="checkbox" name="IsConvert" value="1" />转换格式</label></p>
+	<p><label><input type="checkbox" name="IsConvert" value="1" />覆盖同名文件</label></p>
 <asp:Repeater ID="rAttributes" runat="server"><ItemTemplate>
 	<p><%# Eval("Name") %>：<input type="text" name="FileAttribute.<%# Eval("AttributeId") %>" value="<%# Eval("Default") %>" /> <%# Eval("Remark") %></p>
 </ItemTemplate></asp:Repeater>

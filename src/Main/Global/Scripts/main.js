@@ -49,6 +49,7 @@ function doListItems(pageId) {
 	doLoad(path, function (html) {
 		if (pageId == 1) list.innerHTML = html;
 		else { var more = list.querySelector('li.loading'); if (more) more.outerHTML = html; }
+		doMarkItems();
 	});
 }
 
@@ -64,8 +65,7 @@ function goFileUpload() { goDialog('Main/Global/Broswer/AjaxFileUpload.aspx?Stor
 // Links written by Resource.ListItems and AjaxFilePreview.
 function goResourceEdit(id, type) { goDialog(type == 2 ? 'Main/Global/Broswer/AjaxFolderEdit.aspx?FolderId=' + id : 'Main/Global/Broswer/AjaxFileEdit.aspx?FileId=' + id); }
 function doResourcePopem(id, setChild, index) { goDialog('Main/Global/Broswer/AjaxFolderPopem.aspx?FolderId=' + id + '&SetChild=' + setChild + '&index=' + index); }
-// No write method deletes a single folder (the delete task has no starter): show the folder.
-function doResourceRemove(id) { goUrl('Default.aspx?ResourceId=' + id + '&ResourceType=2'); }
+function doResourceRemove(id) { doTask('Delete', id + '_2'); }
 function doResourcePreviewPath(storageId, folderId) { goUrl(folderId > 0 ? 'Default.aspx?ResourceId=' + folderId + '&ResourceType=2' : 'Default.aspx?ResourceId=' + storageId + '&ResourceType=1'); }
 function doResourcePreviewResize() { }
 function doResourcePreviewProgress() { }
@@ -81,4 +81,53 @@ function doNodePath(nodePath) {
 	if (!nodePath) return;
 	var nodes = nodePath.split(','), first = nodes[0].split('_'), last = nodes[nodes.length - 1].split('_');
 	goNode(parseInt(first[0]), last[1] == '2' ? parseInt(last[0]) : 0, parseInt(last[0]), parseInt(last[1]), false);
+}
+
+// Browser toolbar: each folder or file in the list gets a box to choose it (value "id_type"); cut and copy fill the session clipboard,
+// paste, move and delete start a background task (Thread.Patse/Move/Delete) whose status lines are read until "…完毕".
+function doMarkItems() {
+	var links = document.querySelectorAll('#listItems li.item span.title a');
+	for (var i = 0; i < links.length; i++) {
+		var m = /goItem\((\d+),([23])/.exec(links[i].getAttribute('href')), li = links[i].parentNode.parentNode;
+		if (m && !li.querySelector('input[name=Resources]')) li.insertAdjacentHTML('afterbegin', '<input type="checkbox" name="Resources" value="' + m[1] + '_' + m[2] + '" />');
+	}
+}
+document.addEventListener('DOMContentLoaded', doMarkItems);
+
+function doSelected() {
+	var ids = [], boxes = document.querySelectorAll('#listItems input[name=Resources]:checked');
+	for (var i = 0; i < boxes.length; i++) ids.push(boxes[i].value);
+	return ids.join(',');
+}
+
+function doCurrentNode() { return Broswer.FolderId > 0 ? Broswer.FolderId + '_2' : Broswer.StorageId + '_1'; }
+
+// Posts a command with the page's token; calls back with the reply {Result, Message}.
+function doCommand(type, command, fields, done) {
+	var xhr = new XMLHttpRequest(), body = 'VerityId=' + encodeURIComponent(document.getElementsByName('VerityId')[0].value) + '&Class=' + type + '&Command=' + command;
+	for (var k in fields) body += '&' + k + '=' + encodeURIComponent(fields[k]);
+	xhr.open('POST', Virtual + 'Command.ashx', true);
+	xhr.setRequestHeader('Content-Type', 'application/x-www-form-urlencoded');
+	xhr.onreadystatechange = function () { if (xhr.readyState == 4) done(new Function('return ' + xhr.responseText)()); };
+	xhr.send(body);
+}
+
+function doClipboard(command) {
+	doCommand('Resource.Resource', command, { Resources: doSelected(), Current: doCurrentNode() }, function (r) { $id('clipboard').innerHTML = r.Message; });
+}
+
+function doTask(command, resources) {
+	var fields = { Resources: resources || doSelected(), TargetId: doCurrentNode() };
+	if (command == 'Move') fields.TargetId = prompt('移动到文件夹（快捷编号）') * 1 + '_2';
+	if (command == 'Delete' && !confirm('确定删除所选资源？')) return;
+	doCommand('Thread', command, fields, function (r) { if (r.Result == 0) doTaskStatus(); else alert(r.Message); });
+}
+
+function doTaskStatus() {
+	doCommand('Thread', 'Status', {}, function (r) {
+		var box = $id('taskStatus') || $id('result');
+		box.style.display = 'block';
+		box.innerHTML = r.Message + '<a href="javascript:location.reload();">关 闭</a>';
+		if (r.Result == 0 && r.Message.indexOf('完毕') < 0) setTimeout(doTaskStatus, 1000);
+	});
 }

@@ -33,7 +33,7 @@ namespace TeldeRen.Db.Resource
                 bool flag = popem >= 3;
                 if (flag)
                 {
-                    Hash param = da.SqlReader("Select OwnerId,OwnerGradeId,Share From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : " TR_FOLDER Where FolderId=" + id), null);
+                    Hash param = da.SqlReader("Select OwnerId,OwnerGradeId,Share From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
                     bool isOwner = param.GetInt("OwnerId") == ownerId;
                     return isOwner || param.GetInt("Share") != 2;
                 }
@@ -43,7 +43,7 @@ namespace TeldeRen.Db.Resource
                 {
                     Hash grade = Grade.UpRange(gradeId);
                     Hash subacc = Grade.SubRange(gradeId);
-                    Hash param = da.SqlReader("Select OwnerId,OwnerGradeId,Share From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : " TR_FOLDER Where FolderId=" + id), null);
+                    Hash param = da.SqlReader("Select OwnerId,OwnerGradeId,Share From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
                     bool isOwner = param.GetInt("OwnerId") == ownerId;
                     // The user also qualifies when the resource's owner grade falls in the user's
                     // grade sub-range [Min, Max). Grade 0 never counts, and a resource with Share
@@ -62,7 +62,7 @@ namespace TeldeRen.Db.Resource
                 if (flag)
                 {
                     Hash grade = Grade.UpRange(gradeId);
-                    Hash param = da.SqlReader("Select OwnerId, OwnerGradeId From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : " TR_FOLDER Where FolderId=" + id), null);
+                    Hash param = da.SqlReader("Select OwnerId, OwnerGradeId From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
                     bool isOwner = param.GetInt("OwnerId") == ownerId;
                     // Same row match as for download, but without the owner-grade clause, so Share
                     // has no effect on viewing.

@@ -749,12 +749,12 @@ namespace TeldeRen.Db.Resource {
 		}
 
 
-		// 仅保留数字ID
+		// 仅保留数字ID（浏览器所选为 "id_type"，只取文件 "id_3"）
 		private static string ToIdList(string resources) {
 			System.Collections.Generic.List<string> ids = new System.Collections.Generic.List<string>();
 			foreach (string item in SXCL.Base.ToStrings(resources)) {
-				int id;
-				if (int.TryParse(item, out id)) { ids.Add(id.ToString()); }
+				int id; string[] pair = item.Split('_');
+				if ((pair.Length == 1 || pair[1] == "3") && int.TryParse(pair[0], out id)) { ids.Add(id.ToString()); }
 			}
 			return string.Join(",", ids.ToArray());
 		}
