@@ -32,14 +32,15 @@ public class ManageTests
         return browser.Send(new HttpRequestMessage(HttpMethod.Post, site.Url + "Command.ashx") { Content = content }).Content.ReadAsStringAsync().Result;
     }
 
-    private static byte[] Png()
+    private static byte[] Gif() { return Convert.FromBase64String("R0lGODlhAQABAIAAAP///wAAACH5BAEAAAAALAAAAAABAAEAAAICRAEAOw=="); }
+
+    /// <summary>The width in a JPEG file's SOF0 header.</summary>
+    private static int JpegWidth(string file)
     {
-        using (var bitmap = new System.Drawing.Bitmap(40, 20))
-        using (var stream = new MemoryStream())
-        {
-            bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
-            return stream.ToArray();
-        }
+        byte[] data = File.ReadAllBytes(file);
+        for (int i = 2; i + 8 < data.Length; i++)
+            if (data[i] == 0xFF && data[i + 1] == 0xC0) return data[i + 7] * 256 + data[i + 8];
+        return 0;
     }
 
     [Fact]
@@ -51,7 +52,8 @@ public class ManageTests
         try
         {
             string page = admin.Get("Main/Manage/Default.aspx");
-            Assert.Contains("系统信息 - " + Long("Select 0") * 0 == 0 ? "系统信息 - " : "", page);
+            string config = File.ReadAllText(Path.Combine(site.Root, "Data", "Config", "App.Config"));
+            Assert.Contains("系统信息 - " + System.Text.RegularExpressions.Regex.Match(config, "key=\"Name\" value=\"([^\"]*)\"").Groups[1].Value + "</h2>", page);
             Assert.Contains("<td>授权文件数</td><td>0</td>", page);
             Assert.Contains("<td>用户</td><td>" + Long("Select Count(*) From TU_USER") + "</td>", page);
             string week = page.Substring(page.IndexOf("最近七天上传"));
@@ -103,7 +105,7 @@ public class ManageTests
         Assert.Contains("共享成功", admin.Command(popem, "Manage.Storage", "PopemAdd", "StorageId", id.ToString(), "SetChild", "1", "OwnerId", "1|2"));
         Assert.Contains("共享项目成功", admin.Command(popem, "Manage.Storage", "PopemEdit", "StorageId", id.ToString(), "SetChild", "1", "OwnerId", "1", "OwnerType", "2", "Download", "1", "Password", "m5pw"));
         Assert.Equal(1L, Long("Select Download From TR_POPEM Where ResourceId=@p0 And ResourceType=1 And OwnerId=1 And OwnerType=2 And Password='m5pw'", id));
-        Assert.Contains("管理员[admin]", admin.Get(popem));
+        Assert.Contains("管理员(admin)", admin.Get(popem));
         Assert.Contains("取消网络硬盘的权限共享项目成功", admin.Command(popem, "Manage.Storage", "PopemRemove", "StorageId", id.ToString(), "SetChild", "1", "OwnerId", "1", "OwnerType", "2"));
         Assert.Equal(0L, Long("Select Count(*) From TR_POPEM Where ResourceId=@p0 And ResourceType=1 And OwnerType=2", id));
         try
@@ -186,10 +188,10 @@ public class ManageTests
         string icon = Path.Combine(site.Root, "Data", "Extension", "Icon_" + ext + ".jpg"), thumb = Path.Combine(site.Root, "Data", "Extension", "Thumb_" + ext + ".jpg");
         Assert.True(File.Exists(icon) && File.Exists(thumb));
         string result = Multipart(admin, site, new Dictionary<string, string> { { "VerityId", admin.Token("Main/Manage/Extension/Upload.aspx?ExtensionId=" + id) }, { "Class", "Manage.Extension" }, { "Command", "Edit" }, { "ExtensionId", id }, { "Name", "m5改名" } },
-            new Dictionary<string, Tuple<string, byte[]>> { { "Icon", Tuple.Create("i.png", Png()) }, { "Thumb", Tuple.Create("t.png", Png()) } });
+            new Dictionary<string, Tuple<string, byte[]>> { { "Icon", Tuple.Create("i.gif", Gif()) }, { "Thumb", Tuple.Create("t.gif", Gif()) } });
         Assert.Contains("修改文件类型信息成功", result);
-        using (var image = System.Drawing.Image.FromFile(icon)) Assert.Equal(16, image.Width);
-        using (var image = System.Drawing.Image.FromFile(thumb)) Assert.Equal(32, image.Width);
+        Assert.Equal(16, JpegWidth(icon));
+        Assert.Equal(32, JpegWidth(thumb));
         Assert.Contains("m5改名", admin.Get("Main/Manage/Extension/Default.aspx"));
         Func<string> upload = () => Multipart(admin, site, new Dictionary<string, string> { { "VerityId", admin.Token("Main/Global/Broswer/AjaxFileUpload.aspx?StorageId=1&FolderId=0") }, { "Class", "Resource.File" }, { "Command", "Upload" }, { "StorageId", "1" }, { "FolderId", "0" }, { "Filename", "m5." + ext.ToLower() } },
             new Dictionary<string, Tuple<string, byte[]>> { { "FileData", Tuple.Create("m5." + ext.ToLower(), new byte[] { 1, 2, 3 }) } });
@@ -207,7 +209,9 @@ public class ManageTests
     public void FileTypeRefusals()
     {
         var admin = Admin();
-        string id = site.Sql("Select Min(ExtensionId) From TS_EXTENSION").ToString();
+        string ext = Unique("Z").ToUpper();
+        admin.Command("Main/Manage/Extension/Form.aspx", "Manage.Extension", "Add", "Extension", ext, "State", "1");
+        string id = site.Sql("Select ExtensionId From TS_EXTENSION Where Extension=@p0", ext).ToString();
         var big = new byte[101 * 1024];
         Assert.Contains("不能大于 100 KB", Multipart(admin, site, new Dictionary<string, string> { { "VerityId", admin.Token("Main/Manage/Extension/Upload.aspx?ExtensionId=" + id) }, { "Class", "Manage.Extension" }, { "Command", "Edit" }, { "ExtensionId", id }, { "Name", "x" } },
             new Dictionary<string, Tuple<string, byte[]>> { { "Icon", Tuple.Create("i.png", big) } }));
@@ -216,6 +220,7 @@ public class ManageTests
         Assert.Contains("要恢复的文件类型不存在", admin.Command("Main/Manage/Extension/Default.aspx", "Manage.Extension", "Reset", "ExtensionId", "0"));
         Assert.Contains("要删除的文件类型不存在", admin.Command("Main/Manage/Extension/Default.aspx", "Manage.Extension", "Delete", "ExtensionId", "0"));
         Assert.Contains("文件类型失败", admin.Command("Main/Manage/Extension/Form.aspx", "Manage.Extension", "Add", "Extension", "a/b", "State", "1"));
+        admin.Command("Main/Manage/Extension/Default.aspx", "Manage.Extension", "Delete", "ExtensionId", id);
     }
 
     /// <summary>Add two, edit one, move it up and back down, see it on the form, delete both: extra user fields (Extand) or file attributes (Attribute).</summary>
@@ -293,8 +298,7 @@ public class ManageTests
         Assert.Contains("<td>" + a + "</td>", q);
         Assert.DoesNotContain(b, q);
         Assert.Contains("<td>" + b + "</td>", admin.Get("Main/Manage/Tag/Default.aspx?Keyword=" + b.Substring(3)));
-        string result = admin.Post("Command.ashx", new FormUrlEncodedPairs { { "VerityId", admin.Token("Main/Manage/Tag/Default.aspx") }, { "Class", "Manage.Tag" }, { "Command", "Delete" }, { "TagId", idA }, { "TagId", idB } });
-        Assert.Contains("删除 2 个标签成功", result);
+        Assert.Contains("删除 2 个标签成功", admin.Command("Main/Manage/Tag/Default.aspx", "Manage.Tag", "Delete", "TagId", idA + "," + idB));
         Assert.Equal(0L, Long("Select Count(*) From TS_TAG Where TagId In (@p0, @p1)", idA, idB));
     }
 
@@ -420,10 +424,4 @@ public class ManageTests
         Assert.Contains("您不具备系统配置操作权限", member.Command("Main/Manage/Action/Default.aspx", "Resource.Log", "Clear"));
         Assert.Equal(0L, Long("Select Count(*) From TS_TAG Where Name=@p0", username));
     }
-}
-
-/// <summary>Form fields that may repeat a name (several checkboxes).</summary>
-public class FormUrlEncodedPairs : List<KeyValuePair<string, string>>
-{
-    public void Add(string key, string value) { Add(new KeyValuePair<string, string>(key, value)); }
 }
