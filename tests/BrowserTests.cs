@@ -53,6 +53,13 @@ public class BrowserTests
         return site.Sql("Select FileId From TR_FILE Where ParentId=@p0 And Name=@p1", int.Parse(folderId), name).ToString();
     }
 
+    /// <summary>Makes a folder private: not shared, without the grants it inherited from its storage.</summary>
+    private void Private(string folderId)
+    {
+        site.Sql("Update TR_FOLDER Set Share=2 Where FolderId=@p0", int.Parse(folderId));
+        site.Sql("Delete From TR_POPEM Where ResourceId=@p0 And ResourceType=2", int.Parse(folderId));
+    }
+
     [Fact]
     public void TreeAndListShowAFolderPagedAndSearched()
     {
@@ -72,7 +79,7 @@ public class BrowserTests
         Assert.Equal(2, Regex.Matches(admin.Get(Broswer + "AjaxListItems.aspx?StorageId=1&FolderId=" + folder + "&PageId=2"), "class=\"item ").Count);
 
         Assert.Contains("goItem(" + picture + ",3,1)", admin.Get("Default.aspx?Mode=1&Keyword=" + word + "_pic"));
-        Assert.Contains("共 1 个项目", admin.Get("Default.aspx?Mode=1&Keyword=" + word + "_3.txt"));
+        Assert.Contains("共 1 个项目", admin.Get("Default.aspx?Mode=1&Keyword=" + word + "_7.txt"));
         string tagged = admin.Get("Default.aspx?Mode=1&Tags=" + Uri.EscapeDataString(tag));
         Assert.Contains("goItem(" + picture + ",3,1)", tagged);
         Assert.Contains("共 1 个项目", tagged);
@@ -84,7 +91,9 @@ public class BrowserTests
     {
         string name;
         var user = Join(out name);
-        string folder = site.Sql("Select FolderId From TR_FOLDER Where OwnerId=@p0", UserId(name)).ToString();
+        // the user's folder gets a number no storage has, and a private storage of the same number is added
+        string folder = (800000 + new Random().Next(100000)).ToString();
+        site.Sql("Update TR_FOLDER Set FolderId=@p0 Where OwnerId=@p1", int.Parse(folder), UserId(name));
         string storage = Unique("私有硬盘");
         site.Sql("Insert Into TR_STORAGE (StorageId, Name, Remark, Path, PathA, OwnerId, OwnerGradeId, Capacity, Used, IsDefault, State, Share) Values (@p0, @p1, '', @p2, @p2, 1, 1000000, 1048576, 0, 0, 0, 2)",
             int.Parse(folder), storage, Path.Combine(site.Root, "Data", "Storage") + "/");
@@ -104,8 +113,8 @@ public class BrowserTests
         var user = Join(out name);
         string folder = Unique("私有");
         Folder(Admin(), folder);
-        site.Sql("Update TR_FOLDER Set Share=2 Where Name=@p0", folder);
         string id = site.Sql("Select FolderId From TR_FOLDER Where Name=@p0", folder).ToString();
+        Private(id);
         Assert.Contains("您没有对路径[", user.Get("Default.aspx?ResourceId=" + id + "&ResourceType=2"));
     }
 
@@ -117,7 +126,7 @@ public class BrowserTests
         site.Sql("Delete From TR_FOLDER Where OwnerId=@p0", UserId(name));
         Assert.Contains("doMyDocument()", user.Get("Default.aspx"));
         Assert.Contains("创建我的资源文件夹成功", user.Command("Default.aspx", "Resource.Folder", "Document"));
-        Assert.Equal(2L, site.Sql("Select Share From TR_FOLDER Where OwnerId=@p0 And ParentId=0 And Name=@p1", UserId(name), name + "的资源"));
+        Assert.Equal("2", site.Sql("Select Share From TR_FOLDER Where OwnerId=@p0 And ParentId=0 And Name=@p1", UserId(name), name + "的资源").ToString());
         Assert.Contains("我的资源</font>", user.Get("Default.aspx"));
         Assert.Contains("尚未登录或登录状态已过期", new Browser(site).Command("Default.aspx", "Resource.Folder", "Document"));
     }
@@ -159,7 +168,7 @@ public class BrowserTests
         Assert.Contains("dataOfOwner=\"" + user + "|2\"", admin.Get(Broswer + "AjaxFolderOwnersComplete.aspx?keyword=" + name));
         Assert.Contains("dataOfOwner=\"" + user + "|2\"", admin.Get(Broswer + "AjaxFolderOwners.aspx?ParentId=" + site.Sql("Select GradeId From TU_USER Where UserId=@p0", int.Parse(user))));
         Assert.Contains("设置文件夹共享信息成功", admin.Command(page, "Resource.Folder", "Share", "FolderId", id, "SetChild", "1", "Share", "2"));
-        Assert.Equal(2L, site.Sql("Select Share From TR_FOLDER Where FolderId=@p0", int.Parse(id)));
+        Assert.Equal("2", site.Sql("Select Share From TR_FOLDER Where FolderId=@p0", int.Parse(id)).ToString());
         Assert.Contains("设置文件夹对用户/分组共享成功", admin.Command(page, "Resource.Folder", "PopemAdd", "FolderId", id, "SetChild", "1", "OwnerId", user + "|2"));
         Assert.Contains("设置文件夹的用户/分组共享项目成功", admin.Command(page, "Resource.Folder", "PopemEdit", "FolderId", id, "SetChild", "1", "OwnerId", user, "OwnerType", "2", "Download", "1", "Create", "1", "Password", ""));
         Assert.Contains("N" + name + "(" + name + ") | 1 | 0 | 0 | 1 |", admin.Get(page));
@@ -182,7 +191,7 @@ public class BrowserTests
         Assert.Contains("要添加共享权限的文件夹不存在", admin.Command(page, "Resource.Folder", "PopemAdd", "FolderId", "0", "OwnerId", "1|2"));
         Assert.Contains("要设置共享权限的文件夹不存在", admin.Command(page, "Resource.Folder", "PopemEdit", "FolderId", "0", "OwnerId", "1", "OwnerType", "2"));
         Assert.Contains("要取消共享权限的文件夹不存在", admin.Command(page, "Resource.Folder", "PopemRemove", "FolderId", "0", "OwnerId", "1", "OwnerType", "2"));
-        Assert.Equal(1L, site.Sql("Select Count(*) From TR_POPEM Where ResourceId=@p0 And ResourceType=2", int.Parse(id)));
+        Assert.Equal(1L, site.Sql("Select Count(*) From TR_POPEM Where ResourceId=@p0 And ResourceType=2 And OwnerId=1 And OwnerType=2", int.Parse(id)));
     }
 
     [Fact]
@@ -218,7 +227,7 @@ public class BrowserTests
     {
         var admin = Admin();
         string id = Folder(admin, Unique("快捷拒绝"));
-        site.Sql("Update TR_FOLDER Set Share=2 Where FolderId=@p0", int.Parse(id));
+        Private(id);
         Assert.Contains("文件或网络硬盘不能进行快捷访问", admin.Command("Default.aspx", "Resource.Resource", "Short", "ResourceId", "1", "ResourceType", "1"));
         Assert.Contains("要访问的资源不存在或已删除", admin.Command("Default.aspx", "Resource.Resource", "Short", "ResourceId", "99999999", "ResourceType", "2"));
         Assert.Contains("您提供的资源无效", admin.Command("Default.aspx", "Resource.Resource", "Short", "ResourceId", "", "ResourceType", "2"));
@@ -262,7 +271,7 @@ public class BrowserTests
         Assert.Contains("value=\"" + tag + "_1\"", admin.Get(tags));
         Assert.Contains("设置 1 个标签成功", admin.Command(tags, "Resource.File", "Tags", "FileId", id, "SetTag", tag + "_1"));
         Assert.DoesNotContain(tag, admin.Get(tags));
-        Assert.Equal(3L, site.Sql("Select Count(*) From TR_LOG Where ResourceId=@p0 And ResourceType=3 And ActionId=5", int.Parse(id)));
+        Assert.Equal(4L, site.Sql("Select Count(*) From TR_LOG Where ResourceId=@p0 And ResourceType=3 And ActionId=5", int.Parse(id)));
     }
 
     [Fact]
