@@ -123,6 +123,8 @@ function doTask(command, resources) {
 	doCommand('Thread', command, fields, function (r) { if (r.Result == 0) doTaskStatus(); else alert(r.Message); });
 }
 
+function doRotate(command) { doCommand('Resource.Resource', command, { Resources: doSelected() }, function (r) { alert(r.Message); }); }
+
 function doTaskStatus() {
 	doCommand('Thread', 'Status', {}, function (r) {
 		var box = $id('taskStatus') || $id('result');
