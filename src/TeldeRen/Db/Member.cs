@@ -178,29 +178,8 @@ namespace TeldeRen.Db
                     if (dal.DoInsert("TU_USER", querys) > 0)
                     {
                         Hash user = User.Detail(querys.GetString("Username"), "");
-                        Hash extand = querys.GetSubHash("UserExtand");
-                        foreach (string vkey in extand.Keys)
-                        {
-                            Hash next = new Hash();
-                            next.Add("UserId", user.GetInt("UserId"));
-                            next.Add("ExtandId", Base.ToInt(vkey));
-                            next.Add("ExtandValue", extand.GetString(vkey));
-                            dal.DoInsert("TU_EXTAND", next);
-                        }
-                        int storageId = Manage.Storage.DefaultId();
-                        if (storageId > 0)
-                        {
-                            Hash storage = new Hash();
-                            storage["StorageId"] = storageId;
-                            storage["ParentId"] = 0;
-                            storage["Name"] = querys.GetString("Username") + "的资源";
-                            storage["Remark"] = querys.GetString("Username") + "的私人存储空间";
-                            storage["OwnerId"] = user.GetInt("UserId");
-                            storage["OwnerGradeId"] = gradeId;
-                            storage["Share"] = 2;
-                            storage["Path"] = storageId.ToString() + ">";
-                            dal.DoInsert("TR_FOLDER", storage);
-                        }
+                        SaveExtands(dal, user.GetInt("UserId"), querys);
+                        CreateFolder(dal, querys.GetString("Username"), user.GetInt("UserId"), gradeId);
                         Current.Session("SOLLEVEX_TICKET", user);
                         return new Result(0, "注册新用户成功");
                     }
@@ -208,6 +187,43 @@ namespace TeldeRen.Db
                 }
             }
             else { return new Result(1, "不安全的注册请求，请返回上一页重试"); }
+        }
+
+        /**
+         * <summary>保存表单提交的自定义记录项目（UserExtand.*）</summary>
+         */
+        internal static void SaveExtands(SqlProvider dal, int userId, Hash querys)
+        {
+            Hash extand = querys.GetSubHash("UserExtand");
+            foreach (string vkey in extand.Keys)
+            {
+                Hash next = new Hash();
+                next.Add("UserId", userId);
+                next.Add("ExtandId", Base.ToInt(vkey));
+                next.Add("ExtandValue", extand.GetString(vkey));
+                dal.DoInsert("TU_EXTAND", next);
+            }
+        }
+
+        /**
+         * <summary>在默认网络硬盘中创建用户的私人文件夹“用户名的资源”</summary>
+         */
+        internal static void CreateFolder(SqlProvider dal, string username, int userId, int gradeId)
+        {
+            int storageId = Manage.Storage.DefaultId();
+            if (storageId > 0)
+            {
+                Hash storage = new Hash();
+                storage["StorageId"] = storageId;
+                storage["ParentId"] = 0;
+                storage["Name"] = username + "的资源";
+                storage["Remark"] = username + "的私人存储空间";
+                storage["OwnerId"] = userId;
+                storage["OwnerGradeId"] = gradeId;
+                storage["Share"] = 2;
+                storage["Path"] = storageId.ToString() + ">";
+                dal.DoInsert("TR_FOLDER", storage);
+            }
         }
 
         /**

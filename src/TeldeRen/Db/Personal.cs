@@ -63,15 +63,7 @@ namespace TeldeRen.Db
                 if (sqlProvider.DoUpdate("TU_USER", querys, true, "UserId=" + ticket.GetInt("UserId")) > 0)
                 {
                     sqlProvider.DoDelete("TU_EXTAND", true, "UserId=" + ticket.GetInt("UserId"), "Exists(Select * From TS_EXTAND Where ExtandId=TU_EXTAND.ExtandId And Manager<=0)");
-                    Hash node = querys.GetSubHash("UserExtand");
-                    foreach (string id in node.Keys)
-                    {
-                        Hash querys2 = new Hash();
-                        querys2.Add("UserId", ticket.GetInt("UserId"));
-                        querys2.Add("ExtandId", Base.ToInt(id));
-                        querys2.Add("ExtandValue", node.GetString(id));
-                        sqlProvider.DoInsert("TU_EXTAND", querys2);
-                    }
+                    Member.SaveExtands(sqlProvider, ticket.GetInt("UserId"), querys);
                     Current.Session(Global.TICKETSESSION, User.Detail(ticket.GetInt("UserId")));
                     return new Result(0, "修改基础资料成功");
                 }

@@ -98,21 +98,7 @@ namespace TeldeRen.Db
                 querys["Capacity"] = Grade.Detail(gradeId).GetLong("Capacity");
                 if (provider.DoInsert("TU_USER", querys) > 0)
                 {
-                    Hash user = Detail(querys.GetString("Username"), "");
-                    int storageId = Storage.DefaultId();
-                    if (storageId > 0)
-                    {
-                        Hash storage = new Hash();
-                        storage["StorageId"] = storageId;
-                        storage["ParentId"] = 0;
-                        storage["Name"] = querys.GetString("Username") + "的资源";
-                        storage["Remark"] = querys.GetString("Username") + "的私人存储空间";
-                        storage["OwnerId"] = user.GetInt("UserId");
-                        storage["OwnerGradeId"] = gradeId;
-                        storage["Share"] = 2;
-                        storage["Path"] = storageId.ToString() + ">";
-                        provider.DoInsert("TR_FOLDER", storage);
-                    }
+                    Member.CreateFolder(provider, querys.GetString("Username"), Detail(querys.GetString("Username"), "").GetInt("UserId"), gradeId);
                     return new Result(0, "添加新用户成功");
                 }
                 return new Result(1, "添加新用户失败，数据库错误");
@@ -143,15 +129,7 @@ namespace TeldeRen.Db
                 if (provider.DoUpdate("TU_USER", querys, true, "UserId=" + user.GetInt("UserId")) > 0)
                 {
                     provider.DoDelete("TU_EXTAND", true, "UserId=" + user.GetInt("UserId"));
-                    Hash node = querys.GetSubHash("UserExtand");
-                    foreach (string id in node.Keys)
-                    {
-                        Hash querys2 = new Hash();
-                        querys2.Add("UserId", user.GetInt("UserId"));
-                        querys2.Add("ExtandId", Base.ToInt(id));
-                        querys2.Add("ExtandValue", node.GetString(id));
-                        provider.DoInsert("TU_EXTAND", querys2);
-                    }
+                    Member.SaveExtands(provider, user.GetInt("UserId"), querys);
                     return new Result(0, "修改用户资料成功");
                 }
                 return new Result(1, "修改用户资料失败");
