@@ -197,9 +197,10 @@ public class ManageTests
             new Dictionary<string, Tuple<string, byte[]>> { { "FileData", Tuple.Create("m5." + ext.ToLower(), new byte[] { 1, 2, 3 }) } });
         Assert.Contains("禁止文件类型上传成功", admin.Command("Main/Manage/Extension/Default.aspx", "Manage.Extension", "Warning", "ExtensionId", id));
         Assert.Equal(2L, Long("Select State From TS_EXTENSION Where ExtensionId=@p0", id));
-        Assert.Contains("Result:10", upload());
-        Assert.Contains("恢复文件类型上传成功", admin.Command("Main/Manage/Extension/Default.aspx", "Manage.Extension", "Reset", "ExtensionId", id));
+        Assert.Contains("<td>禁止上传</td>", admin.Get("Main/Manage/Extension/Default.aspx"));
         Assert.Contains("Result:11", upload());
+        Assert.Contains("恢复文件类型上传成功", admin.Command("Main/Manage/Extension/Default.aspx", "Manage.Extension", "Reset", "ExtensionId", id));
+        Assert.Equal(1L, Long("Select State From TS_EXTENSION Where ExtensionId=@p0", id));
         Assert.Contains("删除文件类型成功", admin.Command("Main/Manage/Extension/Default.aspx", "Manage.Extension", "Delete", "ExtensionId", id));
         Assert.False(File.Exists(icon) || File.Exists(thumb));
         site.Sql("Delete From TS_EXTENSION Where Extension=@p0", ext + "2");

@@ -66,6 +66,28 @@ public class UserTests
     }
 
     [Fact]
+    public void GradeManagerIsKeptToHisGradeAndRole()
+    {
+        site.Sql("Insert Or Ignore Into TS_GRADE (GradeId, Name, Basic, Capacity) Values (1970000, 'UT组管', 1000000, 0)");
+        var admin = Admin();
+        string name = "ut" + Guid.NewGuid().ToString("N").Substring(0, 8), own = Id(Create(admin, "1")).ToString();
+        admin.Command("Main/User/AjaxCreate.aspx", "User", "Create", "Username", name, "Password", "pw1", "GradeId", "1970000", "Popem", "2");
+        admin.Command("Main/User/AjaxEdit.aspx?UserId=" + own, "User", "Edit", "UserId", own, "GradeId", "1970000");
+        var manager = new Browser(site);
+        manager.SignIn(name, "pw1");
+        string id = Id(name).ToString(), edit = "Main/User/AjaxEdit.aspx?UserId=" + id;
+        Assert.Contains("您不具备用户管理权限", manager.Command("Main/User/AjaxSafe.aspx?UserId=1", "User", "Safe", "UserId", "1", "Password", "x"));
+        Assert.Contains("您不具备用户管理权限", manager.Command(edit, "User", "Edit", "UserId", id, "Popem", "4"));
+        Assert.Contains("您不具备用户管理权限", manager.Command(edit, "User", "Edit", "UserId", own, "GradeId", "1000000"));
+        Assert.Contains("您不具备用户管理权限", manager.Command("Main/User/AjaxCreate.aspx", "User", "Create", "Username", name + "a", "GradeId", "1000000", "Popem", "1"));
+        Assert.Contains("您不具备用户管理权限", manager.Command("Main/User/AjaxCreate.aspx", "User", "Create", "Username", name + "b", "GradeId", "1970000", "Popem", "4"));
+        Assert.Contains("重设用户密码成功", manager.Command("Main/User/AjaxSafe.aspx?UserId=" + own, "User", "Safe", "UserId", own, "Password", "x"));
+        Assert.Equal("2", site.Sql("Select Popem From TU_USER Where UserId=@p0", id).ToString());
+        Assert.Equal(0L, site.Sql("Select Count(*) From TU_USER Where Username In (@p0, @p1)", name + "a", name + "b"));
+        Assert.Equal("admin", site.Sql("Select Username From TU_USER Where UserId=1 And Password='pgknV2O3eL2bPQelmeuizg'"));
+    }
+
+    [Fact]
     public void TakenNameAndNonManagerAreRefused()
     {
         var admin = Admin();

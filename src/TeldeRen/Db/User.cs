@@ -79,6 +79,21 @@ namespace TeldeRen.Db
         }
 
         /// <summary>
+        /// 用户组管理员（Popem 2）只管理本分组及其下级分组（同用户管理页的范围），所选权限不高于本人；更高的管理员不受此限
+        /// </summary>
+        private static bool InScope(int popem, params int[] gradeIds)
+        {
+            Hash ticket = Global.GetTicket(false);
+            if (ticket.GetInt("Popem") > 2) return true;
+            Hash range = Grade.SubRange(ticket.GetInt("GradeId"));
+            foreach (int gradeId in gradeIds)
+            {
+                if (!((gradeId > range.GetInt("Min") && gradeId < range.GetInt("Max")) || gradeId == ticket.GetInt("GradeId"))) return false;
+            }
+            return popem <= ticket.GetInt("Popem");
+        }
+
+        /// <summary>
         /// 管理员添加新用户（如同注册，但不以新用户登录）：表单提交 Username、Password、Nick、Email、Sex、GradeId、Popem、Status 和 VerityId
         /// </summary>
         public static Result Create(Hash querys)
@@ -92,6 +107,7 @@ namespace TeldeRen.Db
             using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
             {
                 int gradeId = querys.GetInt("GradeId") > 0 ? querys.GetInt("GradeId") : Grade.DefaultId();
+                if (!InScope(querys.GetInt("Popem"), gradeId)) { return new Result(1, "您不具备用户管理权限"); }
                 querys["Sex"] = querys.GetInt("Sex", 1);
                 querys["Password"] = SXCL.Security.MD5.Encrypt(querys.GetString("Password"));
                 querys["GradeId"] = gradeId;
@@ -119,6 +135,10 @@ namespace TeldeRen.Db
             {
                 return new Result(1, "要修改的用户不存在");
             }
+            if (!InScope(querys.GetInt("Popem"), user.GetInt("GradeId"), querys.ContainsKey("GradeId") ? querys.GetInt("GradeId") : user.GetInt("GradeId")))
+            {
+                return new Result(1, "您不具备用户管理权限");
+            }
             if (querys.GetString("Email").Trim() != "" && Member.Exists(user.GetString("Username"), querys.GetString("Email")))
             {
                 return new Result(1, "电子邮箱[" + querys.GetString("Email") + "]已被使用");
@@ -144,6 +164,10 @@ namespace TeldeRen.Db
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
                 return new Result(1, "不安全的网页请求，请返回上一页重试");
+            }
+            if (!InScope(0, Detail(querys.GetInt("UserId")).GetInt("GradeId")))
+            {
+                return new Result(1, "您不具备用户管理权限");
             }
             using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
             {

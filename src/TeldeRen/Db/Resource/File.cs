@@ -201,6 +201,11 @@ namespace TeldeRen.Db.Resource
 			//验证有效性
 			if(Current.VerityId(querys.GetString("VerityId"),60))
 			{
+				//验证系统允许保存最大文件数
+				int files = SXCL.Security.Serial.SerialId(Global.SerialId).GetInt("Files");
+				
+				if(Count() >= files) return new Result(11,"超出文件许可");
+				
 				/*
 				 * 系统设置的文件类型分为6类，不同类型的文件显示的扩展文件图标不同
 				 * 1.图像文件扩展
@@ -230,11 +235,6 @@ namespace TeldeRen.Db.Resource
 				{
 					return new Result(10,"危险文件类型");
 				}
-				//验证系统允许保存最大文件数
-				int files = SXCL.Security.Serial.SerialId(Global.SerialId).GetInt("Files");
-				
-				if(Count() >= files) return new Result(11,"超出文件许可");
-				
 				//读取系统文件扩展
 				Result attrs = TeldeRen.Db.Manage.Extension.Add(new Hash("VerityId="+querys.GetString("VerityId")+",Extension="+extension+",Name="+extension+",State=1"));
 				if(attrs.Code != 0)
