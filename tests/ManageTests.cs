@@ -233,14 +233,14 @@ public class ManageTests
             Assert.Contains("成功", admin.Command(form, "Manage." + kind, "Add", key, "0", "Name", name, "Remark", "说明", "Type", "1", "Required", "0", "Values", "x y，z", "Default", "d", "JoinIn", "1", "Manager", "0"));
         long idB = Long("Select " + key + " From " + table + " Where Name=@p0", b);
         Assert.Equal("x,y,z", site.Sql("Select [Values] From " + table + " Where Name=@p0", b));
-        Assert.Contains("信息成功", admin.Command(form + "?" + key + "=" + idB, "Manage." + kind, "Edit", key, idB.ToString(), "Name", b + "改", "Remark", "说明2", "Type", "2", "Required", "1", "Values", "", "Default", "d2", "JoinIn", "1", "Manager", "0"));
+        Assert.Contains("信息成功", admin.Command(form + "?" + key + "=" + idB, "Manage." + kind, "Edit", key, idB.ToString(), "Name", b + "改", "Remark", "说明2", "Type", "3", "Required", "1", "Values", "p q", "Default", "q", "JoinIn", "1", "Manager", "0"));
         Assert.Contains("向上移动成功", admin.Command(list, "Manage." + kind, "Up", key, idB.ToString()));
         long up = Long("Select " + key + " From " + table + " Where Name=@p0", b + "改");
         Assert.True(up < idB);
         Assert.Contains("向下移动成功", admin.Command(list, "Manage." + kind, "Down", key, up.ToString()));
         Assert.Equal(idB, Long("Select " + key + " From " + table + " Where Name=@p0", b + "改"));
         Assert.Contains(b + "改", admin.Get(list));
-        Assert.Contains(b + "改：<input type=\"text\" name=\"" + inputPrefix + idB + "\"", admin.Get(shownOn));
+        Assert.Contains(b + "改：<select name=\"" + inputPrefix + idB + "\" class=\"required\" title=\"" + b + "改必须填写\"><option value=\"\"></option><option value=\"p\">p</option><option value=\"q\" selected=\"selected\">q</option></select>", admin.Get(shownOn));
         foreach (string name in new[] { a, b + "改" })
             Assert.Contains("删除", admin.Command(list, "Manage." + kind, "Delete", key, site.Sql("Select " + key + " From " + table + " Where Name=@p0", name).ToString()));
         Assert.Equal(0L, Long("Select Count(*) From " + table + " Where Name In (@p0, @p1)", a, b + "改"));

@@ -1,5 +1,8 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net.Http;
 using Xunit;
 
 /// <summary>Sign in and out, the browser home page, the error log.</summary>
@@ -30,6 +33,24 @@ public class SiteTests
         Assert.Contains("超级管理员", page);
         Assert.Contains("当前用户已退出", browser.Post("Command.ashx", new System.Collections.Generic.Dictionary<string, string> { { "Class", "Member" }, { "Command", "SignOut" } }));
         Assert.Contains("您好，游客", browser.Get("Default.aspx"));
+    }
+
+    [Fact]
+    public void FormPostedFromAPageComesBackToItWithTheMessageOnceAndScriptRequestsGetTheText()
+    {
+        var browser = new Browser(site);
+        Func<string, string, string, HttpResponseMessage> post = (page, command, requestedWith) =>
+        {
+            var request = new HttpRequestMessage(HttpMethod.Post, site.Url + "Command.ashx") { Content = new FormUrlEncodedContent(new Dictionary<string, string> { { "VerityId", browser.Token(page) }, { "Class", "Member" }, { "Command", command }, { "Username", "admin" }, { "Password", "admin" } }) };
+            request.Headers.Referrer = new Uri(site.Url + page);
+            if (requestedWith != null) request.Headers.Add("X-Requested-With", requestedWith);
+            return browser.Send(request);
+        };
+        var back = post("Main/Member/SignIn.aspx?ReturnUrl=x", "SignIn", null);
+        Assert.Equal(site.Url + "Main/Member/SignIn.aspx?ReturnUrl=x", back.RequestMessage.RequestUri.ToString());
+        Assert.Contains("<div id=\"result\"><div class=\"success\">登录成功</div></div>", back.Content.ReadAsStringAsync().Result);
+        Assert.DoesNotContain("登录成功", browser.Get("Main/Member/SignIn.aspx"));
+        Assert.Contains("Message:'当前用户已退出'", post("Default.aspx", "SignOut", "XMLHttpRequest").Content.ReadAsStringAsync().Result);
     }
 
     [Fact]

@@ -204,17 +204,31 @@ namespace TeldeRen
             if (method == null) method = (type == null) ? null : type.GetMethod(querys.GetString("Command"), System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static, null, Type.EmptyTypes, null);
             if (method == null || (method.ReturnType != typeof(Result) && method.ReturnType != typeof(void)))
             {
-                Context.Response.Write(Global.GetJSON(new Result(1, "不安全的网页请求")));
+                Reply(Context, new Result(1, "不安全的网页请求"));
                 return;
             }
             Result refused = Guard(name.StartsWith("Manage.") || name == "Resource.Log" ? 3 : name == "User" ? 2 : name == "Personal" ? 1 : 0);
             if (refused != null)
             {
-                Context.Response.Write(Global.GetJSON(refused));
+                Reply(Context, refused);
                 return;
             }
             object result = method.Invoke(null, method.GetParameters().Length == 1 ? new object[] { querys } : null);
-            if (result != null) Context.Response.Write(Global.GetJSON((Result)result));
+            if (result != null) Reply(Context, (Result)result);
+        }
+
+        /// <summary>
+        /// 页面表单提交的命令：保存操作结果并返回提交表单的页面，由其结果栏显示一次；main.js 的请求（X-Requested-With）与没有来源页面的请求得到结果文本
+        /// </summary>
+        private static void Reply(HttpContext Context, Result result)
+        {
+            if (Context.Request.UrlReferrer == null || Context.Request.Headers["X-Requested-With"] != null)
+            {
+                Context.Response.Write(Global.GetJSON(result));
+                return;
+            }
+            Global.Result = result;
+            Context.Response.Redirect(Context.Request.UrlReferrer.PathAndQuery, false);
         }
 
         /// <summary>

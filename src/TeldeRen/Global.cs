@@ -423,6 +423,26 @@ namespace TeldeRen
         }
 
         /// <summary>
+        /// 按输入类型写出用户自定义记录项目或文件扩展属性（Type、Required、Values、Default、Name）的输入框：1 单行文本、2 多行文本、3 下拉列表、4 单选按钮、5 复选框；
+        /// 可选值以逗号分隔，选中保存的或默认的值；必填项标 class="required" 与 title，由 main.js 在表单提交前检查
+        /// </summary>
+        public static string GetInput(string name, object item)
+        {
+            int type = Base.ToInt(System.Web.UI.DataBinder.Eval(item, "Type"));
+            string value = Base.ToString(System.Web.UI.DataBinder.Eval(item, "Default"));
+            string attributes = " name=\"" + name + "\"" + (Base.ToInt(System.Web.UI.DataBinder.Eval(item, "Required")) > 0 ? " class=\"required\" title=\"" + HttpUtility.HtmlAttributeEncode(Base.ToString(System.Web.UI.DataBinder.Eval(item, "Name"))) + "必须填写\"" : "");
+            if (type == 2) return "<textarea" + attributes + ">" + HttpUtility.HtmlEncode(value) + "</textarea>";
+            if (type < 3 || type > 5) return "<input type=\"text\"" + attributes + " value=\"" + HttpUtility.HtmlAttributeEncode(value) + "\" />";
+            StringBuilder html = new StringBuilder(type == 3 ? "<select" + attributes + "><option value=\"\"></option>" : "");
+            foreach (string option in Base.ToStrings(Base.ToString(System.Web.UI.DataBinder.Eval(item, "Values"))))
+            {
+                string text = HttpUtility.HtmlAttributeEncode(option), chosen = Array.IndexOf(Base.ToStrings(value), option) >= 0 ? (type == 3 ? " selected=\"selected\"" : " checked=\"checked\"") : "";
+                html.Append(type == 3 ? "<option value=\"" + text + "\"" + chosen + ">" + text + "</option>" : "<label><input type=\"" + (type == 4 ? "radio" : "checkbox") + "\"" + attributes + " value=\"" + text + "\"" + chosen + " />" + text + "</label> ");
+            }
+            return html.Append(type == 3 ? "</select>" : "").ToString();
+        }
+
+        /// <summary>
         /// 获得返回之前访问的页面
         /// </summary>
         public static string GetReturnUrl()

@@ -80,11 +80,11 @@ namespace SXCL
             return DateTime.MinValue;
         }
 
-        /// <summary>A plain split on ','; null gives an empty array.</summary>
+        /// <summary>The items of a ',' separated list, trimmed; null, empty and blank items give none.</summary>
         public static string[] ToStrings(string value)
         {
             if (value == null) return new string[0];
-            return value.Split(',');
+            return Array.FindAll(Array.ConvertAll(value.Split(','), item => item.Trim()), item => item.Length > 0);
         }
 
         /// <summary>Human-readable byte size, e.g. "1.5 MB".</summary>

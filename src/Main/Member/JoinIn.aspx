@@ -11,7 +11,7 @@
 	<p>昵称：<input type="text" name="Nick" /></p>
 	<p>性别：<label><input type="radio" name="Sex" value="1" checked="checked" />男</label> <label><input type="radio" name="Sex" value="2" />女</label></p>
 <asp:Repeater ID="rExtands" runat="server"><ItemTemplate>
-	<p><%# Eval("Name") %>：<input type="text" name="UserExtand.<%# Eval("ExtandId") %>" value="<%# Eval("Default") %>" /> <%# Eval("Remark") %></p>
+	<p><%# Eval("Name") %>：<%# TeldeRen.Global.GetInput("UserExtand." + Eval("ExtandId"), Container.DataItem) %> <%# Eval("Remark") %></p>
 </ItemTemplate></asp:Repeater>
 	<p><input type="submit" value="注册" /></p>
 </form>

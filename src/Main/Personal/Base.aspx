@@ -13,7 +13,7 @@
 	<p>性别：<label><input type="radio" name="Sex" value="1" <%# Ticket.GetInt("Sex", 1) != 2 ? "checked=\"checked\"" : "" %> />男</label> <label><input type="radio" name="Sex" value="2" <%# Ticket.GetInt("Sex", 1) == 2 ? "checked=\"checked\"" : "" %> />女</label></p>
 	<p>生日：<input type="text" name="Birthday" value="<%# Ticket.IsNull("Birthday") ? "" : Ticket.GetDateTime("Birthday").ToString("yyyy-MM-dd") %>" /></p>
 <asp:Repeater ID="rExtands" runat="server"><ItemTemplate>
-	<p><%# Eval("Name") %>：<input type="text" name="UserExtand.<%# Eval("ExtandId") %>" value="<%# Eval("Default") %>" /> <%# Eval("Remark") %></p>
+	<p><%# Eval("Name") %>：<%# TeldeRen.Global.GetInput("UserExtand." + Eval("ExtandId"), Container.DataItem) %> <%# Eval("Remark") %></p>
 </ItemTemplate></asp:Repeater>
 	<p><input type="submit" value="保存" /></p>
 </form>

@@ -20,7 +20,7 @@
 <%# IPSignIn == "True" ? "<tr><td>登录 IP</td><td><input type=\"text\" name=\"Address\" value=\"" + TheUser.GetString("Address") + "\" /></td></tr>" : "" %>
 <asp:Repeater ID="rExtands" runat="server">
 <ItemTemplate>
-<tr><td><%# Eval("Name") %><%# SXCL.Base.ToInt(Eval("Required")) > 0 ? " *" : "" %></td><td><input type="text" name="UserExtand.<%# Eval("ExtandId") %>" value="<%# Eval("Default") %>" /> <%# Eval("Remark") %> <%# Eval("Values") %></td></tr>
+<tr><td><%# Eval("Name") %><%# SXCL.Base.ToInt(Eval("Required")) > 0 ? " *" : "" %></td><td><%# TeldeRen.Global.GetInput("UserExtand." + Eval("ExtandId"), Container.DataItem) %> <%# Eval("Remark") %></td></tr>
 </ItemTemplate>
 </asp:Repeater>
 </table>

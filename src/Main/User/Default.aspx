@@ -15,7 +15,7 @@
 <a href="Default.aspx?GradeId=<%# GradeId %>&amp;Keyword=<%# Keyword %>&amp;Order=Username+Asc&amp;DoOrder=-+用户名+-">用户名</a>
 <a href="Default.aspx?GradeId=<%# GradeId %>&amp;Keyword=<%# Keyword %>&amp;Order=Used+Desc&amp;DoOrder=-+已用空间+-">已用空间</a>
 </form>
-<p><a href="AjaxCreate.aspx">添加新用户</a> (我的权限级别：<%# Popem %>)</p>
+<p><a href="javascript:goDialog('Main/User/AjaxCreate.aspx');">添加新用户</a> (我的权限级别：<%# Popem %>)</p>
 <table>
 <tr><th>用户名</th><th>昵称</th><th>邮箱</th><th>分组</th><th>权限</th><th>空间</th><th>状态</th><th>最近登录</th><th>操作</th></tr>
 <asp:Repeater ID="rUsers" runat="server">
@@ -30,9 +30,9 @@
 <td><%# SXCL.Base.ToInt(Eval("Status")) == 2 ? "屏蔽" : "正常" %></td>
 <td><%# Eval("Last") %></td>
 <td>
-<a href="AjaxDetail.aspx?UserId=<%# Eval("UserId") %>">详情</a>
-<a href="AjaxEdit.aspx?UserId=<%# Eval("UserId") %>">修改</a>
-<a href="AjaxSafe.aspx?UserId=<%# Eval("UserId") %>">密码</a>
+<a href="javascript:goDialog('Main/User/AjaxDetail.aspx?UserId=<%# Eval("UserId") %>');">详情</a>
+<a href="javascript:goDialog('Main/User/AjaxEdit.aspx?UserId=<%# Eval("UserId") %>');">修改</a>
+<a href="javascript:goDialog('Main/User/AjaxSafe.aspx?UserId=<%# Eval("UserId") %>');">密码</a>
 </td>
 </tr>
 </ItemTemplate>

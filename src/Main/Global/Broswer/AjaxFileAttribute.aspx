@@ -6,7 +6,7 @@
 	<input type="hidden" name="FileId" value="<%# FileId %>" />
 	<h3>设置扩展属性</h3>
 <asp:Repeater ID="rAttributes" runat="server"><ItemTemplate>
-	<p><%# Eval("Name") %>：<input type="text" name="FileAttribute.<%# Eval("AttributeId") %>" value="<%# Eval("Default") %>" /> <%# Eval("Remark") %></p>
+	<p><%# Eval("Name") %>：<%# TeldeRen.Global.GetInput("FileAttribute." + Eval("AttributeId"), Container.DataItem) %> <%# Eval("Remark") %></p>
 </ItemTemplate></asp:Repeater>
 	<p><input type="submit" value="保存" /></p>
 </form>

@@ -7,9 +7,9 @@
 	<h3>修改文件信息</h3>
 	<p>名称：<input type="text" name="Name" value="<%# TheFile["Name"] %>" /></p>
 	<p>说明：<input type="text" name="Remark" value="<%# TheFile["Remark"] %>" /></p>
-	<p>标签：<input type="text" name="Tags" value="<%# TheFile["Tags"] %>" /> <a href="<%# ResolveUrl("~/Main/Global/Broswer/AjaxFileEditTags.aspx") %>" target="_blank">选择标签</a></p>
+	<p>标签：<input type="text" id="fileTags" name="Tags" value="<%# TheFile["Tags"] %>" autocomplete="off" oninput="doComplete(this, 'Main/Global/Broswer/AjaxFileEditTagsComplete.aspx?Tags=');" /> <a href="javascript:goPicker('Main/Global/Broswer/AjaxFileEditTags.aspx', 'fileTags');">选择标签</a></p>
 <asp:Repeater ID="rAttributes" runat="server"><ItemTemplate>
-	<p><%# Eval("Name") %>：<input type="text" name="FileAttribute.<%# Eval("AttributeId") %>" value="<%# Eval("Default") %>" /> <%# Eval("Remark") %></p>
+	<p><%# Eval("Name") %>：<%# TeldeRen.Global.GetInput("FileAttribute." + Eval("AttributeId"), Container.DataItem) %> <%# Eval("Remark") %></p>
 </ItemTemplate></asp:Repeater>
 	<p><input type="submit" value="保存" /></p>
 </form>

@@ -10,7 +10,7 @@
 	<p>文件名：<input type="text" name="Filename" /></p>
 	<p><label><input type="checkbox" name="IsConvert" value="1" />覆盖同名文件</label></p>
 <asp:Repeater ID="rAttributes" runat="server"><ItemTemplate>
-	<p><%# Eval("Name") %>：<input type="text" name="FileAttribute.<%# Eval("AttributeId") %>" value="<%# Eval("Default") %>" /> <%# Eval("Remark") %></p>
+	<p><%# Eval("Name") %>：<%# TeldeRen.Global.GetInput("FileAttribute." + Eval("AttributeId"), Container.DataItem) %> <%# Eval("Remark") %></p>
 </ItemTemplate></asp:Repeater>
 	<p><input type="submit" value="上传" /></p>
 </form>

@@ -2,6 +2,6 @@
 <ul>
 <asp:Repeater ID="rOwners" runat="server"><ItemTemplate>
 	<li dataOfOwner="<%# Eval("OwnerId") %>|<%# Eval("OwnerType") %>"><%# Eval("OwnerType").ToString() == "1" ? "[分组]" : "[用户]" %> <%# Eval("Name") %> (<%# Eval("OwnerId") %>|<%# Eval("OwnerType") %>)
-		<%# Eval("OwnerType").ToString() == "1" ? "<a href=\"AjaxFolderOwners.aspx?ParentId=" + Eval("OwnerId") + "\">下级</a>" : "" %></li>
+		<%# Eval("OwnerType").ToString() == "1" ? "<a href=\"javascript:goPicker('Main/Global/Broswer/AjaxFolderOwners.aspx?ParentId=" + Eval("OwnerId") + "');\">下级</a>" : "" %></li>
 </ItemTemplate></asp:Repeater>
 </ul>

@@ -17,8 +17,8 @@
 	<input type="hidden" name="Command" value="PopemAdd" />
 	<input type="hidden" name="FolderId" value="<%# TheFolder["FolderId"] %>" />
 	<input type="hidden" name="SetChild" value="<%# SetChild %>" />
-	添加授权对象（编号|类型，1 分组，2 用户）：<input type="text" name="OwnerId" />
-	<a href="<%# ResolveUrl("~/Main/Global/Broswer/AjaxFolderOwners.aspx") %>?ParentId=0" target="_blank">选择</a>
+	添加授权对象（编号|类型，1 分组，2 用户）：<input type="text" id="ownerId" name="OwnerId" autocomplete="off" oninput="doComplete(this, 'Main/Global/Broswer/AjaxFolderOwnersComplete.aspx?keyword=');" />
+	<a href="javascript:goPicker('Main/Global/Broswer/AjaxFolderOwners.aspx?ParentId=0', 'ownerId');">选择</a>
 	<input type="submit" value="添加" />
 </form>
 <asp:DataList ID="rPopems" runat="server">

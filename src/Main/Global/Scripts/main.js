@@ -45,12 +45,18 @@ function goNode(storageId, folderId, resourceId, resourceType, needPassword) {
 function doListItems(pageId) {
 	var list = $id('listItems');
 	if (!list) return;
-	var path = 'Main/Global/Broswer/AjaxListItems.aspx?StorageId=' + Broswer.StorageId + '&FolderId=' + Broswer.FolderId + '&PageId=' + pageId;
+	var path = 'Main/Global/Broswer/AjaxListItems.aspx?StorageId=' + Broswer.StorageId + '&FolderId=' + Broswer.FolderId + '&PageId=' + pageId + doSearch();
 	doLoad(path, function (html) {
 		if (pageId == 1) list.innerHTML = html;
 		else { var more = list.querySelector('li.loading'); if (more) more.outerHTML = html; }
 		doMarkItems();
 	});
+}
+
+// The search the page was opened with (Mode, Keyword, Tags, Type), kept for every page of the list.
+function doSearch() {
+	var search = location.search.match(/[?&](Mode|Keyword|Tags|Type)=[^&]*/g);
+	return search ? search.join('').replace(/\?/g, '&') : '';
 }
 
 function goItem(resourceId, resourceType, storageId) {
@@ -60,6 +66,11 @@ function goItem(resourceId, resourceType, storageId) {
 }
 
 function goFolderCreate() { goDialog('Main/Global/Broswer/AjaxFolderCreate.aspx?StorageId=' + Broswer.StorageId + '&FolderId=' + Broswer.FolderId); }
+// Opens a file form (AjaxFileRename, AjaxFileAttribute, AjaxFileTags) for the chosen file.
+function goFileForm(page) {
+	var file = /(\d+)_3/.exec(doSelected());
+	if (file) goDialog('Main/Global/Broswer/' + page + '.aspx?FileId=' + file[1]); else alert('请选择一个文件');
+}
 function goFileUpload() { goDialog('Main/Global/Broswer/AjaxFileUpload.aspx?StorageId=' + Broswer.StorageId + '&FolderId=' + Broswer.FolderId); }
 
 // Links written by Resource.ListItems and AjaxFilePreview.
@@ -108,6 +119,7 @@ function doCommand(type, command, fields, done) {
 	for (var k in fields) body += '&' + k + '=' + encodeURIComponent(fields[k]);
 	xhr.open('POST', Virtual + 'Command.ashx', true);
 	xhr.setRequestHeader('Content-Type', 'application/x-www-form-urlencoded');
+	xhr.setRequestHeader('X-Requested-With', 'XMLHttpRequest');
 	xhr.onreadystatechange = function () { if (xhr.readyState == 4) done(new Function('return ' + xhr.responseText)()); };
 	xhr.send(body);
 }
@@ -118,9 +130,15 @@ function doClipboard(command) {
 
 function doTask(command, resources) {
 	var fields = { Resources: resources || doSelected(), TargetId: doCurrentNode() };
-	if (command == 'Move') fields.TargetId = prompt('移动到文件夹（快捷编号）') * 1 + '_2';
+	if (command == 'Move') { var to = prompt('移动到文件夹（快捷编号）'); if (!to) return; fields.TargetId = to * 1 + '_2'; }
 	if (command == 'Delete' && !confirm('确定删除所选资源？')) return;
 	doCommand('Thread', command, fields, function (r) { if (r.Result == 0) doTaskStatus(); else alert(r.Message); });
+}
+
+// Quick access (Resource.Short): goes to the folder at the end of the reply ("…#node path"), or shows the refusal.
+function doShort(form) {
+	doCommand('Resource.Resource', 'Short', { ResourceType: 2, ResourceId: form.ResourceId.value }, function (r) { if (r.Result == 0) doNodePath(r.Message.split('#')[1]); else alert(r.Message); });
+	return false;
 }
 
 function doRotate(command) { doCommand('Resource.Resource', command, { Resources: doSelected() }, function (r) { alert(r.Message); }); }
@@ -133,3 +151,40 @@ function doTaskStatus() {
 		if (r.Result == 0 && r.Message.indexOf('完毕') < 0) setTimeout(doTaskStatus, 1000);
 	});
 }
+
+// Pickers and completions open in a box under the form of their field; a click on a tag (dataOfTag) adds it to the field
+// (a completion replaces what is typed), a click on a grade or user (dataOfOwner, dataOfOwnerId) puts its "id|type" in it.
+var Picker = { field: null, typed: false };
+
+function goPicker(path, fieldId, typed) {
+	if (fieldId) { Picker.field = $id(fieldId); Picker.typed = !!typed; }
+	if (!$id('picker')) Picker.field.form.insertAdjacentHTML('afterend', '<div id="picker"></div>');
+	doLoad(path, $id('picker'));
+}
+
+function doComplete(field, path) {
+	var typed = (field.name == 'Tags' ? field.value.split(',').pop() : field.value).trim();
+	if (typed) goPicker(path + encodeURIComponent(typed), field.id, true);
+}
+
+document.addEventListener('click', function (e) {
+	var item = e.target.closest && e.target.closest('[dataOfTag],[dataOfOwner],[dataOfOwnerId]');
+	if (!item || !Picker.field || e.target.tagName == 'A') return;
+	var tag = item.getAttribute('dataOfTag'), tags = Picker.field.value.split(',');
+	if (tag == null) Picker.field.value = item.getAttribute('dataOfOwner') || item.getAttribute('dataOfOwnerId');
+	else {
+		if (Picker.typed) tags.pop();
+		if (tags.indexOf(tag) < 0) tags.push(tag);
+		Picker.field.value = tags.filter(function (t) { return t.trim(); }).join(',');
+	}
+	if (Picker.typed) $id('picker').innerHTML = '';
+});
+
+// A form does not post while a field marked class="required" is empty: it shows the field's title.
+document.addEventListener('submit', function (e) {
+	var fields = e.target.querySelectorAll('.required');
+	for (var i = 0; i < fields.length; i++) {
+		var f = fields[i], checks = f.type == 'radio' || f.type == 'checkbox';
+		if (checks ? !e.target.querySelector('[name="' + f.name + '"]:checked') : !f.value.trim()) { alert(f.title); f.focus(); e.preventDefault(); return; }
+	}
+}, true);

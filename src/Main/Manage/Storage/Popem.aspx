@@ -18,9 +18,9 @@
 <input type="hidden" name="Command" value="PopemAdd" />
 <input type="hidden" name="StorageId" value="<%# TheStorage.GetInt("StorageId") %>" />
 <input type="hidden" name="SetChild" value="<%# SetChild %>" />
-添加共享对象 (编号|类型，1 分组 2 用户)：<input type="text" name="OwnerId" value="" />
+添加共享对象 (编号|类型，1 分组 2 用户)：<input type="text" id="ownerId" name="OwnerId" value="" autocomplete="off" oninput="doComplete(this, 'Main/Manage/Storage/AjaxComplete.aspx?keyword=');" />
 <input type="submit" value="添加" />
-<a href="AjaxOwner.aspx?ParentId=0" target="_blank">选择用户/分组</a>
+<a href="javascript:goPicker('Main/Manage/Storage/AjaxOwner.aspx?ParentId=0', 'ownerId');">选择用户/分组</a>
 </form>
 <asp:DataList ID="rPopems" runat="server">
 <HeaderTemplate>共享对象 | 下载 | 管理 | 上传 | 新建 | 密码</HeaderTemplate>
