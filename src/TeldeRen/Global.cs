@@ -433,10 +433,11 @@ namespace TeldeRen
             string attributes = " name=\"" + name + "\"" + (Base.ToInt(System.Web.UI.DataBinder.Eval(item, "Required")) > 0 ? " class=\"required\" title=\"" + HttpUtility.HtmlAttributeEncode(Base.ToString(System.Web.UI.DataBinder.Eval(item, "Name"))) + "必须填写\"" : "");
             if (type == 2) return "<textarea" + attributes + ">" + HttpUtility.HtmlEncode(value) + "</textarea>";
             if (type < 3 || type > 5) return "<input type=\"text\"" + attributes + " value=\"" + HttpUtility.HtmlAttributeEncode(value) + "\" />";
+            string[] values = Base.ToStrings(value);
             StringBuilder html = new StringBuilder(type == 3 ? "<select" + attributes + "><option value=\"\"></option>" : "");
             foreach (string option in Base.ToStrings(Base.ToString(System.Web.UI.DataBinder.Eval(item, "Values"))))
             {
-                string text = HttpUtility.HtmlAttributeEncode(option), chosen = Array.IndexOf(Base.ToStrings(value), option) >= 0 ? (type == 3 ? " selected=\"selected\"" : " checked=\"checked\"") : "";
+                string text = HttpUtility.HtmlAttributeEncode(option), chosen = Array.IndexOf(values, option) >= 0 ? (type == 3 ? " selected=\"selected\"" : " checked=\"checked\"") : "";
                 html.Append(type == 3 ? "<option value=\"" + text + "\"" + chosen + ">" + text + "</option>" : "<label><input type=\"" + (type == 4 ? "radio" : "checkbox") + "\"" + attributes + " value=\"" + text + "\"" + chosen + " />" + text + "</label> ");
             }
             return html.Append(type == 3 ? "</select>" : "").ToString();
