@@ -49,6 +49,8 @@ function doListItems(pageId) {
 	doLoad(path, function (html) {
 		if (pageId == 1) list.innerHTML = html;
 		else { var more = list.querySelector('li.loading'); if (more) more.outerHTML = html; }
+		var count = list.querySelector('li.count');
+		if (count) { $id('listCount').innerHTML = '共 ' + count.getAttribute('dataOfCount') + ' 个项目'; count.parentNode.removeChild(count); }
 		doMarkItems();
 	});
 }
