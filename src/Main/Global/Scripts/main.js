@@ -50,7 +50,7 @@ function doListItems(pageId) {
 		if (pageId == 1) list.innerHTML = html;
 		else { var more = list.querySelector('li.loading'); if (more) more.outerHTML = html; }
 		var count = list.querySelector('li.count');
-		if (count) { $id('listCount').innerHTML = '共 ' + count.getAttribute('dataOfCount') + ' 个项目'; count.parentNode.removeChild(count); }
+		if (count) { $id('listCount').innerHTML = count.innerHTML; count.parentNode.removeChild(count); }
 		doMarkItems();
 	});
 }
