@@ -87,6 +87,32 @@ public class BrowserTests
     }
 
     [Fact]
+    public void NamesWithMarkupAreListedAndLoggedAsText()
+    {
+        var admin = Admin();
+        string word = Unique("标记");
+        string id = Folder(admin, word + " <草稿>");
+        string list = admin.Get("Default.aspx?Mode=1&Keyword=" + word);
+        Assert.Contains(word + " &lt;草稿&gt;", list);
+        Assert.DoesNotContain(word + " <草稿>", list);
+        Assert.Equal(1L, site.Sql("Select Count(*) From TR_LOG Where ResourceId=@p0 And ResourceType=2 And Text Like @p1", int.Parse(id), "%&lt;草稿&gt;%"));
+    }
+
+    [Fact]
+    public void AUserCountsOnlyTheItemsHisListShows()
+    {
+        string name;
+        var user = Join(out name);
+        string folder = Folder(Admin(), Unique("计数"));
+        PutFile(folder, "hidden.txt", 4);
+        string shared = PutFile(folder, "shared.txt", 4);
+        site.Sql("Insert Into TR_POPEM (OwnerId, OwnerType, ResourceId, ResourceType, Download) Values (0, 2, @p0, 3, 1)", int.Parse(shared));
+        string list = user.Get(Broswer + "AjaxListItems.aspx?StorageId=1&FolderId=" + folder);
+        Assert.Equal(1, Regex.Matches(list, "class=\"item ").Count);
+        Assert.Contains("dataOfCount=\"1\"", list);
+    }
+
+    [Fact]
     public void TreeOfAFolderShowsOnlyTheStoragesTheUserMaySee()
     {
         string name;
@@ -210,6 +236,15 @@ public class BrowserTests
         Assert.Contains("node_" + id + "_2\" class=\"share3\"", guest.Get(tree));
         Assert.Contains("恭喜您！访问密码正确", guest.Command(form, "Resource.Resource", "AddPassword", "ResourceId", id, "ResourceType", "2", "Password", "secret"));
         Assert.Contains("node_" + id + "_2\" class=\"share1\"", guest.Get(tree));
+        // a password set for one user is the one that user gives
+        string name;
+        var user = Join(out name);
+        string userId = UserId(name).ToString();
+        admin.Command(page, "Resource.Folder", "PopemAdd", "FolderId", id, "OwnerId", userId + "|2");
+        admin.Command(page, "Resource.Folder", "PopemEdit", "FolderId", id, "OwnerId", userId, "OwnerType", "2", "Download", "1", "Password", "mine");
+        Assert.Contains("node_" + id + "_2\" class=\"share3\"", user.Get(tree));
+        Assert.Contains("恭喜您！访问密码正确", user.Command(form, "Resource.Resource", "AddPassword", "ResourceId", id, "ResourceType", "2", "Password", "mine"));
+        Assert.Contains("node_" + id + "_2\" class=\"share1\"", user.Get(tree));
     }
 
     [Fact]

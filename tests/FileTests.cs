@@ -83,6 +83,18 @@ public class FileTests
     }
 
     [Fact]
+    public void ThePreviewOfAVideoCarriesItsNameEncoded()
+    {
+        int userId;
+        var owner = User(out userId);
+        int fileId = Convert.ToInt32(site.Sql("INSERT INTO TR_FILE (StorageId,ParentId,Name,OwnerId,OwnerGradeId,Path,FileName,Preview,Extension,Type,Share,Treat,TreatRemark,Length) VALUES (1,0,@p0,@p1,1000000,'1>','FLV/x.flv','FLV/pre_x.flv','FLV',3,1,1,'已保存',1); SELECT last_insert_rowid()",
+            "say \"hi\" & go.flv", userId));
+        string page = owner.Get("Main/Global/Broswer/AjaxFilePreview.aspx?FileId=" + fileId);
+        Assert.Contains("&title=say+%22hi%22+%26+go.flv&autostart=true\"", page);
+        Assert.Contains("<h3>say &quot;hi&quot; &amp; go.flv</h3>", page);
+    }
+
+    [Fact]
     public void RotatedLeftThePreviewIsTurnedAfterTheTranscoder()
     {
         int userId;

@@ -71,6 +71,19 @@ public class TaskTests
     }
 
     [Fact]
+    public void PastingAFileOverItsEarlierCopyKeepsTheStoredFile()
+    {
+        var admin = Admin();
+        int source = Folder("ow", 1, "1>1/"), target = Folder("owdst", 1, "1>1/");
+        string physical = File("f.txt", source, "1>1/" + source + "/");
+        admin.Command("Default.aspx", "Resource.Resource", "Copy", "Resources", site.Sql("SELECT FileId FROM TR_FILE WHERE ParentId=@p0", source) + "_3", "Current", source + "_2");
+        Run(admin, "Patse", "TargetId", target + "_2");
+        Assert.Contains("文件 [ f.txt ] 粘贴成功", Run(admin, "Patse", "TargetId", target + "_2", "IsConvert", "1"));
+        Assert.Equal(1L, Count("SELECT Count(*) FROM TR_FILE WHERE ParentId=@p0", target));
+        Assert.True(System.IO.File.Exists(physical));
+    }
+
+    [Fact]
     public void CutAndPasteMovesAFolder()
     {
         var admin = Admin();

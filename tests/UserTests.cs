@@ -35,6 +35,9 @@ public class UserTests
         var admin = Admin();
         string name = Create(admin, "1");
         Assert.Contains("<td>" + name + "</td>", admin.Get("Main/User/Default.aspx?Keyword=" + name));
+        string quoted = admin.Get("Main/User/Default.aspx?Keyword=" + Uri.EscapeDataString(name + "\"x"));
+        Assert.Contains("Keyword=" + name + "%22x&amp;Order=", quoted);
+        Assert.Contains("value=\"" + name + "&quot;x\"", quoted);
         Assert.Contains(name + "@x", admin.Get("Main/User/AjaxDetail.aspx?UserId=" + Id(name)));
         Assert.Equal(name + "的资源", site.Sql("Select Name From TR_FOLDER Where OwnerId=@p0", Id(name)));
     }

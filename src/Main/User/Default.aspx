@@ -1,19 +1,19 @@
 <%@ Page Language="C#" Inherits="Main_User_Default" MasterPageFile="~/Main/Master/hucMain.master" %>
 <asp:Content ContentPlaceHolderID="cphBody" runat="server">
 <h2>用户管理</h2>
-<p>当前分组：<a href="Default.aspx?GradeId=<%# ParentId %>&amp;Keyword=<%# Keyword %>"><%# ParentName %></a><%# GradePath %>
+<p>当前分组：<a href="Default.aspx?GradeId=<%# ParentId %>&amp;Keyword=<%# HttpUtility.UrlEncode(Keyword) %>"><%# ParentName %></a><%# GradePath %>
 (下级分组 <%# ParentChilds %>) <a href="AjaxGrades.aspx?ParentId=<%# ParentId %>">分组树</a></p>
 <form method="get" action="Default.aspx">
 <input type="hidden" name="GradeId" value="<%# GradeId %>" />
 <input type="hidden" name="Order" value="<%# Order %>" />
 <input type="hidden" name="DoOrder" value="<%# OrderName %>" />
-关键字：<input type="text" name="Keyword" value="<%# Keyword %>" />
+关键字：<input type="text" name="Keyword" value="<%# HttpUtility.HtmlEncode(Keyword) %>" />
 <input type="submit" value="查找" />
 排序：<%# OrderName %>
-<a href="Default.aspx?GradeId=<%# GradeId %>&amp;Keyword=<%# Keyword %>&amp;Order=Last+Desc&amp;DoOrder=-+最近登录+-">最近登录</a>
-<a href="Default.aspx?GradeId=<%# GradeId %>&amp;Keyword=<%# Keyword %>&amp;Order=First+Desc&amp;DoOrder=-+最近注册+-">最近注册</a>
-<a href="Default.aspx?GradeId=<%# GradeId %>&amp;Keyword=<%# Keyword %>&amp;Order=Username+Asc&amp;DoOrder=-+用户名+-">用户名</a>
-<a href="Default.aspx?GradeId=<%# GradeId %>&amp;Keyword=<%# Keyword %>&amp;Order=Used+Desc&amp;DoOrder=-+已用空间+-">已用空间</a>
+<a href="Default.aspx?GradeId=<%# GradeId %>&amp;Keyword=<%# HttpUtility.UrlEncode(Keyword) %>&amp;Order=Last+Desc&amp;DoOrder=-+最近登录+-">最近登录</a>
+<a href="Default.aspx?GradeId=<%# GradeId %>&amp;Keyword=<%# HttpUtility.UrlEncode(Keyword) %>&amp;Order=First+Desc&amp;DoOrder=-+最近注册+-">最近注册</a>
+<a href="Default.aspx?GradeId=<%# GradeId %>&amp;Keyword=<%# HttpUtility.UrlEncode(Keyword) %>&amp;Order=Username+Asc&amp;DoOrder=-+用户名+-">用户名</a>
+<a href="Default.aspx?GradeId=<%# GradeId %>&amp;Keyword=<%# HttpUtility.UrlEncode(Keyword) %>&amp;Order=Used+Desc&amp;DoOrder=-+已用空间+-">已用空间</a>
 </form>
 <p><a href="javascript:goDialog('Main/User/AjaxCreate.aspx');">添加新用户</a> (我的权限级别：<%# Popem %>)</p>
 <table>

@@ -75,7 +75,7 @@ public partial class Main_User_Default : System.Web.UI.Page
                     }
 
                     Table Users = TeldeRen.Db.User.List(Request.Params["KeyWord"], Base.ToInt(GradeId), Base.ToInt(Request.Params["PageId"], 1), 20, Order);
-                    GradePath = Manage.Grade.Parent(Base.ToInt(GradeId), " -&gt; <a href=\"Default.aspx?GradeId={0}&Keyword=" + Keyword + "\">{1}</a>");
+                    GradePath = Manage.Grade.Parent(Base.ToInt(GradeId), " -&gt; <a href=\"Default.aspx?GradeId={0}&Keyword=" + HttpUtility.UrlEncode(Keyword) + "\">{1}</a>");
 
                     rUsers.DataSource = Users.ToDataTable("Users");
                     PagesHTML = Users.ToPageHTML("<a {1} class=\"page-previous\">上一页</a>|<a {1} class=\"page-item\">[{0}]</a>|<a {1} class=\"page-next\">下一页</a>", "PageId={0}", false);

@@ -215,7 +215,7 @@ namespace TeldeRen.Db
                                 Hash hashFolder = sqlProvider.SqlReader("Select * From TR_FOLDER Where FolderId=" + Base.ToInt(resource[0]));
                                 Result result = FolderDelete(Base.ToInt(resource[0]), hashArgument, task);
                                 AppendStatus(task, result);
-                                if (result.Message.EndsWith("成功</label>")) { AppendLog("删除文件夹(<label>" + hashFolder.GetString("Name") + "</label>)", hashFolder.GetInt("FolderId"), 2, hashFolder.GetInt("OwnerId"), hashArgument.GetInt("UserId"), 10, hashArgument); }
+                                if (result.Message.EndsWith("成功</label>")) { AppendLog("删除文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(hashFolder.GetString("Name")) + "</label>)", hashFolder.GetInt("FolderId"), 2, hashFolder.GetInt("OwnerId"), hashArgument.GetInt("UserId"), 10, hashArgument); }
                             }
                             else
                             {
@@ -231,7 +231,7 @@ namespace TeldeRen.Db
                                     result = FileDelete(Base.ToInt(resource[0]), hashArgument, task);
                                 }
                                 AppendStatus(task, result);
-                                if (result.Message.EndsWith("成功</label>")) { AppendLog("删除文件(<label>" + hashFile.GetString("Name") + "</label>)", hashFile.GetInt("FileId"), 3, hashFile.GetInt("OwnerId"), hashArgument.GetInt("UserId"), 10, hashArgument); }
+                                if (result.Message.EndsWith("成功</label>")) { AppendLog("删除文件(<label>" + System.Web.HttpUtility.HtmlEncode(hashFile.GetString("Name")) + "</label>)", hashFile.GetInt("FileId"), 3, hashFile.GetInt("OwnerId"), hashArgument.GetInt("UserId"), 10, hashArgument); }
                             }
                         }
                     }
@@ -344,7 +344,7 @@ namespace TeldeRen.Db
                             Plus.FileDelete(Plus.GetPhysicalPath(hashStorage.GetString("Path"), hashFile.GetString("Preview")));
                             Plus.FileDelete(Plus.GetPhysicalPath(hashStorage.GetString("Path"), hashFile.GetString("FileName")));
                             string foldPath = Plus.GetPhysicalPath(hashStorage.GetString("Path"), hashFile.GetString("Extension") + "\\");
-                            if (Directory.GetFiles(foldPath).Length <= 0)
+                            if (Directory.Exists(foldPath) && Directory.GetFiles(foldPath).Length <= 0)
                             {
                                 Plus.DirectoryDelete(foldPath);
                             }
@@ -419,7 +419,7 @@ namespace TeldeRen.Db
                                         Hash hashSourceFolder = sqlProvider.SqlReader("Select * From TR_FOLDER Where FolderId=" + Base.ToInt(resource[0]));
                                         Result result = FolderMove(Base.ToInt(resource[0]), hashTargetStorage, hashTargetFolder, hashArgument, task);
                                         AppendStatus(task, result);
-                                        if (result.Message.EndsWith("成功</label>")) { AppendLog("移动文件夹(<label>" + hashSourceFolder.GetString("Name") + "</label>)至(<label>" + ResourcePath(hashTargetStorage.GetInt("StorageId"), hashTargetFolder.GetInt("FolderId"), hashArgument) + "</label>)", hashSourceFolder.GetInt("FolderId"), 2, hashSourceFolder.GetInt("OwnerId"), hashArgument.GetInt("UserId"), 6, hashArgument); }
+                                        if (result.Message.EndsWith("成功</label>")) { AppendLog("移动文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(hashSourceFolder.GetString("Name")) + "</label>)至(<label>" + System.Web.HttpUtility.HtmlEncode(ResourcePath(hashTargetStorage.GetInt("StorageId"), hashTargetFolder.GetInt("FolderId"), hashArgument)) + "</label>)", hashSourceFolder.GetInt("FolderId"), 2, hashSourceFolder.GetInt("OwnerId"), hashArgument.GetInt("UserId"), 6, hashArgument); }
                                     }
                                     else
                                     {
@@ -443,7 +443,7 @@ namespace TeldeRen.Db
                                             result = FileMove(Base.ToInt(resource[0]), hashTargetStorage, hashTargetFolder, hashArgument, task);
                                         }
                                         AppendStatus(task, result);
-                                        if (result.Message.EndsWith("成功</label>")) { AppendLog("移动文件(<label>" + hashFile.GetString("Name") + "</label>)至(<label>" + ResourcePath(hashTargetStorage.GetInt("StorageId"), hashTargetFolder.GetInt("FolderId"), hashArgument) + "</label>)", hashFile.GetInt("FileId"), 3, hashFile.GetInt("OwnerId"), hashArgument.GetInt("UserId"), 6, hashArgument); }
+                                        if (result.Message.EndsWith("成功</label>")) { AppendLog("移动文件(<label>" + System.Web.HttpUtility.HtmlEncode(hashFile.GetString("Name")) + "</label>)至(<label>" + System.Web.HttpUtility.HtmlEncode(ResourcePath(hashTargetStorage.GetInt("StorageId"), hashTargetFolder.GetInt("FolderId"), hashArgument)) + "</label>)", hashFile.GetInt("FileId"), 3, hashFile.GetInt("OwnerId"), hashArgument.GetInt("UserId"), 6, hashArgument); }
                                     }
                                     else
                                     {
@@ -635,7 +635,7 @@ namespace TeldeRen.Db
                         string previewNewName = guidFileName + Path.GetExtension(hashFile.GetString("Preview"));
                         string fileNewName = guidFileName + Path.GetExtension(hashFile.GetString("FileName"));
                         Hash hashSourceStorage = sqlProvider.SqlReader("Select * From TR_STORAGE Where StorageId=" + hashFile.GetInt("StorageId"));
-                        if (Plus.FileMoveTo(Plus.GetPhysicalPath(hashArgument.GetString("PhysicalPath"), hashFile.GetString("Thumb")), Plus.GetPhysicalPath(hashArgument.GetString("PhysicalPath"), "Data\\Thumb\\thu_" + thumbNewName), true) == 0)
+                        if (Plus.FileCopyTo(Plus.GetPhysicalPath(hashArgument.GetString("PhysicalPath"), hashFile.GetString("Thumb")), Plus.GetPhysicalPath(hashArgument.GetString("PhysicalPath"), "Data\\Thumb\\thu_" + thumbNewName), true) == 0)
                         {
                             hashInsert["Thumb"] = "Data/Thumb/thu_" + thumbNewName;
                         }
@@ -643,7 +643,7 @@ namespace TeldeRen.Db
                         {
                             hashInsert["Thumb"] = string.Empty;
                         }
-                        if (Plus.FileMoveTo(Plus.GetPhysicalPath(hashSourceStorage.GetString("Path"), hashFile.GetString("Preview")), Plus.GetPhysicalPath(targetStorage.GetString("Path"), hashFile.GetString("Extension") + "\\pre_" + previewNewName), true) == 0)
+                        if (Plus.FileCopyTo(Plus.GetPhysicalPath(hashSourceStorage.GetString("Path"), hashFile.GetString("Preview")), Plus.GetPhysicalPath(targetStorage.GetString("Path"), hashFile.GetString("Extension") + "\\pre_" + previewNewName), true) == 0)
                         {
                             hashInsert["Preview"] = hashFile.GetString("Extension") + "\\pre_" + previewNewName;
                         }
@@ -651,7 +651,7 @@ namespace TeldeRen.Db
                         {
                             hashInsert["Preview"] = string.Empty;
                         }
-                        if (Plus.FileMoveTo(Plus.GetPhysicalPath(hashSourceStorage.GetString("Path"), hashFile.GetString("FileName")), Plus.GetPhysicalPath(targetStorage.GetString("Path"), hashFile.GetString("Extension") + "\\" + fileNewName), true) == 0)
+                        if (Plus.FileCopyTo(Plus.GetPhysicalPath(hashSourceStorage.GetString("Path"), hashFile.GetString("FileName")), Plus.GetPhysicalPath(targetStorage.GetString("Path"), hashFile.GetString("Extension") + "\\" + fileNewName), true) == 0)
                         {
                             hashInsert["FileName"] = hashFile.GetString("Extension") + "\\" + fileNewName;
                         }
@@ -668,10 +668,13 @@ namespace TeldeRen.Db
                             Hash hashFileNew = sqlProvider.SqlReader("Select * From TR_FILE Where FileId=" + fileNewId);
                             if (sqlProvider.DoUpdate("TR_FILE", hashInsert, true, "FileId=" + hashFileNew.GetInt("FileId")) > 0)
                             {
-                                //删除源文件
-                                Plus.FileDelete(Plus.GetPhysicalPath(hashArgument.GetString("PhysicalPath"), hashFileNew.GetString("Thumb")));
-                                Plus.FileDelete(Plus.GetPhysicalPath(targetStorage.GetString("Path"), hashFileNew.GetString("Preview")));
-                                Plus.FileDelete(Plus.GetPhysicalPath(targetStorage.GetString("Path"), hashFileNew.GetString("FileName")));
+                                //删除被覆盖文件的存储文件，仍有记录使用时保留
+                                if (Base.ToInt(sqlProvider.SqlScalar("Select Count(*) From TR_FILE Where FileName=@FileName", new SqlParameter[] { new SqlParameter("@FileName", hashFileNew.GetString("FileName") ?? string.Empty) })) <= 0)
+                                {
+                                    Plus.FileDelete(Plus.GetPhysicalPath(hashArgument.GetString("PhysicalPath"), hashFileNew.GetString("Thumb")));
+                                    Plus.FileDelete(Plus.GetPhysicalPath(targetStorage.GetString("Path"), hashFileNew.GetString("Preview")));
+                                    Plus.FileDelete(Plus.GetPhysicalPath(targetStorage.GetString("Path"), hashFileNew.GetString("FileName")));
+                                }
                                 FileDelete(fileId, hashArgument, task);
                                 return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件 [ " + hashFile.GetString("Name") + " ] 移动成功</label>");
                             }
@@ -778,7 +781,7 @@ namespace TeldeRen.Db
                                             Hash hashSourceFolder = sqlProvider.SqlReader("Select * From TR_FOLDER Where FolderId=" + Base.ToInt(resource[0]));
                                             Result result = FolderPatse(Base.ToInt(resource[0]), isCut, hashTargetStorage, hashTargetFolder, hashArgument, task);
                                             AppendStatus(task, result);
-                                            if (result.Message.EndsWith("成功</label>")) { AppendLog("粘贴文件夹(<label>" + hashSourceFolder.GetString("Name") + "</label>)至(<label>" + ResourcePath(hashTargetStorage.GetInt("StorageId"), hashTargetFolder.GetInt("FolderId"), hashArgument) + "</label>)", hashSourceFolder.GetInt("FolderId"), 2, hashSourceFolder.GetInt("OwnerId"), hashArgument.GetInt("UserId"), 6, hashArgument); }
+                                            if (result.Message.EndsWith("成功</label>")) { AppendLog("粘贴文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(hashSourceFolder.GetString("Name")) + "</label>)至(<label>" + System.Web.HttpUtility.HtmlEncode(ResourcePath(hashTargetStorage.GetInt("StorageId"), hashTargetFolder.GetInt("FolderId"), hashArgument)) + "</label>)", hashSourceFolder.GetInt("FolderId"), 2, hashSourceFolder.GetInt("OwnerId"), hashArgument.GetInt("UserId"), 6, hashArgument); }
                                         }
                                         else
                                         {
@@ -802,7 +805,7 @@ namespace TeldeRen.Db
                                                 result = FilePatse(Base.ToInt(resource[0]), isCut, hashTargetStorage, hashTargetFolder, hashArgument, task);
                                             }
                                             AppendStatus(task, result);
-                                            if (result.Message.EndsWith("成功</label>")) { AppendLog("粘贴文件(<label>" + hashFile.GetString("Name") + "</label>)至(<label>" + ResourcePath(hashTargetStorage.GetInt("StorageId"), hashTargetFolder.GetInt("FolderId"), hashArgument) + "</label>)", hashFile.GetInt("FileId"), 3, hashFile.GetInt("OwnerId"), hashArgument.GetInt("UserId"), 6, hashArgument); }
+                                            if (result.Message.EndsWith("成功</label>")) { AppendLog("粘贴文件(<label>" + System.Web.HttpUtility.HtmlEncode(hashFile.GetString("Name")) + "</label>)至(<label>" + System.Web.HttpUtility.HtmlEncode(ResourcePath(hashTargetStorage.GetInt("StorageId"), hashTargetFolder.GetInt("FolderId"), hashArgument)) + "</label>)", hashFile.GetInt("FileId"), 3, hashFile.GetInt("OwnerId"), hashArgument.GetInt("UserId"), 6, hashArgument); }
                                         }
                                         else
                                         {
@@ -1041,10 +1044,13 @@ namespace TeldeRen.Db
                             Hash hashFileNew = sqlProvider.SqlReader("Select * From TR_FILE Where FileId=" + fileNewId);
                             if (sqlProvider.DoUpdate("TR_FILE", hashInsert, true, "FileId=" + hashFileNew.GetInt("FileId")) > 0)
                             {
-                                //删除源文件
-                                Plus.FileDelete(Plus.GetPhysicalPath(hashArgument.GetString("PhysicalPath"), hashFileNew.GetString("Thumb")));
-                                Plus.FileDelete(Plus.GetPhysicalPath(targetStorage.GetString("Path"), hashFileNew.GetString("Preview")));
-                                Plus.FileDelete(Plus.GetPhysicalPath(targetStorage.GetString("Path"), hashFileNew.GetString("FileName")));
+                                //删除被覆盖文件的存储文件，仍有记录使用时保留
+                                if (Base.ToInt(sqlProvider.SqlScalar("Select Count(*) From TR_FILE Where FileName=@FileName", new SqlParameter[] { new SqlParameter("@FileName", hashFileNew.GetString("FileName") ?? string.Empty) })) <= 0)
+                                {
+                                    Plus.FileDelete(Plus.GetPhysicalPath(hashArgument.GetString("PhysicalPath"), hashFileNew.GetString("Thumb")));
+                                    Plus.FileDelete(Plus.GetPhysicalPath(targetStorage.GetString("Path"), hashFileNew.GetString("Preview")));
+                                    Plus.FileDelete(Plus.GetPhysicalPath(targetStorage.GetString("Path"), hashFileNew.GetString("FileName")));
+                                }
                                 if (isCut)
                                 {
                                     FileDelete(fileId, hashArgument, task);

@@ -5,7 +5,7 @@
 	<span class="icon"><img src="<%# Eval("IconUrl") %>" alt="" /></span>
 	<span class="manage"><%# Eval("Manage") %><%# Eval("ResourceType").ToString() == "3" ? "<a href=\"Download/" + Eval("ResourceId") + ".ldd\">下载</a>" : "" %></span>
 	<span class="last"><%# Eval("Last") %></span>
-	<span class="owner"><%# Eval("OwnerName") %></span>
+	<span class="owner"><%# HttpUtility.HtmlEncode(Eval("OwnerName").ToString()) %></span>
 	<span class="title"><a href="javascript:goItem(<%# Eval("ResourceId") %>,<%# Eval("ResourceType") %>,<%# Eval("StorageId") %>);"><%# Eval("SubName") %></a> <span class="tooltip"><%# Eval("Tooltip") %></span></span>
 </li>
 </ItemTemplate></asp:Repeater>

@@ -275,8 +275,7 @@ namespace TeldeRen.Db.Resource
 							fileId = fileInfo.GetInt("FileId");
 							fileName = fileInfo.GetString("FileName");
 							string absolutePath = Plus.GetPhysicalPath(storageInfo.GetString("Path"),fileInfo.GetString("FileName"));
-							//删除文件
-							Plus.FileDelete(absolutePath);
+							//原文件由下面的保存覆盖，保存失败时原文件仍在
 							exists = true;
 						}
 						else
@@ -353,10 +352,11 @@ namespace TeldeRen.Db.Resource
 									provider.SqlQuery("Update TR_STORAGE Set Last=GetDate(),Used=(Select Sum(Length) From TR_FILE Where StorageId=TR_STORAGE.StorageId) Where StorageId="+storageId);
 									//更新文件夹最后变动时间
 									provider.SqlQuery("Update TR_FOLDER Set Last=GetDate() Where FolderId="+folderId);
-									//添加文件扩展
+									//添加文件扩展，先删除原文件的同一扩展属性
 									Hash subItems = querys.GetSubHash("FileAttribute");
 									foreach(string subName in subItems.Keys)
 									{
+										provider.SqlQuery("Delete From TR_FILE_ATTRIBUTE Where FileId=@FileId And AttributeId=@AttributeId",new SqlParameter[]{new SqlParameter("@FileId",fileId),new SqlParameter("@AttributeId",Base.ToInt(subName))});
 										Hash subItem = new Hash();
 										subItem.Add("FileId",fileId);
 										subItem.Add("AttributeId",Base.ToInt(subName));
@@ -365,7 +365,7 @@ namespace TeldeRen.Db.Resource
 									}
 									
 									//添加日志
-									Log.Append("覆盖文件(<label>"+originalName+"</label>)",fileId,3,userInfo.GetInt("UserId"),userInfo.GetInt("UserId"),2);
+									Log.Append("覆盖文件(<label>"+System.Web.HttpUtility.HtmlEncode(originalName)+"</label>)",fileId,3,userInfo.GetInt("UserId"),userInfo.GetInt("UserId"),2);
 									
 									return new Result(0,"上传文件成功");
 								}
@@ -402,7 +402,7 @@ namespace TeldeRen.Db.Resource
 									}
 									
 									//添加日志
-									Log.Append("上传新文件(<label>"+originalName+"</label>)",insertId,3,userInfo.GetInt("UserId"),userInfo.GetInt("UserId"),2);
+									Log.Append("上传新文件(<label>"+System.Web.HttpUtility.HtmlEncode(originalName)+"</label>)",insertId,3,userInfo.GetInt("UserId"),userInfo.GetInt("UserId"),2);
 									return new Result(0,"上传文件成功");
 								}
 								return new Result(1,"上传文件失败");
@@ -526,7 +526,7 @@ namespace TeldeRen.Db.Resource
 							}
 							
 							//添加日志
-							Log.Append("修改文件(<label>"+querys.GetString("Name")+"</label>)信息",fileHash.GetInt("FileId"),3,fileHash.GetInt("OwnerId"),sessionHash.GetInt("UserId"),3);
+							Log.Append("修改文件(<label>"+System.Web.HttpUtility.HtmlEncode(querys.GetString("Name"))+"</label>)信息",fileHash.GetInt("FileId"),3,fileHash.GetInt("OwnerId"),sessionHash.GetInt("UserId"),3);
 							
 							return new Result(0,"修改文件信息成功");
 						}
@@ -568,7 +568,7 @@ namespace TeldeRen.Db.Resource
 							if(provider.SqlQuery("Update TR_FILE Set Name='"+Base.SqlFilter(rename.Trim())+"("+(start+k)+")' Where FileId="+id) > 0)
 							{
 								//添加日志
-								Log.Append("重命名文件(<label>"+fileHash.GetString("Name")+"</label>)",fileHash.GetInt("FileId"),3,fileHash.GetInt("OwnerId"),sessionHash.GetInt("UserId"),5);
+								Log.Append("重命名文件(<label>"+System.Web.HttpUtility.HtmlEncode(fileHash.GetString("Name"))+"</label>)",fileHash.GetInt("FileId"),3,fileHash.GetInt("OwnerId"),sessionHash.GetInt("UserId"),5);
 								k++;
 							}
 						}
@@ -578,7 +578,7 @@ namespace TeldeRen.Db.Resource
 				{
 					return new Result(0," "+k+" 个文件重命名成功");
 				}
-				return new Result(0,"文件重命名失败");
+				return new Result(1,"文件重命名失败");
 			}
 			return new Result(1,"不安全的网页请求，请返回上一页重试");
 		}
@@ -630,7 +630,7 @@ namespace TeldeRen.Db.Resource
 								provider.DoInsert("TR_FILE_ATTRIBUTE",subItem);
 							}
 							//添加日志
-							Log.Append("修改文件(<label>"+fileHash.GetString("Name")+"</label>)扩展属性信息",fileHash.GetInt("FileId"),3,fileHash.GetInt("OwnerId"),sessionHash.GetInt("UserId"),5);
+							Log.Append("修改文件(<label>"+System.Web.HttpUtility.HtmlEncode(fileHash.GetString("Name"))+"</label>)扩展属性信息",fileHash.GetInt("FileId"),3,fileHash.GetInt("OwnerId"),sessionHash.GetInt("UserId"),5);
 						
 							k++;
 						}
@@ -720,13 +720,13 @@ namespace TeldeRen.Db.Resource
 							if(!Base.IsNull(formatAdd))
 							{
 								//添加日志
-								Log.Append("为文件(<label>"+fileHash.GetString("Name")+"</label>)添加标签(<label>"+formatAdd+"</label>)",fileHash.GetInt("FileId"),3,fileHash.GetInt("OwnerId"),sessionHash.GetInt("UserId"),5);
+								Log.Append("为文件(<label>"+System.Web.HttpUtility.HtmlEncode(fileHash.GetString("Name"))+"</label>)添加标签(<label>"+System.Web.HttpUtility.HtmlEncode(formatAdd)+"</label>)",fileHash.GetInt("FileId"),3,fileHash.GetInt("OwnerId"),sessionHash.GetInt("UserId"),5);
 							}
 							//添加标签记录减少
 							if(!Base.IsNull(formatDel))
 							{
 								//添加日志
-								Log.Append("为文件(<label>"+fileHash.GetString("Name")+"</label>)移除标签(<label>"+formatDel+"</label>)",fileHash.GetInt("FileId"),3,fileHash.GetInt("OwnerId"),sessionHash.GetInt("UserId"),5);
+								Log.Append("为文件(<label>"+System.Web.HttpUtility.HtmlEncode(fileHash.GetString("Name"))+"</label>)移除标签(<label>"+System.Web.HttpUtility.HtmlEncode(formatDel)+"</label>)",fileHash.GetInt("FileId"),3,fileHash.GetInt("OwnerId"),sessionHash.GetInt("UserId"),5);
 							}
 						}
 					}
@@ -735,7 +735,7 @@ namespace TeldeRen.Db.Resource
 				{
 					return new Result(0,"设置 "+k+" 个标签成功");
 				}
-				return new Result(0,"设置文件标签失败");
+				return new Result(1,"设置文件标签失败");
 			}
 			return new Result(1,"不安全的网页请求，请返回上一页重试");
 		}

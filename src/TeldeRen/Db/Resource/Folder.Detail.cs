@@ -163,7 +163,7 @@ namespace TeldeRen.Db.Resource
                             //继承上级共享权限
                             Db.Resource.Popem.Inherit(storageId, folderId, newId, 2, folderParams.GetString("Path"));
                             //记录日志
-                            Db.Resource.Log.Append("创建新文件夹(<label>" + querys.GetString("Name") + "</label>)", newId, 2, userTicket.GetInt("UserId"), userTicket.GetInt("UserId"), 1);
+                            Db.Resource.Log.Append("创建新文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(querys.GetString("Name")) + "</label>)", newId, 2, userTicket.GetInt("UserId"), userTicket.GetInt("UserId"), 1);
                             //返回操作
                             return new Result(0, "新建文件夹成功");
                         }
@@ -215,7 +215,7 @@ namespace TeldeRen.Db.Resource
                                 dc.SqlQuery("Update TR_STORAGE Set Last=GetDate() Where StorageId=" + folder.GetInt("StorageId"), null);
                                 dc.SqlQuery("Update TR_FOLDER Set Last=GetDate() Where FolderId=" + folder.GetInt("ParentId"), null);
                                 //操作成功之后记录日志
-                                Db.Resource.Log.Append("修改文件夹(<label>" + querys.GetString("Name") + "</label>)信息", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 3);
+                                Db.Resource.Log.Append("修改文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(querys.GetString("Name")) + "</label>)信息", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 3);
                                 return new Result(0, "修改文件夹信息成功");
                             }
                             else
@@ -256,7 +256,7 @@ namespace TeldeRen.Db.Resource
                     {
                         if (Db.Resource.Popem.SetShare(querys.GetInt("Share", 1), folder.GetInt("FolderId"), 2, querys.GetInt("SetChild")).Code == 0)
                         {
-                            Db.Resource.Log.Append(@"设置文件夹(<label>" + folder.GetString("Name") + @"</label>)为" + ((querys.GetInt("Share") == 2) ? "不共享" : "共享"), folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
+                            Db.Resource.Log.Append(@"设置文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(folder.GetString("Name")) + @"</label>)为" + ((querys.GetInt("Share") == 2) ? "不共享" : "共享"), folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
                             return new Result(0, "设置文件夹共享信息成功");
                         }
                         else
@@ -292,7 +292,6 @@ namespace TeldeRen.Db.Resource
                 Hash folder = Folder.Detail(querys.GetInt("FolderId"));
                 if (folder.GetInt("FolderId") > 0)
                 {
-                    Db.Resource.Popem.SetShare(1, folder.GetInt("FolderId"), 2, querys.GetInt("SetChild"));
                     string[] arrPopemOwners = querys.GetString("OwnerId").Split(System.Convert.ToChar("|"));
                     if (arrPopemOwners.Length == 2)
                     {
@@ -300,17 +299,18 @@ namespace TeldeRen.Db.Resource
                         {
                             return new Result(1, "文件夹已对此用户/分组共享");
                         }
+                        Db.Resource.Popem.SetShare(1, folder.GetInt("FolderId"), 2, querys.GetInt("SetChild"));
                         if (Db.Resource.Popem.AddPopem(folder.GetInt("FolderId"), 2, Base.ToInt(arrPopemOwners[0]), Base.ToInt(arrPopemOwners[1]), querys.GetInt("SetChild"), 0, 0, 0, 0, null).Code == 0)
                         {
                             if (Base.ToInt(arrPopemOwners[1]) == 2)
                             {
                                 Hash userInfo = User.Detail(Base.ToInt(arrPopemOwners[0]));
-                                Db.Resource.Log.Append(@"设置文件夹(<label>" + folder.GetString("Name") + @"</label>)对用户(<label>" + ((userInfo.GetInt("UserId") == 0) ? "匿名访客" : userInfo.GetString("Nick") + "[" + userInfo.GetString("Username") + "]") + @"</label>)的共享权限", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
+                                Db.Resource.Log.Append(@"设置文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(folder.GetString("Name")) + @"</label>)对用户(<label>" + ((userInfo.GetInt("UserId") == 0) ? "匿名访客" : userInfo.GetString("Nick") + "[" + userInfo.GetString("Username") + "]") + @"</label>)的共享权限", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
                             }
                             else
                             {
                                 Hash gradeInfo = Db.Manage.Grade.Detail(Base.ToInt(arrPopemOwners[0]));
-                                Db.Resource.Log.Append(@"设置文件夹(<label>" + folder.GetString("Name") + @"</label>)对分组(<label>" + ((gradeInfo.GetInt("GradeId") == 0) ? "所有注册用户" : gradeInfo.GetString("Name")) + @"</label>)的共享权限", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
+                                Db.Resource.Log.Append(@"设置文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(folder.GetString("Name")) + @"</label>)对分组(<label>" + ((gradeInfo.GetInt("GradeId") == 0) ? "所有注册用户" : gradeInfo.GetString("Name")) + @"</label>)的共享权限", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
                             }
                             return new Result(0, "设置文件夹对用户/分组共享成功");
                         }
@@ -357,12 +357,12 @@ namespace TeldeRen.Db.Resource
                         if (querys.GetInt("OwnerType") == 2)
                         {
                             Hash userInfo = User.Detail(Base.ToInt(querys.GetInt("OwnerId")));
-                            Db.Resource.Log.Append(@"设置文件夹(<label>" + folder.GetString("Name") + @"</label>)对用户(<label>" + ((userInfo.GetInt("UserId") == 0) ? "匿名访客" : userInfo.GetString("Nick") + "[" + userInfo.GetString("Username") + "]") + @"</label>)可共享的权限项目", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
+                            Db.Resource.Log.Append(@"设置文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(folder.GetString("Name")) + @"</label>)对用户(<label>" + ((userInfo.GetInt("UserId") == 0) ? "匿名访客" : userInfo.GetString("Nick") + "[" + userInfo.GetString("Username") + "]") + @"</label>)可共享的权限项目", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
                         }
                         else
                         {
                             Hash gradeInfo = Db.Manage.Grade.Detail(Base.ToInt(querys.GetInt("OwnerId")));
-                            Db.Resource.Log.Append(@"设置文件夹(<label>" + folder.GetString("Name") + @"</label>)对分组(<label>" + ((gradeInfo.GetInt("GradeId") == 0) ? "所有注册用户" : gradeInfo.GetString("Name")) + @"</label>)可共享的权限项目", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
+                            Db.Resource.Log.Append(@"设置文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(folder.GetString("Name")) + @"</label>)对分组(<label>" + ((gradeInfo.GetInt("GradeId") == 0) ? "所有注册用户" : gradeInfo.GetString("Name")) + @"</label>)可共享的权限项目", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
                         }
                         return new Result(0, "设置文件夹的用户/分组共享项目成功");
                     }
@@ -404,12 +404,12 @@ namespace TeldeRen.Db.Resource
                         if (querys.GetInt("OwnerType") == 2)
                         {
                             Hash userInfo = User.Detail(Base.ToInt(querys.GetInt("OwnerId")));
-                            Db.Resource.Log.Append(@"取消文件夹(<label>" + folder.GetString("Name") + @"</label>)对用户(<label>" + ((userInfo.GetInt("UserId") == 0) ? "匿名访客" : userInfo.GetString("Nick") + "[" + userInfo.GetString("Username") + "]") + @"</label>)的共享权限", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
+                            Db.Resource.Log.Append(@"取消文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(folder.GetString("Name")) + @"</label>)对用户(<label>" + ((userInfo.GetInt("UserId") == 0) ? "匿名访客" : userInfo.GetString("Nick") + "[" + userInfo.GetString("Username") + "]") + @"</label>)的共享权限", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
                         }
                         else
                         {
                             Hash gradeInfo = Db.Manage.Grade.Detail(Base.ToInt(querys.GetInt("OwnerId")));
-                            Db.Resource.Log.Append(@"取消文件夹(<label>" + folder.GetString("Name") + @"</label>)对分组(<label>" + ((gradeInfo.GetInt("GradeId") == 0) ? "所有注册用户" : gradeInfo.GetString("Name")) + @"</label>)的共享权限", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
+                            Db.Resource.Log.Append(@"取消文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(folder.GetString("Name")) + @"</label>)对分组(<label>" + ((gradeInfo.GetInt("GradeId") == 0) ? "所有注册用户" : gradeInfo.GetString("Name")) + @"</label>)的共享权限", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
                         }
                         return new Result(0, "取消文件夹的权限共享项目成功");
                     }

@@ -62,9 +62,9 @@ namespace TeldeRen.Db.Resource
                 if (actionId > 0) { Array.Resize(ref terms, terms.Length + 1); terms[terms.Length - 1] = "ActionId=" + actionId + ""; }
                 if (resourceType > 0) { Array.Resize(ref terms, terms.Length + 1); terms[terms.Length - 1] = "ResourceType=" + resourceType + ""; }
                 if (!Base.IsNull(startDate)) { Array.Resize(ref terms, terms.Length + 1); terms[terms.Length - 1] = "First>='" + Base.ToDateTime(startDate).ToString("yyyy-MM-dd HH:mm:ss") + "'"; }
-                // The end date is moved forward one day and cut to midnight, so "<=" takes in the
-                // whole chosen end day; a start date keeps its time of day.
-                if (!Base.IsNull(endDate)) { Array.Resize(ref terms, terms.Length + 1); terms[terms.Length - 1] = "First<='" + Base.ToDateTime(endDate).AddDays(1).ToString("yyyy-MM-dd") + "'"; }
+                // The end date is moved forward one day and cut to midnight, so "<" takes in the
+                // whole chosen end day and nothing of the next; a start date keeps its time of day.
+                if (!Base.IsNull(endDate)) { Array.Resize(ref terms, terms.Length + 1); terms[terms.Length - 1] = "First<'" + Base.ToDateTime(endDate).AddDays(1).ToString("yyyy-MM-dd") + "'"; }
                 // The subquery shows the acting user as "Nick(Username)" in a Username column.
                 return p.DoSelect("TR_LOG", pageId, pageSize, "*, (Select Nick + '(' + Username + ')' From TU_USER Where UserId=TR_LOG.UserId) As Username", true, terms);
             }

@@ -532,9 +532,8 @@ namespace TeldeRen.Db.Resource {
 							countSql.AppendLine(" Select Count(*) From ");
 							countSql.AppendLine(unionSql.ToString());
 							countSql.AppendLine(" Where (A.OwnerId=" + userId + " Or ");
-							countSql.AppendLine("       (A.Share=1 And ( ");
-							countSql.AppendLine("          (A.OwnerGradeId>=" + subRange.GetInt("Min") + " And A.OwnerGradeId<" + subRange.GetInt("Max") + " And A.OwnerGradeId>0) Or ");
-							countSql.AppendLine("          Exists(Select * From TR_POPEM Where ResourceId=A.ResourceId And ResourceType=A.ResourceType And ( ( (OwnerId=" + userId + " Or OwnerId=0) And OwnerType=2) Or ((OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + upRange.GetInt("Min") + " And OwnerId<" + upRange.GetInt("Max") + " And OwnerId%" + upRange.GetInt("Basic") + "=0)) And OwnerType=1) ) ) ) ) )");	
+							countSql.AppendLine("       (A.Share=1 And ");
+							countSql.AppendLine("            Exists(Select * From TR_POPEM Where ResourceId=A.ResourceId And ResourceType=A.ResourceType And ( ( (OwnerId=" + userId + " Or OwnerId=0) And OwnerType=2) Or ( (OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + upRange.GetInt("Min") + " And OwnerId<" + upRange.GetInt("Max") + " And OwnerId%" + upRange.GetInt("Basic") + "=0)) And OwnerType=1) ) ) ) )");	
 							break;
 						default:
 							// 强制权限:	Path+ShareIcon+IsDefault+OwnerName+IO权限+CanPassword
@@ -567,14 +566,14 @@ namespace TeldeRen.Db.Resource {
 						string icon = items[i].GetInt("IsDefault") > 0 ? "4" : "1";
 						items[i]["IconUrl"] = "Themes/Icons/icon_broswer_" + icon + ".gif";
 						items[i]["ThumbUrl"] = "Themes/Icons/icon_broswer_" + icon + "_x.gif";
-						items[i]["Tooltip"] = items[i].GetString("OwnerName") + " <img src=\"themes/icons/icon_arrow_white.gif\" />";
-						items[i]["Hint"] = "名称：" + items[i].GetString("Name") + "<br />用户：" + items[i].GetString("OwnerName") + "<br />空间：" + SXCL.Base.ToSize(items[i].GetLong("Capacity")) + "<br />已用：" + SXCL.Base.ToSize(items[i].GetLong("Used")) + "<br />说明：" + items[i].GetString("Remark");
-						items[i]["SubName"] = items[i].GetString("Name");
+						items[i]["Tooltip"] = HttpUtility.HtmlEncode(items[i].GetString("OwnerName")) + " <img src=\"themes/icons/icon_arrow_white.gif\" />";
+						items[i]["Hint"] = "名称：" + HttpUtility.HtmlEncode(items[i].GetString("Name")) + "<br />用户：" + HttpUtility.HtmlEncode(items[i].GetString("OwnerName")) + "<br />空间：" + SXCL.Base.ToSize(items[i].GetLong("Capacity")) + "<br />已用：" + SXCL.Base.ToSize(items[i].GetLong("Used")) + "<br />说明：" + HttpUtility.HtmlEncode(items[i].GetString("Remark"));
+						items[i]["SubName"] = HttpUtility.HtmlEncode(items[i].GetString("Name"));
 					} else if (nodeType == 2) {
 						items[i]["IconUrl"] = "Themes/Icons/icon_broswer_2.gif";
 						items[i]["ThumbUrl"] = "Themes/Icons/icon_broswer_2_x.gif";
 						items[i]["Tooltip"] = "快捷:" + nodeId.ToString().PadLeft(8, System.Convert.ToChar("0"));
-						items[i]["Hint"] = "名称：" + items[i].GetString("Name") + "<br />用户：" + items[i].GetString("OwnerName") + "<br />说明：" + items[i].GetString("Remark");
+						items[i]["Hint"] = "名称：" + HttpUtility.HtmlEncode(items[i].GetString("Name")) + "<br />用户：" + HttpUtility.HtmlEncode(items[i].GetString("OwnerName")) + "<br />说明：" + HttpUtility.HtmlEncode(items[i].GetString("Remark"));
 						if (isDefault > 0 && items[i].GetInt("ParentId") == 0) {	// 桌面目录
 							if (items[i].GetString("Name").IndexOf("(用户已删除)") >= 0) {	// 可能因删除用户带来的
 								items[i]["Manage"] = "<a href=\"javascript:doResourceRemove(" + nodeId + ");\" title=\"删除此用户私人文件夹\"><img src=\"themes/icons/icon_folder_remove.gif\" /></a>";
@@ -584,7 +583,7 @@ namespace TeldeRen.Db.Resource {
 						if (items[i].GetInt("CanManage") > 0) {	// 需要修改
 							items[i]["Manage"] = "<a href=\"javascript:doResourcePopem(" + nodeId + ", 1, -1);\" title=\"权限设置\"><img src=\"themes/icons/icon_folder_share.gif\" /></a><a href=\"javascript:goResourceEdit(" + nodeId + ",2);\" title=\"修改信息\"><img src=\"themes/icons/icon_folder_edit.gif\" /></a>";
 						}
-						items[i]["SubName"] = "<span class=\"other\">[" + nodeId.ToString().PadLeft(8, System.Convert.ToChar("0")) + "]</span> " + items[i].GetString("Name");
+						items[i]["SubName"] = "<span class=\"other\">[" + nodeId.ToString().PadLeft(8, System.Convert.ToChar("0")) + "]</span> " + HttpUtility.HtmlEncode(items[i].GetString("Name"));
 					} else {
 
 						int fileType = items[i].GetInt("Type");
@@ -604,11 +603,11 @@ namespace TeldeRen.Db.Resource {
 								items[i]["Tooltip"] = SXCL.Base.ToSize(items[i].GetLong("Length"));
 							}
 						}
-						items[i]["Hint"] = "名称：" + items[i].GetString("Name") + "<br />用户：" + items[i].GetString("OwnerName") + "<br />状态：" + items[i].GetString("TreatRemark");
+						items[i]["Hint"] = "名称：" + HttpUtility.HtmlEncode(items[i].GetString("Name")) + "<br />用户：" + HttpUtility.HtmlEncode(items[i].GetString("OwnerName")) + "<br />状态：" + items[i].GetString("TreatRemark");
 						if (items[i].GetInt("CanManage") > 0) {	// 需要修改
 							items[i]["Manage"] = "<a href=\"javascript:goResourceEdit(" + nodeId + ",3);\" title=\"修改信息\"><img src=\"themes/icons/icon_file_edit.gif\" /></a>";
 						}
-						items[i]["SubName"] = items[i].GetString("Name") + " <span class=\"other\">(" + SXCL.Base.ToSize(SXCL.Base.ToLong(items[i].GetLong("Length"))) + ")</span>";
+						items[i]["SubName"] = HttpUtility.HtmlEncode(items[i].GetString("Name")) + " <span class=\"other\">(" + SXCL.Base.ToSize(SXCL.Base.ToLong(items[i].GetLong("Length"))) + ")</span>";
 					}
 
 					// Set ShareIcon
@@ -633,8 +632,13 @@ namespace TeldeRen.Db.Resource {
 			if (SXCL.Current.VerityId(querys.GetString("VerityId"), 60)) {
 				int resourceId = querys.GetInt("ResourceId");
 				int resourceType = querys.GetInt("ResourceType");
+				SXCL.Core.Hash ticket = Global.GetTicket(true);
+				SXCL.Core.Hash upRange = TeldeRen.Db.Manage.Grade.UpRange(ticket.GetInt("GradeId"));
 				using (SXCL.Data.SqlProvider client = new SXCL.Data.SqlProvider(Global.ConnectionString)) {
-					string pass = SXCL.Base.ToString(client.SqlScalar("Select Password From TR_POPEM Where ResourceId=" + resourceId + " And ResourceType=" + resourceType + " And OwnerId=0 And OwnerType=2", null));
+					// 与列表的 CanPassword 相同：登录用户取适用于其本人或分组的第一条密码，游客取访客密码
+					string pass = SXCL.Base.ToString(client.SqlScalar(ticket.GetInt("UserId") > 0
+						? "Select Top 1 Password From TR_POPEM Where ResourceId=" + resourceId + " And ResourceType=" + resourceType + " And ( ( (OwnerId=" + ticket.GetInt("UserId") + " Or OwnerId=0) And OwnerType=2) Or ( (OwnerId=" + ticket.GetInt("GradeId") + " Or OwnerId=0 Or (OwnerId>=" + upRange.GetInt("Min") + " And OwnerId<" + upRange.GetInt("Max") + " And OwnerId%" + upRange.GetInt("Basic") + "=0)) And OwnerType=1)) Order By OwnerId Desc, OwnerType Asc"
+						: "Select Password From TR_POPEM Where ResourceId=" + resourceId + " And ResourceType=" + resourceType + " And OwnerId=0 And OwnerType=2", null));
 					if (pass == querys.GetString("Password")) {
 						string path = SubPath(resourceId, resourceType);
 						object hash = SXCL.Current.Session("SOLLEVEX_BROSWER_PASSWORD");
