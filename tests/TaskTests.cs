@@ -105,6 +105,12 @@ public class TaskTests
         Assert.Contains("文件夹 [ " + unique + "mov ] 移动成功", Run(admin, "Move", "Resources", source + "_2", "TargetId", target + "_2"));
         Assert.Null(FolderIn(1, "mov"));
         Assert.Equal(1L, Count("SELECT Count(*) FROM TR_FILE WHERE ParentId=@p0 AND Name='c.txt'", FolderIn(target, "mov")));
+        // a folder whose file is still being processed stays where it is, with its file
+        int busy = Folder("movbusy", 1, "1>1/");
+        File("busy.txt", busy, "1>1/" + busy + "/", "正在处理..");
+        Assert.Contains("文件正在处理中，无法执行移动操作", Run(admin, "Move", "Resources", busy + "_2", "TargetId", target + "_2"));
+        Assert.Equal(busy, Convert.ToInt32(FolderIn(1, "movbusy")));
+        Assert.Equal(1L, Count("SELECT Count(*) FROM TR_FILE WHERE ParentId=@p0", busy));
     }
 
     [Fact]
