@@ -152,6 +152,17 @@ public class MemberTests
     }
 
     [Fact]
+    public void JoinInAndProfileWriteOnlyTheirFormsFields()
+    {
+        string name = "mt" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        var browser = new Browser(site);
+        Assert.Contains("注册新用户成功", browser.Command("Main/Member/JoinIn.aspx", "Member", "JoinIn", "Username", name, "Password", "pw1", "Email", name + "@x.org", "Status", "2"));
+        Assert.Contains("修改基础资料成功", browser.Command("Main/Personal/Base.aspx", "Personal", "SetBase", "Nick", "n", "Email", name + "@x.org", "Header", "Themes/Icons/icon_nobody_x.gif"));
+        Assert.Contains("登录成功", new Browser(site).SignIn(name, "pw1"));
+        Assert.IsType<DBNull>(site.Sql("Select Header From TU_USER Where Username=@p0", name));
+    }
+
+    [Fact]
     public void ContactShowsTheContactTextWhenJoinInIsOff()
     {
         WithConfig("key=\"JoinIn\" value=\"True\"", "key=\"JoinIn\" value=\"False\"", () =>

@@ -175,7 +175,9 @@ namespace TeldeRen.Db
                     querys["Password"] = MD5.Encrypt(querys.GetString("Password"));
                     querys["GradeId"] = gradeId;
                     querys["Capacity"] = grade.GetLong("Capacity");
-                    if (dal.DoInsert("TU_USER", querys) > 0)
+                    Hash field = new Hash();
+                    foreach (string key in new string[] { "Username", "Password", "Nick", "Email", "Sex", "Popem", "GradeId", "Capacity" }) if (querys.ContainsKey(key)) field[key] = querys[key];
+                    if (dal.DoInsert("TU_USER", field) > 0)
                     {
                         Hash user = User.Detail(querys.GetString("Username"), "");
                         SaveExtands(dal, user.GetInt("UserId"), querys);

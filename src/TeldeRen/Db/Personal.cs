@@ -60,7 +60,9 @@ namespace TeldeRen.Db
                     return new Result(1, "您输入的电子邮箱[" + querys.GetString("Email") + "]已被使用");
                 }
                 querys["Sex"] = querys.GetInt("Sex", 1);
-                if (sqlProvider.DoUpdate("TU_USER", querys, true, "UserId=" + ticket.GetInt("UserId")) > 0)
+                Hash querys2 = new Hash();
+                foreach (string key in new string[] { "Nick", "Email", "Sex", "Birthday" }) if (querys.ContainsKey(key)) querys2[key] = querys[key];
+                if (sqlProvider.DoUpdate("TU_USER", querys2, true, "UserId=" + ticket.GetInt("UserId")) > 0)
                 {
                     sqlProvider.DoDelete("TU_EXTAND", true, "UserId=" + ticket.GetInt("UserId"), "Exists(Select * From TS_EXTAND Where ExtandId=TU_EXTAND.ExtandId And Manager<=0)");
                     Member.SaveExtands(sqlProvider, ticket.GetInt("UserId"), querys);
