@@ -268,6 +268,16 @@ public class MemberTests
     }
 
     [Fact]
+    public void AvatarRemovalDeletesOnlyInTheHeaderFolder()
+    {
+        string name;
+        var browser = Join(out name);
+        site.Sql("Update TU_USER Set Header='Themes/Icons/icon_nobody_x.gif' Where Username=@p0", name);
+        Assert.Contains("取消头像图片成功", browser.Command("Main/Personal/Header.aspx", "Personal", "RemoveHeader"));
+        Assert.True(File.Exists(Path.Combine(site.Root, "Themes", "Icons", "icon_nobody_x.gif")));
+    }
+
+    [Fact]
     public void AvatarRefusesABigOrMissingImage()
     {
         string name;

@@ -138,7 +138,7 @@ namespace TeldeRen.Db
                     {
                         //保存图片
                         string str = "Data/Header/header_" + SXCL.IO.Plus.GetGuidFileName(".jpg");
-                        SXCL.IO.Plus.FileDelete(SXCL.IO.Plus.GetPhysicalPath(Current.PhysicalPath, user.GetString("Header")));
+                        SXCL.IO.Plus.FileDelete(SXCL.IO.Plus.GetPhysicalPath(Current.PhysicalPath, "Data/Header/" + System.IO.Path.GetFileName(user.GetString("Header").Replace("\\", "/"))));
                         SXCL.IO.Plus.SetFileContent(SXCL.IO.Plus.GetPhysicalPath(Current.PhysicalPath, str), bIMG);
                         //更新图片地址
                         if (sqlProvider.DoUpdate("TU_USER", new Hash("Header=" + str), true, "UserId=" + user.GetInt("UserId")) > 0)
@@ -188,7 +188,7 @@ namespace TeldeRen.Db
                 }
                 try
                 {
-                    SXCL.IO.Plus.FileDelete(SXCL.IO.Plus.GetPhysicalPath(Current.PhysicalPath, user.GetString("Header")));
+                    SXCL.IO.Plus.FileDelete(SXCL.IO.Plus.GetPhysicalPath(Current.PhysicalPath, "Data/Header/" + System.IO.Path.GetFileName(user.GetString("Header").Replace("\\", "/"))));
                     if (sqlProvider.SqlQuery("Update TU_USER Set Header=null Where UserId=" + user.GetInt("UserId"), null) > 0)
                     {
                         Current.Session(Global.TICKETSESSION, User.Detail(user.GetInt("UserId")));
