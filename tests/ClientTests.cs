@@ -72,8 +72,9 @@ public class ClientTests
         Assert.Equal("I=" + fileId + ",T=3,N=客户端.txt,S=21,P=" + at + "\n", Client("DownloadFolder", "UserId", userId.ToString(), "ResourceId", folderId.ToString()));
         Assert.Equal("N=客户端.txt,S=21,P=" + at, Client("DownloadFile", "UserId", userId.ToString(), "FileId", fileId.ToString(), "TypeId", "3"));
         Assert.Equal("1", Text("Select Download From TR_FILE Where FileId=@p0", fileId));
-        Assert.Equal("Hello clie", Client("Download", "FileId", fileId.ToString(), "Position", "0", "Block", "10"));
-        Assert.Equal("nt, ranges!", Client("Download", "FileId", fileId.ToString(), "Position", "10", "Block", "100"));
+        Assert.Equal("Hello clie", Client("Download", "UserId", userId.ToString(), "FileId", fileId.ToString(), "Position", "0", "Block", "10"));
+        Assert.Equal("nt, ranges!", Client("Download", "UserId", userId.ToString(), "FileId", fileId.ToString(), "Position", "10", "Block", "100"));
+        Assert.Equal("", Client("Download", "FileId", fileId.ToString(), "Position", "0", "Block", "10"));
     }
 
     [Fact]

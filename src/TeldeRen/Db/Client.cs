@@ -409,7 +409,8 @@ namespace TeldeRen.Db
             int block = querys.GetInt("Block");
             int position = querys.GetInt("Position");
             Hash file = Resource.File.Detail(fileId);
-            if (file.GetInt("FileId") <= 0)
+            Hash user = User.Detail(querys.GetInt("UserId"));
+            if (file.GetInt("FileId") <= 0 || !Resource.Popem.Exists(file.GetInt("FileId"), 3, user.GetInt("UserId"), user.GetInt("GradeId"), user.GetInt("Popem"), "Download"))
             {
                 HttpContext.Current.Response.Clear();
                 HttpContext.Current.Response.AddHeader("Content-Length", "0");
@@ -420,31 +421,33 @@ namespace TeldeRen.Db
             Hash storage = Storage.Detail(file.GetInt("StorageId"));
             string name = file.GetString("Name").IndexOf(".") >= 0 ? file.GetString("Name") : file.GetString("Name") + "." + file.GetString("Extension");
             string path = Plus.GetPhysicalPath(storage.GetString("Path"), file.GetString("FileName"));
-            Stream istream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
-            if (position >= istream.Length)
+            using (Stream istream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
-                istream.Close();
+                if (position >= istream.Length)
+                {
+                    istream.Close();
+                    HttpContext.Current.Response.Clear();
+                    HttpContext.Current.Response.AddHeader("Content-Length", "0");
+                    HttpContext.Current.Response.Write("0");
+                    HttpContext.Current.Response.End();
+                    return;
+                }
+                if (position + block > istream.Length)
+                {
+                    block = (int)(istream.Length - position);
+                }
+                istream.Position = position;
+                byte[] data = new byte[block];
+                int readed = istream.Read(data, 0, block);
                 HttpContext.Current.Response.Clear();
-                HttpContext.Current.Response.AddHeader("Content-Length", "0");
-                HttpContext.Current.Response.Write("0");
+                HttpContext.Current.Response.AddHeader("Content-Length", block.ToString());
+                HttpContext.Current.Response.ContentType = "application/octet-stream";
+                HttpContext.Current.Response.AddHeader("Content-Disposition", "attachment; filename=" + name);
+                HttpContext.Current.Response.OutputStream.Write(data, 0, data.Length);
+                HttpContext.Current.Response.Flush();
+                istream.Close();
                 HttpContext.Current.Response.End();
-                return;
             }
-            if (position + block > istream.Length)
-            {
-                block = (int)(istream.Length - position);
-            }
-            istream.Position = position;
-            byte[] data = new byte[block];
-            int readed = istream.Read(data, 0, block);
-            HttpContext.Current.Response.Clear();
-            HttpContext.Current.Response.AddHeader("Content-Length", block.ToString());
-            HttpContext.Current.Response.ContentType = "application/octet-stream";
-            HttpContext.Current.Response.AddHeader("Content-Disposition", "attachment; filename=" + name);
-            HttpContext.Current.Response.OutputStream.Write(data, 0, data.Length);
-            HttpContext.Current.Response.Flush();
-            istream.Close();
-            HttpContext.Current.Response.End();
         }
 
         /// <summary>
