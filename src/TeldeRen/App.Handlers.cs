@@ -129,7 +129,7 @@ namespace TeldeRen
                         dc.SqlQuery("Update TR_FILE Set Download=Download+1 Where FileId=" + rFile.GetInt("FileId"), null);
                     }
                     //记录下载日志
-                    Db.Resource.Log.Append("下载文件(" + rFile.GetString("Name") + ")", rFile.GetInt("FileId"), 3, rFile.GetInt("OwnerId"), userTicket.GetInt("UserId"), 9);
+                    Db.Resource.Log.Append("下载文件(" + HttpUtility.HtmlEncode(rFile.GetString("Name")) + ")", rFile.GetInt("FileId"), 3, rFile.GetInt("OwnerId"), userTicket.GetInt("UserId"), 9);
                     //通过下载方法下载此文件
                     Current.DownloadFile(filePath, Context.Server.UrlEncode(downFileName), 102400, false);
                 }
@@ -167,7 +167,7 @@ namespace TeldeRen
                         dc.SqlQuery("Update TR_FILE Set Visited=Visited+1 Where FileId=" + rFile.GetInt("FileId"), null);
                     }
                     //记录预览日志
-                    Db.Resource.Log.Append("浏览文件(" + rFile.GetString("Name") + ")", rFile.GetInt("FileId"), 3, rFile.GetInt("OwnerId"), userTicket.GetInt("UserId"), 11);
+                    Db.Resource.Log.Append("浏览文件(" + HttpUtility.HtmlEncode(rFile.GetString("Name")) + ")", rFile.GetInt("FileId"), 3, rFile.GetInt("OwnerId"), userTicket.GetInt("UserId"), 11);
                     //通过预览方法预览此文件（交给浏览器打开）
                     Current.DownloadFile(filePath, "preview." + rFile.GetString("extension"), 102400, true);
                 }

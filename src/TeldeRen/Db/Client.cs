@@ -251,7 +251,7 @@ namespace TeldeRen.Db
                                 attrPara.Add("AttributeValue", attrs.GetString(key));
                                 m.DoInsert("TR_FILE_ATTRIBUTE", attrPara);
                             }
-                            Resource.Log.Append("上传新文件(<label>" + name + "</label>)", fileId2, 3, user.GetInt("UserId"), user.GetInt("UserId"), 2);
+                            Resource.Log.Append("上传新文件(<label>" + HttpUtility.HtmlEncode(name) + "</label>)", fileId2, 3, user.GetInt("UserId"), user.GetInt("UserId"), 2);
                             HttpContext.Current.Response.Write("0");
                         }
                         else
@@ -359,7 +359,7 @@ namespace TeldeRen.Db
                     m.SqlQuery("Update TR_FOLDER Set Last=GetDate() Where FolderId=" + folderId);
                     int maxId = m.SqlScalar("Select Max(FolderId) From TR_FOLDER Where StorageId=" + storageId + " And ParentId=" + folderId + " And Name=@Name", new SqlParameter[] { new SqlParameter("@Name", folderName) }).ToInt();
                     Resource.Popem.Inherit(storageId, folderId, maxId, 2, para.GetString("Path"));
-                    Resource.Log.Append("创建新文件夹(<label>" + folderName + "</label>)", maxId, 2, user.GetInt("UserId"), user.GetInt("UserId"), 1);
+                    Resource.Log.Append("创建新文件夹(<label>" + HttpUtility.HtmlEncode(folderName) + "</label>)", maxId, 2, user.GetInt("UserId"), user.GetInt("UserId"), 1);
                     HttpContext.Current.Response.Write(maxId.ToString());
                 }
                 else
@@ -508,7 +508,7 @@ namespace TeldeRen.Db
                 {
                     m.SqlQuery("Update TR_FILE Set Download=Download+1 Where FileId=" + file.GetInt("FileId"));
                 }
-                Resource.Log.Append("下载文件(" + file.GetString("Name") + ")", file.GetInt("FileId"), 3, file.GetInt("OwnerId"), userId, 9);
+                Resource.Log.Append("下载文件(" + HttpUtility.HtmlEncode(file.GetString("Name")) + ")", file.GetInt("FileId"), 3, file.GetInt("OwnerId"), userId, 9);
                 HttpContext.Current.Response.Write("N=" + (file.GetString("Name").IndexOf(".") >= 0 ? file.GetString("Name") : file.GetString("Name") + "." + file.GetString("Extension")) + ",S=" + file.GetString("Length") + ",P=" + path);
             }
         }
