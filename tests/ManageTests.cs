@@ -69,14 +69,17 @@ public class ManageTests
         string file = Path.Combine(site.Root, "Data", "Config", "App.Config");
         string original = File.ReadAllText(file);
         string name = Unique("站点");
+        Func<string, string> set = value => admin.Command("Main/Manage/Config/Default.aspx", "Manage.Config", "Set", "Name", value, "Theme", "Default",
+            "JoinIn", "True", "Ananyone", "True", "Robots", "True", "Reference", "True", "AnySignIn", "True", "IPSignIn", "False",
+            "Smtp", "127.0.0.1:2525", "Email", "webmaster@localhost");
         try
         {
-            Assert.Contains("修改系统配置信息成功", admin.Command("Main/Manage/Config/Default.aspx", "Manage.Config", "Set", "Name", name, "Theme", "Default",
-                "JoinIn", "True", "Ananyone", "True", "Robots", "True", "Reference", "True", "AnySignIn", "True", "IPSignIn", "False",
-                "Smtp", "127.0.0.1:2525", "Email", "webmaster@localhost"));
+            Assert.Contains("修改系统配置信息成功", set(name));
             Assert.Contains("value=\"" + name + "\"", File.ReadAllText(file));
             Assert.Contains("\"Name\":\"" + name + "\"", admin.Get("Main/Manage/Config/Default.aspx"));
             Assert.Contains("<title>" + name, admin.Get("Default.aspx"));
+            Assert.Contains("修改系统配置信息成功", set(name + "\"\\"));
+            Assert.Contains("\"Name\":\"" + name + "\\\"\\\\\"", admin.Get("Main/Manage/Config/Default.aspx"));
             Assert.Contains("恢复默认系统配置信息成功", admin.Command("Main/Manage/Config/Default.aspx", "Manage.Config", "Reset"));
             Assert.DoesNotContain(name, File.ReadAllText(file));
             Assert.Matches("机器码：[0-9a-f]{8,}", admin.Get("Main/Manage/Config/MathineId.aspx"));
@@ -150,6 +153,8 @@ public class ManageTests
         Assert.Contains("添加新用户分组成功", admin.Command("Main/Manage/Grade/AjaxForm.aspx?ParentId=" + id, "Manage.Grade", "Add", "ParentId", id.ToString(), "Name", name + "子", "Capacity", "20"));
         long sub = Long("Select GradeId From TS_GRADE Where Name=@p0", name + "子");
         Assert.True(sub > id && sub < id + 1000000);
+        site.Sql("Insert Into TS_GRADE (GradeId, Name, Basic, Capacity) Values (@p0, @p1, 10000, 0)", id + 610000, name + "六十一");
+        Assert.Contains("?GradeId=" + id + "&Keyword=", admin.Get("Main/User/Default.aspx?GradeId=" + (id + 610000)));
         Assert.Contains("value=\"20\"", admin.Get("Main/Manage/Grade/AjaxForm.aspx?GradeId=" + sub + "&ParentId=" + id));
         Assert.Contains("修改用户分组信息成功", admin.Command("Main/Manage/Grade/AjaxForm.aspx?GradeId=" + sub, "Manage.Grade", "Edit", "ParentId", id.ToString(), "GradeId", sub.ToString(), "Name", name + "子改", "Capacity", "30"));
         Assert.Contains(name + "子改", admin.Get("Main/Manage/Grade/AjaxGrades.aspx?ParentId=" + id));
@@ -162,7 +167,7 @@ public class ManageTests
         }
         finally { admin.Command("Main/Manage/Grade/Default.aspx", "Manage.Grade", "SetDefault", "GradeId", before.ToString()); }
         Assert.Contains("删除用户分组成功", admin.Command("Main/Manage/Grade/Default.aspx", "Manage.Grade", "Delete", "GradeId", id.ToString(), "ParentId", "0"));
-        Assert.Equal(0L, Long("Select Count(*) From TS_GRADE Where GradeId In (@p0, @p1)", id, sub));
+        Assert.Equal(0L, Long("Select Count(*) From TS_GRADE Where GradeId In (@p0, @p1, @p2)", id, sub, id + 610000));
     }
 
     [Fact]
@@ -171,6 +176,10 @@ public class ManageTests
         var admin = Admin();
         string form = "Main/Manage/Grade/AjaxForm.aspx?ParentId=0";
         Assert.Contains("已存在", admin.Command(form, "Manage.Grade", "Add", "ParentId", "0", "Name", "注册用户", "Capacity", "1"));
+        string quoted = Unique("m5'");
+        admin.Command(form, "Manage.Grade", "Add", "ParentId", "0", "Name", quoted, "Capacity", "1");
+        Assert.Contains("Message:'添加新用户分组失败，用户分组[" + quoted.Replace("'", "\\'") + "]已存在'", admin.Command(form, "Manage.Grade", "Add", "ParentId", "0", "Name", quoted, "Capacity", "1"));
+        admin.Command("Main/Manage/Grade/Default.aspx", "Manage.Grade", "Delete", "GradeId", Long("Select GradeId From TS_GRADE Where Name=@p0", quoted).ToString(), "ParentId", "0");
         Assert.Contains("上级路径不正确", admin.Command(form, "Manage.Grade", "Add", "ParentId", "55", "Name", Unique("m5"), "Capacity", "1"));
         Assert.Contains("要修改的用户分组不存在", admin.Command(form, "Manage.Grade", "Edit", "GradeId", "0", "Name", Unique("m5")));
         Assert.Contains("要删除的用户分组不存在", admin.Command("Main/Manage/Grade/Default.aspx", "Manage.Grade", "Delete", "GradeId", "0"));
@@ -404,6 +413,33 @@ public class ManageTests
         Assert.Equal(0L, Long("Select Count(*) From TR_LOG"));
         Assert.Contains("清空系统日志成功", admin.Command("Main/Manage/Log/Default.aspx", "Manage.Log", "Clear"));
         Assert.Equal("清空系统日志", site.Sql("Select Group_Concat(Text) From TS_LOG"));
+    }
+
+    [Fact]
+    public void LogFilesKeepEveryEntryOfRequestsAtTheSameTime()
+    {
+        string run = Unique("m5par"), day = DateTime.Now.ToString("yyyy_MM_dd") + ".xml";
+        var threads = new System.Threading.Thread[12];
+        var replies = new string[threads.Length];
+        for (int i = 0; i < threads.Length; i++)
+        {
+            int n = i;
+            var admin = Admin();
+            threads[n] = new System.Threading.Thread(() =>
+            {
+                replies[n] = admin.Command("Main/Manage/Arrest/ArrestUrl.aspx", "Manage.Arrest", "AddUrl", "Url", "http://" + run + n + ".example.org");
+                admin.GetResponse("Main/" + run + n + ".aspx");
+            });
+        }
+        foreach (var thread in threads) thread.Start();
+        foreach (var thread in threads) thread.Join();
+        string manage = File.ReadAllText(Path.Combine(site.Root, "Data", "Logs", "manage_" + day)), error = File.ReadAllText(Path.Combine(site.Root, "Data", "Logs", "error_" + day));
+        for (int i = 0; i < threads.Length; i++)
+        {
+            Assert.Contains("成功", replies[i]);
+            Assert.Contains(run + i + ".example.org", manage);
+            Assert.Contains(run + i + ".aspx", error);
+        }
     }
 
     [Fact]

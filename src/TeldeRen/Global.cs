@@ -405,7 +405,7 @@ namespace TeldeRen
             json.AppendLine("{");
             foreach (string k in hash.Keys)
             {
-                json.AppendLine("        " + (first ? "" : ",") + k + ":\"" + hash[k].ToString().Replace("\r", @"\r").Replace("\n", @"\n") + "\"");
+                json.AppendLine("        " + (first ? "" : ",") + k + ":\"" + Convert.ToString(hash[k]).Replace(@"\", @"\\").Replace("\"", "\\\"").Replace("\r", @"\r").Replace("\n", @"\n") + "\"");
                 first = false;
             }
             json.Append("}");
@@ -419,7 +419,7 @@ namespace TeldeRen
         /// <returns>返回JSON文本</returns>
         public static string GetJSON(SXCL.Core.Result result)
         {
-            return "{\r\n        Result:" + result.Code + ",\r\n        Message:'" + result.Message + "'\r\n }";
+            return "{\r\n        Result:" + result.Code + ",\r\n        Message:'" + Convert.ToString(result.Message).Replace(@"\", @"\\").Replace("'", @"\'") + "'\r\n }";
         }
 
         /// <summary>

@@ -44,7 +44,7 @@ namespace TeldeRen.Db.Manage
         /// <summary>是否是被警告过的 Ip 地址</summary>
         public static bool IsWarningIP(string ip)
         {
-            if (!Base.IsNull(ip))
+            if (!Base.IsNull(ip) && ip.LastIndexOf(".") >= 0)
             {
                 string area = ip.Substring(0, ip.LastIndexOf("."));
                 int num = Base.ToInt(ip.Replace(area + ".", ""));

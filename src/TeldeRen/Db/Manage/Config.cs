@@ -23,25 +23,25 @@ namespace TeldeRen.Db.Manage
 			StringBuilder stringBuilder = new StringBuilder();
 
 			stringBuilder.Append("{\r\n");
-			stringBuilder.Append("                \"Name\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "Name") + "\",\r\n");
-			stringBuilder.Append("                \"Theme\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "Theme") + "\",\r\n");
-			stringBuilder.Append("                \"JoinIn\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "JoinIn") + "\",\r\n");
-			stringBuilder.Append("                \"Ananyone\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "Ananyone") + "\",\r\n");
-			stringBuilder.Append("                \"Robots\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "Robots") + "\",\r\n");
-			stringBuilder.Append("                \"Reference\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "Reference") + "\",\r\n");
-			stringBuilder.Append("                \"AnySignIn\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "AnySignIn") + "\",\r\n");
-			stringBuilder.Append("                \"IPSignIn\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "IPSignIn") + "\",\r\n");
-			stringBuilder.Append("                \"SerialId\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "SerialId") + "\",\r\n");
+			stringBuilder.Append("                \"Name\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "Name")) + "\",\r\n");
+			stringBuilder.Append("                \"Theme\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "Theme")) + "\",\r\n");
+			stringBuilder.Append("                \"JoinIn\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "JoinIn")) + "\",\r\n");
+			stringBuilder.Append("                \"Ananyone\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "Ananyone")) + "\",\r\n");
+			stringBuilder.Append("                \"Robots\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "Robots")) + "\",\r\n");
+			stringBuilder.Append("                \"Reference\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "Reference")) + "\",\r\n");
+			stringBuilder.Append("                \"AnySignIn\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "AnySignIn")) + "\",\r\n");
+			stringBuilder.Append("                \"IPSignIn\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "IPSignIn")) + "\",\r\n");
+			stringBuilder.Append("                \"SerialId\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "commonSettings", "SerialId")) + "\",\r\n");
 
-			stringBuilder.Append("                \"Smtp\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "smtpSettings", "Smtp") + "\",\r\n");
-			stringBuilder.Append("                \"Email\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "smtpSettings", "Email") + "\",\r\n");
-			stringBuilder.Append("                \"Account\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "smtpSettings", "Account") + "\",\r\n");
-			stringBuilder.Append("                \"Password\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "smtpSettings", "Password") + "\",\r\n");
+			stringBuilder.Append("                \"Smtp\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "smtpSettings", "Smtp")) + "\",\r\n");
+			stringBuilder.Append("                \"Email\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "smtpSettings", "Email")) + "\",\r\n");
+			stringBuilder.Append("                \"Account\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "smtpSettings", "Account")) + "\",\r\n");
+			stringBuilder.Append("                \"Password\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "smtpSettings", "Password")) + "\",\r\n");
 			
-			stringBuilder.Append("                \"SSO\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "ssoSettings", "SSO") + "\",\r\n");
-			stringBuilder.Append("                \"Protocol\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "ssoSettings", "Protocol") + "\",\r\n");
-			stringBuilder.Append("                \"SignInUrl\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "ssoSettings", "SignInUrl") + "\",\r\n");
-			stringBuilder.Append("                \"JoinInUrl\":\"" + Global.GetConfigItem(Global.CONFIGFILENAME, "ssoSettings", "JoinInUrl") + "\"\r\n");
+			stringBuilder.Append("                \"SSO\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "ssoSettings", "SSO")) + "\",\r\n");
+			stringBuilder.Append("                \"Protocol\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "ssoSettings", "Protocol")) + "\",\r\n");
+			stringBuilder.Append("                \"SignInUrl\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "ssoSettings", "SignInUrl")) + "\",\r\n");
+			stringBuilder.Append("                \"JoinInUrl\":\"" + HttpUtility.JavaScriptStringEncode(Global.GetConfigItem(Global.CONFIGFILENAME, "ssoSettings", "JoinInUrl")) + "\"\r\n");
 			stringBuilder.Append("            }");
 
 			return stringBuilder.ToString ();

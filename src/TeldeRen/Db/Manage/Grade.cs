@@ -109,7 +109,7 @@ namespace TeldeRen.Db.Manage
                 }
                 else
                 {
-                    treeId = Convert.ToInt32(Math.Round(id / (basic * 100)) * (basic * 100));
+                    treeId = Convert.ToInt32(Math.Floor(id / (basic * 100)) * (basic * 100));
                 }
                 // template gets {0} = GradeId and {1} = Name for each level.
                 parentPath = string.Format(template, detail.GetInt("GradeId"), detail.GetString("Name")) + parentPath;

@@ -16,6 +16,8 @@ namespace TeldeRen.Db.Manage
     /// </summary>
     public class Log
     {
+        private static readonly object fileLock = new object();
+
         #region 二、公共方法
 
         #region 添加错误日志
@@ -29,33 +31,36 @@ namespace TeldeRen.Db.Manage
                 // No resolver is set, so external entities or DTDs in an existing log file are not
                 // fetched while loading.
                 xmlDoc.XmlResolver = null;
-                if (File.Exists(file))
+                lock (fileLock)
                 {
-                    xmlDoc.Load(file);
+                    if (File.Exists(file))
+                    {
+                        xmlDoc.Load(file);
+                    }
+                    else
+                    {
+                        // A new file starts with an empty Root so the lookup below always finds an
+                        // element to append to.
+                        xmlDoc.LoadXml("<?xml version=\"1.0\"?>\n<Root>\n</Root>");
+                    }
+                    XmlNode xn = xmlDoc.GetElementsByTagName("Root")[0];
+                    XmlElement xe = xmlDoc.CreateElement("Error");
+                    xe.SetAttribute("First", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                    // When there is an inner exception only it is stored; the outer exception text is
+                    // dropped.
+                    if (e.InnerException == null)
+                    {
+                        xe.InnerText = e.ToString();
+                    }
+                    else
+                    {
+                        xe.InnerText = e.InnerException.ToString();
+                    }
+                    xn.AppendChild(xe);
+                    // Reads, appends and rewrites the whole file on each call, so the file grows with
+                    // every entry of the day.
+                    xmlDoc.Save(file);
                 }
-                else
-                {
-                    // A new file starts with an empty Root so the lookup below always finds an
-                    // element to append to.
-                    xmlDoc.LoadXml("<?xml version=\"1.0\"?>\n<Root>\n</Root>");
-                }
-                XmlNode xn = xmlDoc.GetElementsByTagName("Root")[0];
-                XmlElement xe = xmlDoc.CreateElement("Error");
-                xe.SetAttribute("First", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-                // When there is an inner exception only it is stored; the outer exception text is
-                // dropped.
-                if (e.InnerException == null)
-                {
-                    xe.InnerText = e.ToString();
-                }
-                else
-                {
-                    xe.InnerText = e.InnerException.ToString();
-                }
-                xn.AppendChild(xe);
-                // Reads, appends and rewrites the whole file on each call, so the file grows with
-                // every entry of the day.
-                xmlDoc.Save(file);
                 xmlDoc = null;
                 return true;
             }
@@ -85,21 +90,24 @@ namespace TeldeRen.Db.Manage
                 string file = Current.PhysicalPath + "Data/Logs/manage_" + DateTime.Now.ToString("yyyy_MM_dd") + ".xml";
                 XmlDocument xmlDoc = new XmlDocument();
                 xmlDoc.XmlResolver = null;
-                if (File.Exists(file))
+                lock (fileLock)
                 {
-                    xmlDoc.Load(file);
+                    if (File.Exists(file))
+                    {
+                        xmlDoc.Load(file);
+                    }
+                    else
+                    {
+                        xmlDoc.LoadXml("<?xml version=\"1.0\"?>\n<Root>\n</Root>");
+                    }
+                    XmlNode xn = xmlDoc.GetElementsByTagName("Root")[0];
+                    XmlElement xe = xmlDoc.CreateElement("Log");
+                    xe.SetAttribute("First", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
+                    xe.SetAttribute("Username", username);
+                    xe.InnerText = text;
+                    xn.AppendChild(xe);
+                    xmlDoc.Save(file);
                 }
-                else
-                {
-                    xmlDoc.LoadXml("<?xml version=\"1.0\"?>\n<Root>\n</Root>");
-                }
-                XmlNode xn = xmlDoc.GetElementsByTagName("Root")[0];
-                XmlElement xe = xmlDoc.CreateElement("Log");
-                xe.SetAttribute("First", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
-                xe.SetAttribute("Username", username);
-                xe.InnerText = text;
-                xn.AppendChild(xe);
-                xmlDoc.Save(file);
                 xmlDoc = null;
 
                 Hash info = new Hash();
