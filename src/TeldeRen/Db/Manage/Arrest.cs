@@ -22,7 +22,7 @@ namespace TeldeRen.Db.Manage
         public static bool ExistsIP(string ipArea, int min, int max)
         {
             using (SqlProvider sql = new SqlProvider(Global.ConnectionString))
-                return Base.ToInt(sql.DoScalar("TS_ARREST_IP", "Count(*)", true, "IPArea='" + Escape(ipArea) + "'", "Min<" + min, "Max>" + max)) > 0;
+                return Base.ToInt(sql.DoScalar("TS_ARREST_IP", "Count(*)", true, "IPArea='" + Escape(ipArea) + "'", "Min<=" + min, "Max>=" + max)) > 0;
         }
 
         /// <summary>判断记录是否存在</summary>

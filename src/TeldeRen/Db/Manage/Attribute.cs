@@ -250,7 +250,7 @@ namespace TeldeRen.Db.Manage {
                         using (SqlProvider database = new SqlProvider(Global.ConnectionString)) {
 
                             // 生成临时编号
-                            int new_id = Convert.ToInt32(DateTime.Now.TimeOfDay.TotalSeconds);
+                            int new_id = -id;
 
                             // 获取前一个文件扩展属性编号
                             int bef_id = Base.ToInt(database.SqlScalar("Select Top 1 AttributeId From TS_ATTRIBUTE Where AttributeId<" + id + " Order By AttributeId Desc", null));
@@ -310,7 +310,7 @@ namespace TeldeRen.Db.Manage {
                         using (SqlProvider database = new SqlProvider(Global.ConnectionString)) {
 
                             // 生成临时编号
-                            int new_id = Convert.ToInt32(DateTime.Now.TimeOfDay.TotalSeconds);
+                            int new_id = -id;
 
                             // 获取后一个文件扩展属性编号
                             int next_id = Base.ToInt(database.SqlScalar("Select Top 1 AttributeId From TS_ATTRIBUTE Where AttributeId>" + id + " Order By AttributeId Asc", null));

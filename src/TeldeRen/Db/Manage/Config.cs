@@ -92,7 +92,7 @@ namespace TeldeRen.Db.Manage
 		public static Table UploadWeek()
 		{
 			using (SqlProvider sqlProvider = new SqlProvider(Global.ConnectionString))
-				return sqlProvider.SqlSelect("Select CONVERT(VARCHAR(10),First,101) As Week, count(*) As Files From TR_FILE Where First>DateAdd(day,-7, getdate()) And First<'" + DateTime.Now.ToString("yyyy-MM-dd") + "' group by CONVERT(VARCHAR(10),First,101) Order By Week Asc");
+				return sqlProvider.SqlSelect("Select CONVERT(VARCHAR(10),First,101) As Week, count(*) As Files From TR_FILE Where First>DateAdd(day,-7, getdate()) And First<'" + DateTime.Now.ToString("yyyy-MM-dd") + "' group by CONVERT(VARCHAR(10),First,101) Order By Min(First) Asc");
 		}
 
 		public static Result Set(Hash querys)

@@ -235,7 +235,7 @@ namespace TeldeRen.Db.Manage
                     using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
                     {
                         // 临时ID
-                        int tempid = Convert.ToInt32(DateTime.Now.TimeOfDay.TotalSeconds);
+                        int tempid = -extandid;
                         // 取上级ID
                         int previd = SXCL.Base.ToInt(provider.SqlScalar("Select Top 1 ExtandId From TS_EXTAND Where ExtandId<" + extandid + " Order By ExtandId Desc"));
                         if (previd > 0)
@@ -286,7 +286,7 @@ namespace TeldeRen.Db.Manage
                     using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
                     {
                         // 临时ID
-                        int tempid = Convert.ToInt32(DateTime.Now.TimeOfDay.TotalSeconds);
+                        int tempid = -extandid;
                         // 取下级ID
                         int nextid = SXCL.Base.ToInt(provider.SqlScalar("Select Top 1 ExtandId From TS_EXTAND Where ExtandId>" + extandid + " Order By ExtandId Asc"));
                         if (nextid > 0)

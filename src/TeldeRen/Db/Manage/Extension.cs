@@ -74,7 +74,7 @@ namespace TeldeRen.Db.Manage {
                                 // 操作数据库
                                 using (SqlProvider database = new SqlProvider(Global.ConnectionString)) {
 
-                                    if (database.DoUpdate("TS_EXTENSION", new Hash("State=" + querys.GetInt("State")), true, new string[] { "Extension='" + Base.SqlFilter(extension) + "'" }) > 0) {
+                                    if (database.DoUpdate("TS_EXTENSION", new Hash("State=" + querys.GetInt("State", 1)), true, new string[] { "Extension='" + Base.SqlFilter(extension) + "'" }) > 0) {
 
                                         sum++;
 

@@ -68,7 +68,7 @@ namespace TeldeRen.Db.Manage
             using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
             {
                 // Only one row is expected to have IsDefault set, because SetDefault clears all
-                // rows first.
+                // other rows.
                 return (SXCL.Base.ToInt(provider.DoScalar("TS_GRADE", "GradeId", true, "IsDefault>0")));
             }
         }
@@ -247,7 +247,7 @@ namespace TeldeRen.Db.Manage
                     if (provider.DoInsert("TS_GRADE", querys) > 0)
                     {
                         // 更新上级分组的Childs值
-                        provider.SqlQuery("Update TS_GRADE Set Childs=(Select Count(*) From TS_GRADE G Where G.GradeId>" + range.GetInt("Min") + " And  G.GradeId<" + range.GetInt("Max") + ") Where GradeId=" + querys.GetInt("ParentId"));
+                        provider.SqlQuery("Update TS_GRADE Set Childs=(Select Count(*) From TS_GRADE G Where G.GradeId>" + range.GetInt("Min") + " And  G.GradeId<" + range.GetInt("Max") + " And G.GradeId%" + range.GetInt("Basic") + "=0) Where GradeId=" + querys.GetInt("ParentId"));
                         // 添加成功
                         Log.Append("添加新用户分组(" + querys.GetString("Name") + ")");
                         return new Result(0, "添加新用户分组成功");
@@ -330,7 +330,7 @@ namespace TeldeRen.Db.Manage
                             // the group row itself is gone.
                             provider.SqlQuery("Delete From TS_GRADE Where GradeId>" + range.GetInt("Min") + " And GradeId<" + range.GetInt("Max"));
                             // 更新上级分组的Childs值
-                            provider.SqlQuery("Update TS_GRADE Set Childs=(Select Count(*) From TS_GRADE G Where G.GradeId>" + parent.GetInt("Min") + " And  G.GradeId<" + parent.GetInt("Max") + ") Where GradeId=" + querys.GetInt("ParentId"));
+                            provider.SqlQuery("Update TS_GRADE Set Childs=(Select Count(*) From TS_GRADE G Where G.GradeId>" + parent.GetInt("Min") + " And  G.GradeId<" + parent.GetInt("Max") + " And G.GradeId%" + parent.GetInt("Basic") + "=0) Where GradeId=" + querys.GetInt("ParentId"));
                             // 修改分组下所有人员分组信息
                             provider.SqlQuery("Update TU_USER Set GradeId=0 Where (GradeId>" + range.GetInt("Min") + " And GradeId<" + range.GetInt("Max") + ") Or GradeId=" + gradeid);
                             // 删除成功
@@ -367,11 +367,11 @@ namespace TeldeRen.Db.Manage
                     Hash detail = Detail(gradeid);
                     using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
                     {
-                        // Clears the flag on every group first so that at most one default
-                        // remains.
-                        provider.DoUpdate("TS_GRADE", new Hash("IsDefault=0"), true, "GradeId>0");
+                        // Clears the flag on every other group once the group is set, so that
+                        // one default remains.
                         if (provider.DoUpdate("TS_GRADE", new Hash("IsDefault=1"), true, "GradeId=" + gradeid) > 0)
                         {
+                            provider.DoUpdate("TS_GRADE", new Hash("IsDefault=0"), true, "GradeId>0", "GradeId<>" + gradeid);
                             Log.Append("设置默认用户分组(" + detail.GetString("Name") + ")");
                             return new Result(0, "设为默认分组成功");
                         }

@@ -467,11 +467,11 @@ namespace TeldeRen.Db.Manage
 
             using (SqlProvider hSP = new SqlProvider(Global.ConnectionString))
             {
-                // All other disks are cleared first, so at most one disk remains marked as
-                // default. If the next update matches no row, no disk is default afterwards.
-                hSP.DoUpdate("TR_STORAGE", new Hash("IsDefault=0"), true, "StorageId<>" + hId);
+                // All other disks are cleared once the disk is set, so one disk remains marked as
+                // default. If the update matches no row, the default stays as it was.
                 if (hSP.DoUpdate("TR_STORAGE", new Hash("IsDefault=1"), true, "StorageId=" + hId) > 0)
                 {
+                    hSP.DoUpdate("TR_STORAGE", new Hash("IsDefault=0"), true, "StorageId<>" + hId);
                     // The sharing steps run in this exact order: set Share 2 including children,
                     // add a grant for owner 0 of type 1 with no rights, then set Share 1 for the
                     // disk alone.
