@@ -274,7 +274,6 @@ namespace TeldeRen.Db.Resource
 						{
 							fileId = fileInfo.GetInt("FileId");
 							fileName = fileInfo.GetString("FileName");
-							string absolutePath = Plus.GetPhysicalPath(storageInfo.GetString("Path"),fileInfo.GetString("FileName"));
 							//原文件由下面的保存覆盖，保存失败时原文件仍在
 							exists = true;
 						}
