@@ -685,12 +685,12 @@ namespace TeldeRen.Db
                         }
                         else
                         {
-                            int mask = 1;
-                            string fileName = Path.GetFileNameWithoutExtension(hashInsert.GetString("Name")) + "(" + mask + ")" + Path.GetExtension(hashInsert.GetString("Name"));
+                            int index = 1;
+                            string fileName = Path.GetFileNameWithoutExtension(hashInsert.GetString("Name")) + "(" + index + ")" + Path.GetExtension(hashInsert.GetString("Name"));
                             while (Base.ToInt(sqlProvider.SqlScalar("Select Top 1 FileId From TR_FILE Where StorageID=" + hashInsert.GetInt("StorageId") + " And ParentId=" + hashInsert.GetInt("ParentId") + " And Name=@Name Order By FileId Asc", new SqlParameter[] { new SqlParameter("@Name", fileName) })) > 0)
                             {
-                                mask++;
-                                fileName = Path.GetFileNameWithoutExtension(hashInsert.GetString("Name")) + "(" + mask + ")" + Path.GetExtension(hashInsert.GetString("Name"));
+                                index++;
+                                fileName = Path.GetFileNameWithoutExtension(hashInsert.GetString("Name")) + "(" + index + ")" + Path.GetExtension(hashInsert.GetString("Name"));
                             }
                             hashInsert["Name"] = fileName;
                             if (FileAppend(hashInsert, hashArgument, task).Code == 0)
@@ -1064,12 +1064,12 @@ namespace TeldeRen.Db
                         }
                         else
                         {
-                            int mask = 1;
-                            string fileName = Path.GetFileNameWithoutExtension(hashInsert.GetString("Name")) + "(" + mask + ")" + Path.GetExtension(hashInsert.GetString("Name"));
+                            int index = 1;
+                            string fileName = Path.GetFileNameWithoutExtension(hashInsert.GetString("Name")) + "(" + index + ")" + Path.GetExtension(hashInsert.GetString("Name"));
                             while (Base.ToInt(sqlProvider.SqlScalar("Select Top 1 FileId From TR_FILE Where StorageID=" + hashInsert.GetInt("StorageId") + " And ParentId=" + hashInsert.GetInt("ParentId") + " And Name=@Name Order By FileId Asc", new SqlParameter[] { new SqlParameter("@Name", fileName) })) > 0)
                             {
-                                mask++;
-                                fileName = Path.GetFileNameWithoutExtension(hashInsert.GetString("Name")) + "(" + mask + ")" + Path.GetExtension(hashInsert.GetString("Name"));
+                                index++;
+                                fileName = Path.GetFileNameWithoutExtension(hashInsert.GetString("Name")) + "(" + index + ")" + Path.GetExtension(hashInsert.GetString("Name"));
                             }
                             hashInsert["Name"] = fileName;
                             if (FileAppend(hashInsert, hashArgument, task).Code == 0)
