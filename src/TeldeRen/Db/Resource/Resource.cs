@@ -6,9 +6,9 @@ namespace TeldeRen.Db.Resource {
 		// 判断资源是否有密码保护
 		public static bool hasPassword(int id, int type, string path, string password, SXCL.Core.Hash allPassword) {
 			if (allPassword == null) { return false; }
-			string pass = type == 1 ? id + ">" : path + id + "/";
+			string subPath = type == 1 ? id + ">" : path + id + "/";
 			foreach (string key in allPassword.Keys) {
-				if (key == pass || path.StartsWith(key)) {
+				if (key == subPath || path.StartsWith(key)) {
 					if (password == allPassword.GetString(key)) { return true; }
 				}
 			}
