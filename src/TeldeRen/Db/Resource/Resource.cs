@@ -51,12 +51,12 @@ namespace TeldeRen.Db.Resource {
 			// 递归取当前Folder的各父级Id
 			if (folderId <= 0) { return storageId + "_1"; }
 			string nodePath = folderId + "_2";
-			SXCL.Core.Hash hash = Folder.Detail(folderId);
-			while (hash.GetInt("ParentId") > 0) {
-				nodePath = hash.GetInt("ParentId") + "_2," + nodePath;
-				hash = Folder.Detail(hash.GetInt("ParentId"));
+			SXCL.Core.Hash folder = Folder.Detail(folderId);
+			while (folder.GetInt("ParentId") > 0) {
+				nodePath = folder.GetInt("ParentId") + "_2," + nodePath;
+				folder = Folder.Detail(folder.GetInt("ParentId"));
 			}
-			nodePath = hash.GetInt("StorageId") + "_1," + nodePath;
+			nodePath = folder.GetInt("StorageId") + "_1," + nodePath;
 			return nodePath;
 		}
 
@@ -71,11 +71,11 @@ namespace TeldeRen.Db.Resource {
 				storage = TeldeRen.Db.Manage.Storage.Detail(storageId);
 				return string.Format(template, storage.GetInt("StorageId"), 0, storage.GetString("Name")+">");
 			}
-			SXCL.Core.Hash hash = Folder.Detail(folderId);
-			string nodePath = string.Format(template, hash.GetInt("StorageId"), hash.GetInt("FolderId"), hash.GetString("Name")+"/");
-			while (hash.GetInt("ParentId") > 0) {
-				hash = Folder.Detail(hash.GetInt("ParentId"));
-				nodePath = string.Format(template, hash.GetInt("StorageId"), hash.GetInt("FolderId"), hash.GetString("Name") + "/") + nodePath;
+			SXCL.Core.Hash folder = Folder.Detail(folderId);
+			string nodePath = string.Format(template, folder.GetInt("StorageId"), folder.GetInt("FolderId"), folder.GetString("Name")+"/");
+			while (folder.GetInt("ParentId") > 0) {
+				folder = Folder.Detail(folder.GetInt("ParentId"));
+				nodePath = string.Format(template, folder.GetInt("StorageId"), folder.GetInt("FolderId"), folder.GetString("Name") + "/") + nodePath;
 			}
 			storage = TeldeRen.Db.Manage.Storage.Detail(storageId);
 			nodePath = string.Format(template, storage.GetInt("StorageId"), 0, storage.GetString("Name") + ">") + nodePath;
