@@ -607,7 +607,7 @@ namespace TeldeRen.Db.Resource {
 						if (items[i].GetInt("CanManage") > 0) {	// 需要修改
 							items[i]["Manage"] = "<a href=\"javascript:goResourceEdit(" + nodeId + ",3);\" title=\"修改信息\"><img src=\"themes/icons/icon_file_edit.gif\" /></a>";
 						}
-						items[i]["SubName"] = HttpUtility.HtmlEncode(items[i].GetString("Name")) + " <span class=\"other\">(" + SXCL.Base.ToSize(SXCL.Base.ToLong(items[i].GetLong("Length"))) + ")</span>";
+						items[i]["SubName"] = HttpUtility.HtmlEncode(items[i].GetString("Name")) + " <span class=\"other\">(" + SXCL.Base.ToSize(items[i].GetLong("Length")) + ")</span>";
 					}
 
 					// Set ShareIcon
