@@ -240,18 +240,18 @@ namespace TeldeRen.Db
                             m.SqlQuery("Update TU_USER Set Used=(Select Sum(Length) From TR_FILE Where OwnerId=TU_USER.UserId) Where UserId=" + user.GetInt("UserId"));
                             m.SqlQuery("Update TR_STORAGE Set Last=GetDate(),Used=(Select Sum(Length) From TR_FILE Where StorageId=TR_STORAGE.StorageId) Where StorageId=" + storageId);
                             m.SqlQuery("Update TR_FOLDER Set Last=GetDate() Where FolderId=" + folderId);
-                            int fileId2 = m.SqlScalar("Select Max(FileId) From TR_FILE Where StorageId=" + storageId + " And ParentId=" + folderId + " And Name=@Name", new SqlParameter[] { new SqlParameter("@Name", para.GetString("Name")) }).ToInt();
-                            Resource.Popem.Inherit(storageId, folderId, fileId2, 3, para.GetString("Path"));
+                            int newFileId = m.SqlScalar("Select Max(FileId) From TR_FILE Where StorageId=" + storageId + " And ParentId=" + folderId + " And Name=@Name", new SqlParameter[] { new SqlParameter("@Name", para.GetString("Name")) }).ToInt();
+                            Resource.Popem.Inherit(storageId, folderId, newFileId, 3, para.GetString("Path"));
                             Hash attrs = querys.GetSubHash("FileAttribute");
                             foreach (string key in attrs.Keys)
                             {
                                 Hash attrPara = new Hash();
-                                attrPara.Add("FileId", fileId2);
+                                attrPara.Add("FileId", newFileId);
                                 attrPara.Add("AttributeId", key.ToInt());
                                 attrPara.Add("AttributeValue", attrs.GetString(key));
                                 m.DoInsert("TR_FILE_ATTRIBUTE", attrPara);
                             }
-                            Resource.Log.Append("上传新文件(<label>" + HttpUtility.HtmlEncode(name) + "</label>)", fileId2, 3, user.GetInt("UserId"), user.GetInt("UserId"), 2);
+                            Resource.Log.Append("上传新文件(<label>" + HttpUtility.HtmlEncode(name) + "</label>)", newFileId, 3, user.GetInt("UserId"), user.GetInt("UserId"), 2);
                             HttpContext.Current.Response.Write("0");
                         }
                         else
