@@ -336,10 +336,10 @@ namespace TeldeRen.Db
             folderName = new DirectoryInfo(folderName).Name;
             using (SqlProvider m = new SqlProvider(Global.ConnectionString))
             {
-                int retId = m.SqlScalar("Select FolderId From TR_FOLDER Where StorageId=" + storageId + " And ParentId=" + folderId + " And Name=@Name", new SqlParameter[] { new SqlParameter("@Name", folderName) }).ToInt();
-                if (retId > 0)
+                int existingId = m.SqlScalar("Select FolderId From TR_FOLDER Where StorageId=" + storageId + " And ParentId=" + folderId + " And Name=@Name", new SqlParameter[] { new SqlParameter("@Name", folderName) }).ToInt();
+                if (existingId > 0)
                 {
-                    HttpContext.Current.Response.Write(retId + ",同名文件夹已经存在");
+                    HttpContext.Current.Response.Write(existingId + ",同名文件夹已经存在");
                     return;
                 }
                 Hash user = User.Detail(userId);
