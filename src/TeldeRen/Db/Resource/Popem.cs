@@ -30,16 +30,14 @@ namespace TeldeRen.Db.Resource
                 string column = (item ?? "").Replace("]", "]]");
                 // Levels 3 and above never consult TR_POPEM. Only the owner or the Share flag
                 // decides, and any Share other than 2 grants the right.
-                bool flag = popem >= 3;
-                if (flag)
+                if (popem >= 3)
                 {
                     Hash param = da.SqlReader("Select OwnerId,OwnerGradeId,Share From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
                     bool isOwner = param.GetInt("OwnerId") == ownerId;
                     return isOwner || param.GetInt("Share") != 2;
                 }
 
-                flag = popem == 2;
-                if (flag)
+                if (popem == 2)
                 {
                     Hash grade = Grade.UpRange(gradeId);
                     Hash subacc = Grade.SubRange(gradeId);
@@ -58,8 +56,7 @@ namespace TeldeRen.Db.Resource
                     // and owner-grade checks are ORed after the query.
                     return Base.ToInt(da.SqlScalar("Select Count(*) From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And ( ( (OwnerId=" + ownerId + " Or OwnerId=0) And OwnerType=2) Or ((OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + grade.GetInt("Min") + " And OwnerId<" + grade.GetInt("Max") + " And OwnerId%" + grade.GetInt("Basic") + "=0)) And OwnerType=1) ) And [" + column + "]>0 ", null)) > 0 || isOwner || isOwnerGrade;
                 }
-                flag = popem == 1;
-                if (flag)
+                if (popem == 1)
                 {
                     Hash grade = Grade.UpRange(gradeId);
                     Hash param = da.SqlReader("Select OwnerId, OwnerGradeId From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
@@ -95,14 +92,12 @@ namespace TeldeRen.Db.Resource
             using (SqlProvider da = new SqlProvider(Global.ConnectionString))
             {
                 // Levels above view never ask for a password.
-                bool flag = popem > 1;
-                if (flag)
+                if (popem > 1)
                 {
                     return false;
                 }
 
-                flag = popem == 1;
-                if (flag)
+                if (popem == 1)
                 {
                     Hash grade = Grade.UpRange(gradeId);
                     Hash param = da.SqlReader("Select OwnerId, OwnerGradeId From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : " TR_FOLDER Where FolderId=" + id), null);
