@@ -40,14 +40,14 @@ namespace TeldeRen.Db.Resource
                 if (popem == 2)
                 {
                     Hash grade = Grade.UpRange(gradeId);
-                    Hash subacc = Grade.SubRange(gradeId);
+                    Hash subRange = Grade.SubRange(gradeId);
                     Hash param = da.SqlReader("Select OwnerId,OwnerGradeId,Share From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
                     bool isOwner = param.GetInt("OwnerId") == ownerId;
                     // The user also qualifies when the resource's owner grade falls in the user's
                     // grade sub-range [Min, Max). Grade 0 never counts, and a resource with Share
                     // 2 never qualifies this way.
-                    bool isOwnerGrade = param.GetInt("OwnerGradeId") >= subacc.GetInt("Min")
-                        && param.GetInt("OwnerGradeId") < subacc.GetInt("Max")
+                    bool isOwnerGrade = param.GetInt("OwnerGradeId") >= subRange.GetInt("Min")
+                        && param.GetInt("OwnerGradeId") < subRange.GetInt("Max")
                         && param.GetInt("OwnerGradeId") > 0
                         && param.GetInt("Share") != 2;
                     // A matching row is one for this user, the anonymous row (OwnerId 0, type 2),
@@ -170,14 +170,14 @@ namespace TeldeRen.Db.Resource
         {
             using (SqlProvider da = new SqlProvider(Global.ConnectionString))
             {
-                Hash subacc = Grade.SubRange(parentId);
+                Hash subRange = Grade.SubRange(parentId);
                 // When Basic is positive, padding is parentPath with every occurrence of Basic's
                 // text removed. Otherwise every "1" is removed and "00" is appended.
-                string padding = subacc.GetInt("Basic") > 0 ? parentPath.Replace(subacc.GetString("Basic"), "") : parentPath.Replace("1", "") + "00";
+                string padding = subRange.GetInt("Basic") > 0 ? parentPath.Replace(subRange.GetString("Basic"), "") : parentPath.Replace("1", "") + "00";
                 //only GradeOwner
-                string gradeSql = "(SELECT GradeId As OwnerId, Name, 1 As OwnerType, Basic, (Childs + (Select Count(*) From TU_USER Where GradeId=TS_GRADE.GradeId)) As Childs, Replace(@ParentPath, lTrim(Basic), '') As Padding FROM TS_GRADE WHERE GradeId>" + subacc.GetInt("Min") + " And GradeId<" + subacc.GetInt("Max") + " And GradeId%" + subacc.GetInt("Basic") + "=0)";
+                string gradeSql = "(SELECT GradeId As OwnerId, Name, 1 As OwnerType, Basic, (Childs + (Select Count(*) From TU_USER Where GradeId=TS_GRADE.GradeId)) As Childs, Replace(@ParentPath, lTrim(Basic), '') As Padding FROM TS_GRADE WHERE GradeId>" + subRange.GetInt("Min") + " And GradeId<" + subRange.GetInt("Max") + " And GradeId%" + subRange.GetInt("Basic") + "=0)";
                 //only UserOwner
-                string userSql = "(SELECT UserId As OwnerId, (Nick + '[' + Username+ ']') As Name, 2 As OwnerType, " + subacc.GetInt("Basic") + " As Basic, 0 As Childs, @Padding As Padding FROM TU_USER Where GradeId=" + parentId + ")";
+                string userSql = "(SELECT UserId As OwnerId, (Nick + '[' + Username+ ']') As Name, 2 As OwnerType, " + subRange.GetInt("Basic") + " As Basic, 0 As Childs, @Padding As Padding FROM TU_USER Where GradeId=" + parentId + ")";
                 return da.SqlSelect("SELECT * FROM (" + gradeSql + " UNION " + userSql + ") As A ", new SqlParameter[] { new SqlParameter("@ParentPath", parentPath), new SqlParameter("@Padding", padding) });
             }
         }
