@@ -39,7 +39,7 @@ namespace TeldeRen.Db.Resource
 
                 if (popem == 2)
                 {
-                    Hash grade = Grade.UpRange(gradeId);
+                    Hash upRange = Grade.UpRange(gradeId);
                     Hash subRange = Grade.SubRange(gradeId);
                     Hash param = da.SqlReader("Select OwnerId,OwnerGradeId,Share From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
                     bool isOwner = param.GetInt("OwnerId") == ownerId;
@@ -54,16 +54,16 @@ namespace TeldeRen.Db.Resource
                     // this grade, all registered users (OwnerId 0, type 1), or a grade in the
                     // up-range whose id is a multiple of Basic. The column must be above 0. Owner
                     // and owner-grade checks are ORed after the query.
-                    return Base.ToInt(da.SqlScalar("Select Count(*) From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And ( ( (OwnerId=" + ownerId + " Or OwnerId=0) And OwnerType=2) Or ((OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + grade.GetInt("Min") + " And OwnerId<" + grade.GetInt("Max") + " And OwnerId%" + grade.GetInt("Basic") + "=0)) And OwnerType=1) ) And [" + column + "]>0 ", null)) > 0 || isOwner || isOwnerGrade;
+                    return Base.ToInt(da.SqlScalar("Select Count(*) From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And ( ( (OwnerId=" + ownerId + " Or OwnerId=0) And OwnerType=2) Or ((OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + upRange.GetInt("Min") + " And OwnerId<" + upRange.GetInt("Max") + " And OwnerId%" + upRange.GetInt("Basic") + "=0)) And OwnerType=1) ) And [" + column + "]>0 ", null)) > 0 || isOwner || isOwnerGrade;
                 }
                 if (popem == 1)
                 {
-                    Hash grade = Grade.UpRange(gradeId);
+                    Hash upRange = Grade.UpRange(gradeId);
                     Hash param = da.SqlReader("Select OwnerId, OwnerGradeId From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
                     bool isOwner = param.GetInt("OwnerId") == ownerId;
                     // Same row match as for download, but without the owner-grade clause, so Share
                     // has no effect on viewing.
-                    return Base.ToInt(da.SqlScalar("Select Count(*) From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And ( ( (OwnerId=" + ownerId + " Or OwnerId=0) And OwnerType=2) Or ((OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + grade.GetInt("Min") + " And OwnerId<" + grade.GetInt("Max") + " And OwnerId%" + grade.GetInt("Basic") + "=0)) And OwnerType=1) ) And [" + column + "]>0 ", null)) > 0 || isOwner;
+                    return Base.ToInt(da.SqlScalar("Select Count(*) From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And ( ( (OwnerId=" + ownerId + " Or OwnerId=0) And OwnerType=2) Or ((OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + upRange.GetInt("Min") + " And OwnerId<" + upRange.GetInt("Max") + " And OwnerId%" + upRange.GetInt("Basic") + "=0)) And OwnerType=1) ) And [" + column + "]>0 ", null)) > 0 || isOwner;
                 }
                 // Any popem below 1 checks only the anonymous-visitor row.
                 return Base.ToInt(da.SqlScalar("Select Count(*) From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And OwnerId=0 And OwnerType=2 And [" + column + "]>0 ", null)) > 0;
@@ -99,13 +99,13 @@ namespace TeldeRen.Db.Resource
 
                 if (popem == 1)
                 {
-                    Hash grade = Grade.UpRange(gradeId);
+                    Hash upRange = Grade.UpRange(gradeId);
                     Hash param = da.SqlReader("Select OwnerId, OwnerGradeId From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : " TR_FOLDER Where FolderId=" + id), null);
                     bool isOwner = param.GetInt("OwnerId") == ownerId;
                     // With Top 1 and OwnerId Desc, only the matching row with the highest OwnerId
                     // decides. On equal ids the group row (type 1) comes first. The owner never
                     // needs a password, whatever the rows hold.
-                    return !Base.IsNull(da.SqlScalar("Select Top 1 Password From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And ( ( (OwnerId=" + ownerId + " Or OwnerId=0) And OwnerType=2) Or ( (OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + grade.GetInt("Min") + " And OwnerId<" + grade.GetInt("Max") + " And OwnerId%" + grade.GetInt("Basic") + "=0)) And OwnerType=1)) Order By OwnerId Desc, OwnerType Asc", null)) && !isOwner;
+                    return !Base.IsNull(da.SqlScalar("Select Top 1 Password From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And ( ( (OwnerId=" + ownerId + " Or OwnerId=0) And OwnerType=2) Or ( (OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + upRange.GetInt("Min") + " And OwnerId<" + upRange.GetInt("Max") + " And OwnerId%" + upRange.GetInt("Basic") + "=0)) And OwnerType=1)) Order By OwnerId Desc, OwnerType Asc", null)) && !isOwner;
                 }
                 // For popem below 1, only the anonymous row's password counts.
                 return !Base.IsNull(da.SqlScalar("Select Password From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And OwnerId=0 And OwnerType=2", null));
