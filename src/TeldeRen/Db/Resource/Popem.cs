@@ -32,24 +32,24 @@ namespace TeldeRen.Db.Resource
                 // decides, and any Share other than 2 grants the right.
                 if (popem >= 3)
                 {
-                    Hash param = da.SqlReader("Select OwnerId,OwnerGradeId,Share From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
-                    bool isOwner = param.GetInt("OwnerId") == ownerId;
-                    return isOwner || param.GetInt("Share") != 2;
+                    Hash resource = da.SqlReader("Select OwnerId,OwnerGradeId,Share From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
+                    bool isOwner = resource.GetInt("OwnerId") == ownerId;
+                    return isOwner || resource.GetInt("Share") != 2;
                 }
 
                 if (popem == 2)
                 {
                     Hash upRange = Grade.UpRange(gradeId);
                     Hash subRange = Grade.SubRange(gradeId);
-                    Hash param = da.SqlReader("Select OwnerId,OwnerGradeId,Share From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
-                    bool isOwner = param.GetInt("OwnerId") == ownerId;
+                    Hash resource = da.SqlReader("Select OwnerId,OwnerGradeId,Share From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
+                    bool isOwner = resource.GetInt("OwnerId") == ownerId;
                     // The user also qualifies when the resource's owner grade falls in the user's
                     // grade sub-range [Min, Max). Grade 0 never counts, and a resource with Share
                     // 2 never qualifies this way.
-                    bool isOwnerGrade = param.GetInt("OwnerGradeId") >= subRange.GetInt("Min")
-                        && param.GetInt("OwnerGradeId") < subRange.GetInt("Max")
-                        && param.GetInt("OwnerGradeId") > 0
-                        && param.GetInt("Share") != 2;
+                    bool isOwnerGrade = resource.GetInt("OwnerGradeId") >= subRange.GetInt("Min")
+                        && resource.GetInt("OwnerGradeId") < subRange.GetInt("Max")
+                        && resource.GetInt("OwnerGradeId") > 0
+                        && resource.GetInt("Share") != 2;
                     // A matching row is one for this user, the anonymous row (OwnerId 0, type 2),
                     // this grade, all registered users (OwnerId 0, type 1), or a grade in the
                     // up-range whose id is a multiple of Basic. The column must be above 0. Owner
@@ -59,8 +59,8 @@ namespace TeldeRen.Db.Resource
                 if (popem == 1)
                 {
                     Hash upRange = Grade.UpRange(gradeId);
-                    Hash param = da.SqlReader("Select OwnerId, OwnerGradeId From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
-                    bool isOwner = param.GetInt("OwnerId") == ownerId;
+                    Hash resource = da.SqlReader("Select OwnerId, OwnerGradeId From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
+                    bool isOwner = resource.GetInt("OwnerId") == ownerId;
                     // Same row match as for download, but without the owner-grade clause, so Share
                     // has no effect on viewing.
                     return Base.ToInt(da.SqlScalar("Select Count(*) From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And ( ( (OwnerId=" + ownerId + " Or OwnerId=0) And OwnerType=2) Or ((OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + upRange.GetInt("Min") + " And OwnerId<" + upRange.GetInt("Max") + " And OwnerId%" + upRange.GetInt("Basic") + "=0)) And OwnerType=1) ) And [" + column + "]>0 ", null)) > 0 || isOwner;
@@ -100,8 +100,8 @@ namespace TeldeRen.Db.Resource
                 if (popem == 1)
                 {
                     Hash upRange = Grade.UpRange(gradeId);
-                    Hash param = da.SqlReader("Select OwnerId, OwnerGradeId From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : " TR_FOLDER Where FolderId=" + id), null);
-                    bool isOwner = param.GetInt("OwnerId") == ownerId;
+                    Hash resource = da.SqlReader("Select OwnerId, OwnerGradeId From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : " TR_FOLDER Where FolderId=" + id), null);
+                    bool isOwner = resource.GetInt("OwnerId") == ownerId;
                     // With Top 1 and OwnerId Desc, only the matching row with the highest OwnerId
                     // decides. On equal ids the group row (type 1) comes first. The owner never
                     // needs a password, whatever the rows hold.
