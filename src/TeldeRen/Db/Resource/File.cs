@@ -280,9 +280,6 @@ namespace TeldeRen.Db.Resource
 						else
 						{
 							fileName = extension.ToUpper()+"/"+Plus.GetGuidFileName("."+extension.ToLower());
-							
-							//文件在硬盘的绝对物理路经
-							string absolutePath = Plus.GetPhysicalPath(storageInfo.GetString("Path"),fileName);
 						}
 					}
 					else
@@ -296,8 +293,6 @@ namespace TeldeRen.Db.Resource
 						}
 						originalName = newfilename;
 						fileName = extension.ToUpper()+"/"+Plus.GetGuidFileName("."+extension.ToLower());
-						//文件在硬盘的绝对物理路经
-						string absolutePath = Plus.GetPhysicalPath(storageInfo.GetString("Path"),fileName);
 					}
 					
 					//服务器磁盘保存路径
