@@ -236,8 +236,8 @@ namespace TeldeRen.Db.Resource
 					return new Result(10,"危险文件类型");
 				}
 				//读取系统文件扩展
-				Result attrs = TeldeRen.Db.Manage.Extension.Add(new Hash("VerityId="+querys.GetString("VerityId")+",Extension="+extension+",Name="+extension+",State=1"));
-				if(attrs.Code != 0)
+				Result extensionResult = TeldeRen.Db.Manage.Extension.Add(new Hash("VerityId="+querys.GetString("VerityId")+",Extension="+extension+",Name="+extension+",State=1"));
+				if(extensionResult.Code != 0)
 				{
 					return new Result(9,"无此文件类型");
 				}
