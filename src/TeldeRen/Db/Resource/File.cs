@@ -650,7 +650,7 @@ namespace TeldeRen.Db.Resource
 			if(Current.VerityId(querys.GetString("VerityId"),60))
 			{
 				int k = 0;
-				string[] tas = Base.ToStrings(querys.GetString("SetTag"));
+				string[] setTags = Base.ToStrings(querys.GetString("SetTag"));
 				string[] fileId = Base.ToStrings(querys.GetString("FileId"));
 				string ids = string.Join(",",Array.ConvertAll(fileId,item => Base.ToInt(item).ToString()));
 				
@@ -662,10 +662,10 @@ namespace TeldeRen.Db.Resource
 					string formatDel = string.Empty;
 					
 					//执行添加/删除标签不需要读取是否已有该文件标签
-					for(int i=0;i<tas.Length;i++)
+					for(int i=0;i<setTags.Length;i++)
 					{
-						string[] kv = Base.ToString(tas[i]).Split(Convert.ToChar("_"));
-						if((!Base.IsNull(tas[i])) && kv.Length == 2)
+						string[] kv = Base.ToString(setTags[i]).Split(Convert.ToChar("_"));
+						if((!Base.IsNull(setTags[i])) && kv.Length == 2)
 						{
 							//不存在此标签，则新建此标签
 							if(!(kv[0].Trim() == "" || TeldeRen.Db.Manage.Tag.Exists(kv[0].Trim())))
