@@ -356,12 +356,12 @@ namespace TeldeRen.Db.Resource
                     {
                         if (querys.GetInt("OwnerType") == 2)
                         {
-                            Hash userInfo = User.Detail(Base.ToInt(querys.GetInt("OwnerId")));
+                            Hash userInfo = User.Detail(querys.GetInt("OwnerId"));
                             Db.Resource.Log.Append(@"设置文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(folder.GetString("Name")) + @"</label>)对用户(<label>" + ((userInfo.GetInt("UserId") == 0) ? "匿名访客" : userInfo.GetString("Nick") + "[" + userInfo.GetString("Username") + "]") + @"</label>)可共享的权限项目", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
                         }
                         else
                         {
-                            Hash gradeInfo = Db.Manage.Grade.Detail(Base.ToInt(querys.GetInt("OwnerId")));
+                            Hash gradeInfo = Db.Manage.Grade.Detail(querys.GetInt("OwnerId"));
                             Db.Resource.Log.Append(@"设置文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(folder.GetString("Name")) + @"</label>)对分组(<label>" + ((gradeInfo.GetInt("GradeId") == 0) ? "所有注册用户" : gradeInfo.GetString("Name")) + @"</label>)可共享的权限项目", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
                         }
                         return new Result(0, "设置文件夹的用户/分组共享项目成功");
@@ -403,12 +403,12 @@ namespace TeldeRen.Db.Resource
                     {
                         if (querys.GetInt("OwnerType") == 2)
                         {
-                            Hash userInfo = User.Detail(Base.ToInt(querys.GetInt("OwnerId")));
+                            Hash userInfo = User.Detail(querys.GetInt("OwnerId"));
                             Db.Resource.Log.Append(@"取消文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(folder.GetString("Name")) + @"</label>)对用户(<label>" + ((userInfo.GetInt("UserId") == 0) ? "匿名访客" : userInfo.GetString("Nick") + "[" + userInfo.GetString("Username") + "]") + @"</label>)的共享权限", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
                         }
                         else
                         {
-                            Hash gradeInfo = Db.Manage.Grade.Detail(Base.ToInt(querys.GetInt("OwnerId")));
+                            Hash gradeInfo = Db.Manage.Grade.Detail(querys.GetInt("OwnerId"));
                             Db.Resource.Log.Append(@"取消文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(folder.GetString("Name")) + @"</label>)对分组(<label>" + ((gradeInfo.GetInt("GradeId") == 0) ? "所有注册用户" : gradeInfo.GetString("Name")) + @"</label>)的共享权限", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
                         }
                         return new Result(0, "取消文件夹的权限共享项目成功");
