@@ -544,18 +544,18 @@ namespace TeldeRen.Db.Resource
 				int k = 0;
 				int start = querys.GetInt("Numeric",1);
 				string rename = querys.GetString("Name");
-				string[] fileId = Base.ToStrings(querys.GetString("FileId"));
+				string[] fileIds = Base.ToStrings(querys.GetString("FileId"));
 				
 				Hash sessionHash = Global.GetTicket(true);
 				
 				using(SqlProvider provider = new SqlProvider(Global.ConnectionString))
 				{
 					//循环重命名
-					for(int i=0;i<fileId.Length;i++)
+					for(int i=0;i<fileIds.Length;i++)
 					{
-						if(!Base.IsNull(fileId[i]))
+						if(!Base.IsNull(fileIds[i]))
 						{
-							int id = Base.ToInt(fileId[i]);
+							int id = Base.ToInt(fileIds[i]);
 							//初始化文件信息
 							Hash fileHash = File.Detail(id);
 							//更新重命名
@@ -587,7 +587,7 @@ namespace TeldeRen.Db.Resource
 			if(Current.VerityId(querys.GetString("VerityId"),60))
 			{
 				int k = 0;
-				string[] fileId = Base.ToStrings(querys.GetString("FileId"));
+				string[] fileIds = Base.ToStrings(querys.GetString("FileId"));
 				
 				Hash sessionHash = Global.GetTicket(true);
 				Hash subHash = querys.GetSubHash("FileAttribute");
@@ -595,11 +595,11 @@ namespace TeldeRen.Db.Resource
 				using(SqlProvider provider = new SqlProvider(Global.ConnectionString))
 				{
 					//循环处理
-					for(int i=0;i<fileId.Length;i++)
+					for(int i=0;i<fileIds.Length;i++)
 					{
-						if(!Base.IsNull(fileId[i]))
+						if(!Base.IsNull(fileIds[i]))
 						{
-							int id = Base.ToInt(fileId[i]);
+							int id = Base.ToInt(fileIds[i]);
 							//初始化文件信息
 							Hash fileHash = File.Detail(id);
 							//添加重新提交的扩展属性
@@ -651,8 +651,8 @@ namespace TeldeRen.Db.Resource
 			{
 				int k = 0;
 				string[] setTags = Base.ToStrings(querys.GetString("SetTag"));
-				string[] fileId = Base.ToStrings(querys.GetString("FileId"));
-				string ids = string.Join(",",Array.ConvertAll(fileId,item => Base.ToInt(item).ToString()));
+				string[] fileIds = Base.ToStrings(querys.GetString("FileId"));
+				string ids = string.Join(",",Array.ConvertAll(fileIds,item => Base.ToInt(item).ToString()));
 				
 				Hash sessionHash = Global.GetTicket(true);
 				
@@ -704,12 +704,12 @@ namespace TeldeRen.Db.Resource
 							}
 						}
 					}
-					for(int i=0;i<fileId.Length;i++)
+					for(int i=0;i<fileIds.Length;i++)
 					{
-						if(!Base.IsNull(fileId[i]))
+						if(!Base.IsNull(fileIds[i]))
 						{
 							//初始化文件信息
-							Hash fileHash = Detail(Base.ToInt(fileId[i]));
+							Hash fileHash = Detail(Base.ToInt(fileIds[i]));
 							//添加标签记录增加
 							if(!Base.IsNull(formatAdd))
 							{
