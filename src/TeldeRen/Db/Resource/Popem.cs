@@ -21,7 +21,7 @@ namespace TeldeRen.Db.Resource
         /// 用户组ID
         /// 权限等级:1.查看；2.下载；3.管理；4.上传；5.新建
         /// 权限要求
-        public static bool Exists(int id, int type, int ownerId, int gradeId, int popem, string item)
+        public static bool Exists(int id, int type, int userId, int gradeId, int popem, string item)
         {
             using (SqlProvider da = new SqlProvider(Global.ConnectionString))
             {
@@ -33,7 +33,7 @@ namespace TeldeRen.Db.Resource
                 if (popem >= 3)
                 {
                     Hash resource = da.SqlReader("Select OwnerId,OwnerGradeId,Share From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
-                    bool isOwner = resource.GetInt("OwnerId") == ownerId;
+                    bool isOwner = resource.GetInt("OwnerId") == userId;
                     return isOwner || resource.GetInt("Share") != 2;
                 }
 
@@ -42,7 +42,7 @@ namespace TeldeRen.Db.Resource
                     Hash upRange = Grade.UpRange(gradeId);
                     Hash subRange = Grade.SubRange(gradeId);
                     Hash resource = da.SqlReader("Select OwnerId,OwnerGradeId,Share From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
-                    bool isOwner = resource.GetInt("OwnerId") == ownerId;
+                    bool isOwner = resource.GetInt("OwnerId") == userId;
                     // The user also qualifies when the resource's owner grade falls in the user's
                     // grade sub-range [Min, Max). Grade 0 never counts, and a resource with Share
                     // 2 never qualifies this way.
@@ -54,16 +54,16 @@ namespace TeldeRen.Db.Resource
                     // this grade, all registered users (OwnerId 0, type 1), or a grade in the
                     // up-range whose id is a multiple of Basic. The column must be above 0. Owner
                     // and owner-grade checks are ORed after the query.
-                    return Base.ToInt(da.SqlScalar("Select Count(*) From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And ( ( (OwnerId=" + ownerId + " Or OwnerId=0) And OwnerType=2) Or ((OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + upRange.GetInt("Min") + " And OwnerId<" + upRange.GetInt("Max") + " And OwnerId%" + upRange.GetInt("Basic") + "=0)) And OwnerType=1) ) And [" + column + "]>0 ", null)) > 0 || isOwner || isOwnerGrade;
+                    return Base.ToInt(da.SqlScalar("Select Count(*) From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And ( ( (OwnerId=" + userId + " Or OwnerId=0) And OwnerType=2) Or ((OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + upRange.GetInt("Min") + " And OwnerId<" + upRange.GetInt("Max") + " And OwnerId%" + upRange.GetInt("Basic") + "=0)) And OwnerType=1) ) And [" + column + "]>0 ", null)) > 0 || isOwner || isOwnerGrade;
                 }
                 if (popem == 1)
                 {
                     Hash upRange = Grade.UpRange(gradeId);
                     Hash resource = da.SqlReader("Select OwnerId, OwnerGradeId From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : type == 3 ? " TR_FILE Where FileId=" + id : " TR_FOLDER Where FolderId=" + id), null);
-                    bool isOwner = resource.GetInt("OwnerId") == ownerId;
+                    bool isOwner = resource.GetInt("OwnerId") == userId;
                     // Same row match as for download, but without the owner-grade clause, so Share
                     // has no effect on viewing.
-                    return Base.ToInt(da.SqlScalar("Select Count(*) From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And ( ( (OwnerId=" + ownerId + " Or OwnerId=0) And OwnerType=2) Or ((OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + upRange.GetInt("Min") + " And OwnerId<" + upRange.GetInt("Max") + " And OwnerId%" + upRange.GetInt("Basic") + "=0)) And OwnerType=1) ) And [" + column + "]>0 ", null)) > 0 || isOwner;
+                    return Base.ToInt(da.SqlScalar("Select Count(*) From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And ( ( (OwnerId=" + userId + " Or OwnerId=0) And OwnerType=2) Or ((OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + upRange.GetInt("Min") + " And OwnerId<" + upRange.GetInt("Max") + " And OwnerId%" + upRange.GetInt("Basic") + "=0)) And OwnerType=1) ) And [" + column + "]>0 ", null)) > 0 || isOwner;
                 }
                 // Any popem below 1 checks only the anonymous-visitor row.
                 return Base.ToInt(da.SqlScalar("Select Count(*) From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And OwnerId=0 And OwnerType=2 And [" + column + "]>0 ", null)) > 0;
@@ -87,7 +87,7 @@ namespace TeldeRen.Db.Resource
         /// 用户ID
         /// 用户组ID
         /// 权限等级:1.查看；2.下载；3.管理；4.上传；5.新建
-        public static bool NeedPassword(int id, int type, int ownerId, int gradeId, int popem)
+        public static bool NeedPassword(int id, int type, int userId, int gradeId, int popem)
         {
             using (SqlProvider da = new SqlProvider(Global.ConnectionString))
             {
@@ -101,11 +101,11 @@ namespace TeldeRen.Db.Resource
                 {
                     Hash upRange = Grade.UpRange(gradeId);
                     Hash resource = da.SqlReader("Select OwnerId, OwnerGradeId From " + (type == 1 ? " TR_STORAGE Where StorageId=" + id : " TR_FOLDER Where FolderId=" + id), null);
-                    bool isOwner = resource.GetInt("OwnerId") == ownerId;
+                    bool isOwner = resource.GetInt("OwnerId") == userId;
                     // With Top 1 and OwnerId Desc, only the matching row with the highest OwnerId
                     // decides. On equal ids the group row (type 1) comes first. The owner never
                     // needs a password, whatever the rows hold.
-                    return !Base.IsNull(da.SqlScalar("Select Top 1 Password From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And ( ( (OwnerId=" + ownerId + " Or OwnerId=0) And OwnerType=2) Or ( (OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + upRange.GetInt("Min") + " And OwnerId<" + upRange.GetInt("Max") + " And OwnerId%" + upRange.GetInt("Basic") + "=0)) And OwnerType=1)) Order By OwnerId Desc, OwnerType Asc", null)) && !isOwner;
+                    return !Base.IsNull(da.SqlScalar("Select Top 1 Password From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And ( ( (OwnerId=" + userId + " Or OwnerId=0) And OwnerType=2) Or ( (OwnerId=" + gradeId + " Or OwnerId=0 Or (OwnerId>=" + upRange.GetInt("Min") + " And OwnerId<" + upRange.GetInt("Max") + " And OwnerId%" + upRange.GetInt("Basic") + "=0)) And OwnerType=1)) Order By OwnerId Desc, OwnerType Asc", null)) && !isOwner;
                 }
                 // For popem below 1, only the anonymous row's password counts.
                 return !Base.IsNull(da.SqlScalar("Select Password From TR_POPEM Where ResourceId=" + id + " And ResourceType=" + type + " And OwnerId=0 And OwnerType=2", null));
