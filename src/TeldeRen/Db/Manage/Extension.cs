@@ -184,11 +184,11 @@ namespace TeldeRen.Db.Manage {
 
                                 } else {
 
-                                    Byte[] md5 = Picture.CenterImage(byImage, 16, 16, "#ffffff", "#ffffff", Picture.PositionMode.Center);
+                                    Byte[] icon = Picture.CenterImage(byImage, 16, 16, "#ffffff", "#ffffff", Picture.PositionMode.Center);
 
                                     string icon_virtual = "Data/Extension/Icon_" + data.GetString("Extension") + ".jpg";
                                     Plus.FileDelete(Plus.GetPhysicalPath(Current.PhysicalPath, icon_virtual));
-                                    Plus.SetFileContent(Plus.GetPhysicalPath(Current.PhysicalPath, icon_virtual), md5);
+                                    Plus.SetFileContent(Plus.GetPhysicalPath(Current.PhysicalPath, icon_virtual), icon);
 
                                 }
 
@@ -205,11 +205,11 @@ namespace TeldeRen.Db.Manage {
 
                                 } else {
 
-                                    Byte[] md5 = Picture.CenterImage(byImage, 32, 32, "#ffffff", "#ffffff", Picture.PositionMode.Center);
+                                    Byte[] thumb = Picture.CenterImage(byImage, 32, 32, "#ffffff", "#ffffff", Picture.PositionMode.Center);
 
                                     string thumb_virtual = "Data/Extension/Thumb_" + data.GetString("Extension") + ".jpg";
                                     Plus.FileDelete(Plus.GetPhysicalPath(Current.PhysicalPath, thumb_virtual));
-                                    Plus.SetFileContent(Plus.GetPhysicalPath(Current.PhysicalPath, thumb_virtual), md5);
+                                    Plus.SetFileContent(Plus.GetPhysicalPath(Current.PhysicalPath, thumb_virtual), thumb);
 
                                 }
 
