@@ -22,24 +22,24 @@ namespace TeldeRen.Db.Manage {
                     // 判断数据是否存在
                     if (datas.Tables[0].Rows.Count > 0) {
     
-                        int test = 0;
+                        int last_id = 0;
 
                         // 遍历搜索到的数据
                         for (int i = 0; i < datas.Tables[0].Rows.Count; i++) {
     
                             // 判断数据差值是否超过1
-                            if (Base.ToInt(datas.Tables[0].Rows[i].ItemArray[0]) - test > 1) {
+                            if (Base.ToInt(datas.Tables[0].Rows[i].ItemArray[0]) - last_id > 1) {
 
-                                return test + 1;
+                                return last_id + 1;
 
                             }
 
-                            test = Base.ToInt(datas.Tables[0].Rows[i].ItemArray[0]);
+                            last_id = Base.ToInt(datas.Tables[0].Rows[i].ItemArray[0]);
 
                         }
     
                         // 返回下一个数据
-                        return test + 1;
+                        return last_id + 1;
     
                     }
     
@@ -250,7 +250,7 @@ namespace TeldeRen.Db.Manage {
                         using (SqlProvider database = new SqlProvider(Global.ConnectionString)) {
 
                             // 生成临时编号
-                            int new_id = -id;
+                            int temp_id = -id;
 
                             // 获取前一个文件扩展属性编号
                             int bef_id = Base.ToInt(database.SqlScalar("Select Top 1 AttributeId From TS_ATTRIBUTE Where AttributeId<" + id + " Order By AttributeId Desc", null));
@@ -258,13 +258,13 @@ namespace TeldeRen.Db.Manage {
                             if (bef_id > 0) {
 
                                 // 移动当前文件扩展属性至临时编号
-                                database.SqlQuery("Update TS_ATTRIBUTE Set AttributeId=" + new_id + " Where AttributeId=" + id, null);
+                                database.SqlQuery("Update TS_ATTRIBUTE Set AttributeId=" + temp_id + " Where AttributeId=" + id, null);
 
                                 // 移动前一个文件扩展属性至当前文件扩展属性编号
                                 if (database.SqlQuery("Update TS_ATTRIBUTE Set AttributeId=" + id + " Where AttributeId=" + bef_id, null) > 0) {
     
                                     // 移动临时编号至前一个文件扩展属性编号
-                                    database.SqlQuery("Update TS_ATTRIBUTE Set AttributeId=" + bef_id + " Where AttributeId=" + new_id, null);
+                                    database.SqlQuery("Update TS_ATTRIBUTE Set AttributeId=" + bef_id + " Where AttributeId=" + temp_id, null);
     
                                     // 记录日志
                                     Log.Append("向上移动文件扩展属性(" + data.GetString("Name") + ")");
@@ -310,7 +310,7 @@ namespace TeldeRen.Db.Manage {
                         using (SqlProvider database = new SqlProvider(Global.ConnectionString)) {
 
                             // 生成临时编号
-                            int new_id = -id;
+                            int temp_id = -id;
 
                             // 获取后一个文件扩展属性编号
                             int next_id = Base.ToInt(database.SqlScalar("Select Top 1 AttributeId From TS_ATTRIBUTE Where AttributeId>" + id + " Order By AttributeId Asc", null));
@@ -318,13 +318,13 @@ namespace TeldeRen.Db.Manage {
                             if (next_id > 0) {
 
                                 // 移动当前文件扩展属性至临时编号
-                                database.SqlQuery("Update TS_ATTRIBUTE Set AttributeId=" + new_id + " Where AttributeId=" + id, null);
+                                database.SqlQuery("Update TS_ATTRIBUTE Set AttributeId=" + temp_id + " Where AttributeId=" + id, null);
 
                                 // 移动后一个文件扩展属性至当前文件扩展属性编号
                                 if (database.SqlQuery("Update TS_ATTRIBUTE Set AttributeId=" + id + " Where AttributeId=" + next_id, null) > 0) {
     
                                     // 移动临时编号至后一个文件扩展属性编号
-                                    database.SqlQuery("Update TS_ATTRIBUTE Set AttributeId=" + next_id + " Where AttributeId=" + new_id, null);
+                                    database.SqlQuery("Update TS_ATTRIBUTE Set AttributeId=" + next_id + " Where AttributeId=" + temp_id, null);
     
                                     // 记录日志
                                     Log.Append("向下移动文件扩展属性(" + data.GetString("Name") + ")");
