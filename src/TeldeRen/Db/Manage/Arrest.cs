@@ -47,9 +47,9 @@ namespace TeldeRen.Db.Manage
             if (!Base.IsNull(ip) && ip.LastIndexOf(".") >= 0)
             {
                 string area = ip.Substring(0, ip.LastIndexOf("."));
-                int num = Base.ToInt(ip.Replace(area + ".", ""));
+                int octet = Base.ToInt(ip.Replace(area + ".", ""));
                 using (SqlProvider sql = new SqlProvider(Global.ConnectionString))
-                    return Base.ToInt(sql.DoScalar("TS_ARREST_IP", "Count(*)", true, "IPArea='" + Escape(area) + "'", "Min<=" + num, "Max>=" + num)) > 0;
+                    return Base.ToInt(sql.DoScalar("TS_ARREST_IP", "Count(*)", true, "IPArea='" + Escape(area) + "'", "Min<=" + octet, "Max>=" + octet)) > 0;
             }
             return false;
         }
