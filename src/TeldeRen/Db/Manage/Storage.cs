@@ -146,11 +146,11 @@ namespace TeldeRen.Db.Manage
 
             using (SqlProvider hSP = new SqlProvider(Global.ConnectionString))
             {
-                Hash hGTM = Global.GetTicket(true);
+                Hash hTicket = Global.GetTicket(true);
                 // PathA is stored with the same value as Path.
                 querys["PathA"] = querys.GetString("Path");
-                querys["OwnerId"] = hGTM.GetInt("UserId");
-                querys["OwnerGradeId"] = hGTM.GetInt("GradeId");
+                querys["OwnerId"] = hTicket.GetInt("UserId");
+                querys["OwnerGradeId"] = hTicket.GetInt("GradeId");
                 // The form sends the capacity in megabytes, and the table stores bytes. For
                 // example, 500 becomes 500 × 1048576 = 524288000.
                 querys["Capacity"] = querys.GetLong("Capacity") * 1048576;
@@ -338,30 +338,30 @@ namespace TeldeRen.Db.Manage
 
             // OwnerId comes as "id|type". The type is 2 for a user and anything else for a group.
             // Any other number of parts is rejected.
-            String[] hOIDs = querys.GetString("OwnerId").Split(Convert.ToChar("|"));
-            if (hOIDs.Length != 2)
+            String[] hOwner = querys.GetString("OwnerId").Split(Convert.ToChar("|"));
+            if (hOwner.Length != 2)
             {
                 return new Result(1, "要设置共享的用户/分组代码不正确");
             }
 
             // The same user or group can be granted only once per disk.
-            if (Popem.Exists(hTMP.GetInt("StorageId"), 1, Base.ToInt(hOIDs[0]), Base.ToInt(hOIDs[1])))
+            if (Popem.Exists(hTMP.GetInt("StorageId"), 1, Base.ToInt(hOwner[0]), Base.ToInt(hOwner[1])))
             {
                 return new Result(1, "网络硬盘已对此用户/分组共享");
             }
 
             // A new grant starts with the four right flags at 0 and no password. The rights are
             // set later through PopemEdit.
-            if (Popem.AddPopem(hTMP.GetInt("StorageId"), 1, Base.ToInt(hOIDs[0]), Base.ToInt(hOIDs[1]), querys.GetInt("SetChild"), 0, 0, 0, 0, null).Code == 0)
+            if (Popem.AddPopem(hTMP.GetInt("StorageId"), 1, Base.ToInt(hOwner[0]), Base.ToInt(hOwner[1]), querys.GetInt("SetChild"), 0, 0, 0, 0, null).Code == 0)
             {
-                if (Base.ToInt(hOIDs[1]) == 2)
+                if (Base.ToInt(hOwner[1]) == 2)
                 {
-                    Hash hUser = User.Detail(Base.ToInt(hOIDs[0]));
+                    Hash hUser = User.Detail(Base.ToInt(hOwner[0]));
                     Log.Append("设置网络硬盘(" + hTMP.GetString("Name") + ")对用户(" + hUser.GetString("Nick") + "[" + hUser.GetString("Username") + "])的共享权限");
                 }
                 else
                 {
-                    Hash hGrade = Grade.Detail(Base.ToInt(hOIDs[0]));
+                    Hash hGrade = Grade.Detail(Base.ToInt(hOwner[0]));
                     Log.Append("设置网络硬盘(" + hTMP.GetString("Name") + ")对分组(" + hGrade.GetString("Name") + ")的共享权限");
                 }
                 return new Result(0, "设置网络硬盘对用户/分组共享成功");
