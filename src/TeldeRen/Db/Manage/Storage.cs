@@ -107,7 +107,7 @@ namespace TeldeRen.Db.Manage
                 hSQL += "    (Select CASE WHEN Nick is null Or rTrim(lTrim(Nick))='' THEN Username Else Nick END From TU_USER Where UserId=TR_STORAGE.OwnerId) As OwnerName ";
                 // The default disk is listed first, and the rest follow by name.
                 hSQL += "From TR_STORAGE Order By IsDefault Desc,Name Asc";
-                return hSP.SqlSelect(hSQL, (SqlParameter[])null);
+                return hSP.SqlSelect(hSQL, null);
             }
         }
 
@@ -396,12 +396,12 @@ namespace TeldeRen.Db.Manage
                 // name is written to the log.
                 if (querys.GetInt("OwnerType") == 2)
                 {
-                    Hash hUser = User.Detail(Base.ToInt(querys.GetInt("OwnerId")));
+                    Hash hUser = User.Detail(querys.GetInt("OwnerId"));
                     Log.Append("设置网络硬盘(" + hTMP.GetString("Name") + ")对用户(" + hUser.GetString("Nick") + "[" + hUser.GetString("Username") + "])可共享的权限项目");
                 }
                 else
                 {
-                    Hash hGrade = Grade.Detail(Base.ToInt(querys.GetInt("OwnerId")));
+                    Hash hGrade = Grade.Detail(querys.GetInt("OwnerId"));
                     Log.Append("设置网络硬盘(" + hTMP.GetString("Name") + ")对分组(" + hGrade.GetString("Name") + ")可共享的权限项目");
                 }
                 return new Result(0, "设置网络硬盘的用户/分组共享项目成功");

@@ -156,7 +156,7 @@ namespace TeldeRen.Db.Manage
 		{
 			if( Current.VerityId(querys.GetString("VerityId"),60) )
 			{
-				int id = Base.ToInt( querys.GetInt("TagId") );
+				int id = querys.GetInt("TagId");
 				Hash detail = Tag.Detail( id );
 				if( detail.GetInt("TagId") > 0 )
 				{
