@@ -60,9 +60,9 @@ namespace TeldeRen.Db.Manage
 				// Each entry pairs an initial letter with the character that starts that letter's
 				// pinyin range. The entries must stay in ascending order, because each range ends
 				// where the next entry begins.
-				String zdStr = "A_吖,B_八,C_嚓,D_咑,E_妸,F_发,G_旮,H_铪,J_丌,K_咔,L_垃,M_嘸,N_拏,O_噢,P_妑,Q_七,R_呥,S_仨,T_他,W_屲,X_夕,Y_丫,Z_帀";
+				String rangeText = "A_吖,B_八,C_嚓,D_咑,E_妸,F_发,G_旮,H_铪,J_丌,K_咔,L_垃,M_嘸,N_拏,O_噢,P_妑,Q_七,R_呥,S_仨,T_他,W_屲,X_夕,Y_丫,Z_帀";
 				char[] sep={Convert.ToChar(",")};
-				String[] zd = zdStr.Split(sep);
+				String[] ranges = rangeText.Split(sep);
 
 				string sql = "Select * From TS_TAG Where TagId>0 ";
 				string sql2 = "Select Count(*) From TS_TAG Where TagId>0 ";
@@ -76,23 +76,23 @@ namespace TeldeRen.Db.Manage
 					// the loop.
 					sql = sql + " And (Name Like '" + Base.SqlFilter(code) +"%' ";
 					sql2 = sql2 + " And (Name Like '" + Base.SqlFilter(code) +"%' ";
-					for(int i=0; i<zd.Length; i++){
+					for(int i=0; i<ranges.Length; i++){
 						// A code such as "B" selects "B_八" and produces Name>='八' And Name<'嚓'.
-						if(zd[i].StartsWith(code, StringComparison.InvariantCultureIgnoreCase))
+						if(ranges[i].StartsWith(code, StringComparison.InvariantCultureIgnoreCase))
 						{
-							String[] onezd = zd[i].Split(Convert.ToChar("_"));
-							if(onezd.Length == 2 && onezd[1] != "")
+							String[] range = ranges[i].Split(Convert.ToChar("_"));
+							if(range.Length == 2 && range[1] != "")
 							{
-								sql = sql + " Or (Name>='" + onezd[1] + "' ";
-								sql2 = sql2 + " Or (Name>='" + onezd[1] + "' ";
+								sql = sql + " Or (Name>='" + range[1] + "' ";
+								sql2 = sql2 + " Or (Name>='" + range[1] + "' ";
 								// The last entry has no following entry, so its range has no upper
 								// bound.
-								if(i < zd.Length-1 )
+								if(i < ranges.Length-1 )
 								{
-									String[] onezd1 = zd[i+1].Split(Convert.ToChar("_"));
-									if(onezd1.Length == 2 && onezd1[1] != ""){
-										sql = sql + " And Name<'" + onezd1[1] + "' ";
-										sql2 = sql2 + " And Name<'" + onezd1[1] + "' ";
+									String[] nextRange = ranges[i+1].Split(Convert.ToChar("_"));
+									if(nextRange.Length == 2 && nextRange[1] != ""){
+										sql = sql + " And Name<'" + nextRange[1] + "' ";
+										sql2 = sql2 + " And Name<'" + nextRange[1] + "' ";
 									}
 								}
 								sql += " ) ";
