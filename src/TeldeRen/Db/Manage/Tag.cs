@@ -65,17 +65,17 @@ namespace TeldeRen.Db.Manage
 				String[] ranges = rangeText.Split(sep);
 
 				string sql = "Select * From TS_TAG Where TagId>0 ";
-				string sql2 = "Select Count(*) From TS_TAG Where TagId>0 ";
+				string countSql = "Select Count(*) From TS_TAG Where TagId>0 ";
 				if(!Base.IsNull(keyword)){
 					sql = sql + " And Name Like '%"+Base.SqlFilter(keyword)+"%' ";
-					sql2 = sql2 + " And Name Like '%"+Base.SqlFilter(keyword)+"%' ";
+					countSql = countSql + " And Name Like '%"+Base.SqlFilter(keyword)+"%' ";
 				}
 				if(!Base.IsNull(code)){
 					// Names starting with the letter itself match here. The Or clauses below add
 					// the matching Chinese range, and the parenthesis opened here is closed after
 					// the loop.
 					sql = sql + " And (Name Like '" + Base.SqlFilter(code) +"%' ";
-					sql2 = sql2 + " And (Name Like '" + Base.SqlFilter(code) +"%' ";
+					countSql = countSql + " And (Name Like '" + Base.SqlFilter(code) +"%' ";
 					for(int i=0; i<ranges.Length; i++){
 						// A code such as "B" selects "B_八" and produces Name>='八' And Name<'嚓'.
 						if(ranges[i].StartsWith(code, StringComparison.InvariantCultureIgnoreCase))
@@ -84,7 +84,7 @@ namespace TeldeRen.Db.Manage
 							if(range.Length == 2 && range[1] != "")
 							{
 								sql = sql + " Or (Name>='" + range[1] + "' ";
-								sql2 = sql2 + " Or (Name>='" + range[1] + "' ";
+								countSql = countSql + " Or (Name>='" + range[1] + "' ";
 								// The last entry has no following entry, so its range has no upper
 								// bound.
 								if(i < ranges.Length-1 )
@@ -92,20 +92,20 @@ namespace TeldeRen.Db.Manage
 									String[] nextRange = ranges[i+1].Split(Convert.ToChar("_"));
 									if(nextRange.Length == 2 && nextRange[1] != ""){
 										sql = sql + " And Name<'" + nextRange[1] + "' ";
-										sql2 = sql2 + " And Name<'" + nextRange[1] + "' ";
+										countSql = countSql + " And Name<'" + nextRange[1] + "' ";
 									}
 								}
 								sql += " ) ";
-								sql2 += " ) ";
+								countSql += " ) ";
 							}
 						}
 					}
 					sql += " ) ";
-					sql2 += " ) ";
+					countSql += " ) ";
 				}
 				// Only the row query is ordered; the count query stays unordered.
 				sql += "Order By Name Asc";
-				return provider.SqlSelect( sql, sql2, pageId, pageSize, null );
+				return provider.SqlSelect( sql, countSql, pageId, pageSize, null );
 			}
 		}
 		
