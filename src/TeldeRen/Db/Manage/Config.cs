@@ -53,39 +53,39 @@ namespace TeldeRen.Db.Manage
 			{
 				int UserId = Global.GetTicket().GetInt("UserId");
 
-				Hash hashtable = new Hash();
+				Hash stats = new Hash();
 
 				string s = "Select Count(*) As Storages,Sum(Capacity) As Capacitys,Sum(Used) As Useds,(Select Count(*) From TR_FOLDER) As Folders,(Select Count(*) From TR_FILE) As Files,(Select Count(*) From TU_USER) As Users,(Select Count(*) From TS_TAG) As Tags From TR_STORAGE";
-				Hash hash = sqlProvider.SqlReader(s);
-				hashtable["Storages"] = hash.GetInt("Storages");
-				hashtable["Folders"] = hash.GetInt("Folders");
-				hashtable["Files"] = hash.GetInt("Files");
-				hashtable["Users"] = hash.GetInt("Users");
-				hashtable["Tags"] = hash.GetInt("Tags");
-				hashtable["Capacitys"] = hash.GetLong("Capacitys");
-				hashtable["Useds"] = hash.GetLong("Useds");
-				hashtable["Useable"] = hashtable.GetLong("Capacitys") - hashtable.GetLong ("Useds");
+				Hash totals = sqlProvider.SqlReader(s);
+				stats["Storages"] = totals.GetInt("Storages");
+				stats["Folders"] = totals.GetInt("Folders");
+				stats["Files"] = totals.GetInt("Files");
+				stats["Users"] = totals.GetInt("Users");
+				stats["Tags"] = totals.GetInt("Tags");
+				stats["Capacitys"] = totals.GetLong("Capacitys");
+				stats["Useds"] = totals.GetLong("Useds");
+				stats["Useable"] = stats.GetLong("Capacitys") - stats.GetLong ("Useds");
 
 				s = "Select Type, Count(*) As Files From TR_FILE Group By Type";
 				Table table = sqlProvider.SqlSelect(s);
 				for (int i = 0; i < table.Count; i ++)
-					hashtable["Type" + table[i].GetString("Type")] = table[i].GetInt("Files");
+					stats["Type" + table[i].GetString("Type")] = table[i].GetInt("Files");
 
 				s = "Select Count(*) From TR_FILE Where Share=1 And Exists(Select * From TR_POPEM Where ResourceId=TR_FILE.FileId And ResourceType=3 And OwnerId=0 And OwnerType=2)";
 				int count = SXCL.Base.ToInt(sqlProvider.SqlScalar(s));
-				Table table2 = sqlProvider.SqlSelect("Select Share, Count(*) As Files From TR_FILE Group By Share");
-				for (int i = 0; i < table2.Count; i ++)
+				Table shares = sqlProvider.SqlSelect("Select Share, Count(*) As Files From TR_FILE Group By Share");
+				for (int i = 0; i < shares.Count; i ++)
 				{
-					if (table2[i].GetInt("Share") == 2)
-						hashtable["Share2"] = table2[i].GetInt("Files");
+					if (shares[i].GetInt("Share") == 2)
+						stats["Share2"] = shares[i].GetInt("Files");
 					else
 					{
-						hashtable["Share1"] = table2[i].GetInt("Files") - count;
-						hashtable["Share0"] = count;
+						stats["Share1"] = shares[i].GetInt("Files") - count;
+						stats["Share0"] = count;
 					}
 				}
 
-				return hashtable;
+				return stats;
 			}
 		}
 
