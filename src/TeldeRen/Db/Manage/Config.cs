@@ -55,8 +55,8 @@ namespace TeldeRen.Db.Manage
 
 				Hash stats = new Hash();
 
-				string s = "Select Count(*) As Storages,Sum(Capacity) As Capacitys,Sum(Used) As Useds,(Select Count(*) From TR_FOLDER) As Folders,(Select Count(*) From TR_FILE) As Files,(Select Count(*) From TU_USER) As Users,(Select Count(*) From TS_TAG) As Tags From TR_STORAGE";
-				Hash totals = sqlProvider.SqlReader(s);
+				string sql = "Select Count(*) As Storages,Sum(Capacity) As Capacitys,Sum(Used) As Useds,(Select Count(*) From TR_FOLDER) As Folders,(Select Count(*) From TR_FILE) As Files,(Select Count(*) From TU_USER) As Users,(Select Count(*) From TS_TAG) As Tags From TR_STORAGE";
+				Hash totals = sqlProvider.SqlReader(sql);
 				stats["Storages"] = totals.GetInt("Storages");
 				stats["Folders"] = totals.GetInt("Folders");
 				stats["Files"] = totals.GetInt("Files");
@@ -66,13 +66,13 @@ namespace TeldeRen.Db.Manage
 				stats["Useds"] = totals.GetLong("Useds");
 				stats["Useable"] = stats.GetLong("Capacitys") - stats.GetLong ("Useds");
 
-				s = "Select Type, Count(*) As Files From TR_FILE Group By Type";
-				Table table = sqlProvider.SqlSelect(s);
+				sql = "Select Type, Count(*) As Files From TR_FILE Group By Type";
+				Table table = sqlProvider.SqlSelect(sql);
 				for (int i = 0; i < table.Count; i ++)
 					stats["Type" + table[i].GetString("Type")] = table[i].GetInt("Files");
 
-				s = "Select Count(*) From TR_FILE Where Share=1 And Exists(Select * From TR_POPEM Where ResourceId=TR_FILE.FileId And ResourceType=3 And OwnerId=0 And OwnerType=2)";
-				int count = SXCL.Base.ToInt(sqlProvider.SqlScalar(s));
+				sql = "Select Count(*) From TR_FILE Where Share=1 And Exists(Select * From TR_POPEM Where ResourceId=TR_FILE.FileId And ResourceType=3 And OwnerId=0 And OwnerType=2)";
+				int count = SXCL.Base.ToInt(sqlProvider.SqlScalar(sql));
 				Table shares = sqlProvider.SqlSelect("Select Share, Count(*) As Files From TR_FILE Group By Share");
 				for (int i = 0; i < shares.Count; i ++)
 				{
