@@ -126,7 +126,7 @@ namespace TeldeRen.Db.Manage
             {
                 // Integer division picks the top-level block. Example: 3010000 gives 3, Min
                 // 3000000, Max 4000000.
-                int range = Convert.ToInt32(Math.Floor(Convert.ToDouble(gradeId / (100 * 100 * 100))));  // 9位
+                int range = gradeId / (100 * 100 * 100);  // 9位
                 int rangeMin = range * 1000000;
                 int rangeMax = rangeMin + 1000000;
                 int basic = 1;
@@ -173,7 +173,7 @@ namespace TeldeRen.Db.Manage
                     basic = step;
                     step = step * 100;
                 }
-                return new Hash("Min=" + Convert.ToInt32((parent * step)) + ",Max=" + Convert.ToInt32((parent + 1) * step) + ",Basic=" + basic);
+                return new Hash("Min=" + parent * step + ",Max=" + (parent + 1) * step + ",Basic=" + basic);
             }
             else
             {
