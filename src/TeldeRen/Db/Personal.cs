@@ -122,8 +122,7 @@ namespace TeldeRen.Db
                     return new Result(1, "当前登录状态已过期");
                 }
                 byte[] postedFile = new byte[0];
-                int bufferSize = Current.SavePostedFile("Header", ref postedFile);
-                if (bufferSize == 0)
+                if (Current.SavePostedFile("Header", ref postedFile) == 0)
                 {
                     #region 上传成功
 
