@@ -131,16 +131,16 @@ namespace TeldeRen.Db
                         postedFile = null;
                         return new Result(1, "提交的头像图片不能大于 500 KB");
                     }
-                    byte[] bmpData = SXCL.IO.Picture.ZoomImage(postedFile, 120d, true);
-                    byte[] bIMG = SXCL.IO.Picture.CutImage(bmpData, querys.GetInt("HeaderTop"), querys.GetInt("HeaderLeft"), 120, 120);
+                    byte[] zoomed = SXCL.IO.Picture.ZoomImage(postedFile, 120d, true);
+                    byte[] header = SXCL.IO.Picture.CutImage(zoomed, querys.GetInt("HeaderTop"), querys.GetInt("HeaderLeft"), 120, 120);
                     try
                     {
                         //保存图片
-                        string str = "Data/Header/header_" + SXCL.IO.Plus.GetGuidFileName(".jpg");
+                        string headerPath = "Data/Header/header_" + SXCL.IO.Plus.GetGuidFileName(".jpg");
                         SXCL.IO.Plus.FileDelete(SXCL.IO.Plus.GetPhysicalPath(Current.PhysicalPath, "Data/Header/" + System.IO.Path.GetFileName(user.GetString("Header").Replace("\\", "/"))));
-                        SXCL.IO.Plus.SetFileContent(SXCL.IO.Plus.GetPhysicalPath(Current.PhysicalPath, str), bIMG);
+                        SXCL.IO.Plus.SetFileContent(SXCL.IO.Plus.GetPhysicalPath(Current.PhysicalPath, headerPath), header);
                         //更新图片地址
-                        if (sqlProvider.DoUpdate("TU_USER", new Hash("Header=" + str), true, "UserId=" + user.GetInt("UserId")) > 0)
+                        if (sqlProvider.DoUpdate("TU_USER", new Hash("Header=" + headerPath), true, "UserId=" + user.GetInt("UserId")) > 0)
                         {
                             Current.Session(Global.TICKETSESSION, User.Detail(user.GetInt("UserId")));
                             return new Result(0, "修改用户头像图片成功");
@@ -154,8 +154,8 @@ namespace TeldeRen.Db
                     finally
                     {
                         postedFile = null;
-                        bIMG = null;
-                        bmpData = null;
+                        header = null;
+                        zoomed = null;
                     }
 
                     #endregion
