@@ -60,9 +60,9 @@ namespace TeldeRen.Db
                     return new Result(1, "您输入的电子邮箱[" + querys.GetString("Email") + "]已被使用");
                 }
                 querys["Sex"] = querys.GetInt("Sex", 1);
-                Hash querys2 = new Hash();
-                foreach (string key in new string[] { "Nick", "Email", "Sex", "Birthday" }) if (querys.ContainsKey(key)) querys2[key] = querys[key];
-                if (sqlProvider.DoUpdate("TU_USER", querys2, true, "UserId=" + ticket.GetInt("UserId")) > 0)
+                Hash field = new Hash();
+                foreach (string key in new string[] { "Nick", "Email", "Sex", "Birthday" }) if (querys.ContainsKey(key)) field[key] = querys[key];
+                if (sqlProvider.DoUpdate("TU_USER", field, true, "UserId=" + ticket.GetInt("UserId")) > 0)
                 {
                     sqlProvider.DoDelete("TU_EXTAND", true, "UserId=" + ticket.GetInt("UserId"), "Exists(Select * From TS_EXTAND Where ExtandId=TU_EXTAND.ExtandId And Manager<=0)");
                     Member.SaveExtands(sqlProvider, ticket.GetInt("UserId"), querys);
@@ -94,9 +94,9 @@ namespace TeldeRen.Db
                 {
                     return new Result(1, "您输入的旧密码不正确");
                 }
-                Hash querys2 = new Hash();
-                querys2.Add("Password", SXCL.Security.MD5.Encrypt(querys.GetString("Password")));
-                if (sqlProvider.DoUpdate("TU_USER", querys2, true, "UserId=" + user.GetInt("UserId")) > 0)
+                Hash field = new Hash();
+                field.Add("Password", SXCL.Security.MD5.Encrypt(querys.GetString("Password")));
+                if (sqlProvider.DoUpdate("TU_USER", field, true, "UserId=" + user.GetInt("UserId")) > 0)
                 {
                     return new Result(0, "修改用户密码安全信息成功");
                 }

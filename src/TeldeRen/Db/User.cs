@@ -171,9 +171,9 @@ namespace TeldeRen.Db
             }
             using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
             {
-                Hash querys2 = new Hash();
-                querys2.Add("Password", SXCL.Security.MD5.Encrypt(querys.GetString("Password")));
-                if (provider.DoUpdate("TU_USER", querys2, true, "UserId=" + querys.GetInt("UserId")) > 0)
+                Hash field = new Hash();
+                field.Add("Password", SXCL.Security.MD5.Encrypt(querys.GetString("Password")));
+                if (provider.DoUpdate("TU_USER", field, true, "UserId=" + querys.GetInt("UserId")) > 0)
                 {
                     return new Result(0, "重设用户密码成功");
                 }
