@@ -215,16 +215,16 @@ namespace TeldeRen.Db
             int storageId = Manage.Storage.DefaultId();
             if (storageId > 0)
             {
-                Hash storage = new Hash();
-                storage["StorageId"] = storageId;
-                storage["ParentId"] = 0;
-                storage["Name"] = username + "的资源";
-                storage["Remark"] = username + "的私人存储空间";
-                storage["OwnerId"] = userId;
-                storage["OwnerGradeId"] = gradeId;
-                storage["Share"] = 2;
-                storage["Path"] = storageId.ToString() + ">";
-                dal.DoInsert("TR_FOLDER", storage);
+                Hash folder = new Hash();
+                folder["StorageId"] = storageId;
+                folder["ParentId"] = 0;
+                folder["Name"] = username + "的资源";
+                folder["Remark"] = username + "的私人存储空间";
+                folder["OwnerId"] = userId;
+                folder["OwnerGradeId"] = gradeId;
+                folder["Share"] = 2;
+                folder["Path"] = storageId.ToString() + ">";
+                dal.DoInsert("TR_FOLDER", folder);
             }
         }
 
