@@ -197,13 +197,13 @@ namespace TeldeRen.Db
         internal static void SaveExtands(SqlProvider dal, int userId, Hash querys)
         {
             Hash extand = querys.GetSubHash("UserExtand");
-            foreach (string vkey in extand.Keys)
+            foreach (string key in extand.Keys)
             {
-                Hash next = new Hash();
-                next.Add("UserId", userId);
-                next.Add("ExtandId", Base.ToInt(vkey));
-                next.Add("ExtandValue", extand.GetString(vkey));
-                dal.DoInsert("TU_EXTAND", next);
+                Hash field = new Hash();
+                field.Add("UserId", userId);
+                field.Add("ExtandId", Base.ToInt(key));
+                field.Add("ExtandValue", extand.GetString(key));
+                dal.DoInsert("TU_EXTAND", field);
             }
         }
 
