@@ -21,10 +21,10 @@ namespace TeldeRen.Db
             {
                 int userId = Global.GetTicket(true).GetInt("UserId");
                 Hash hash = new Hash();
-                Table tr_file = sqlProvider.SqlSelect("Select Type, Count(*) As Files From TR_FILE Where OwnerId=" + userId + " Group By Type", null);
-                for (int i = 0; i < tr_file.Count; i++)
+                Table types = sqlProvider.SqlSelect("Select Type, Count(*) As Files From TR_FILE Where OwnerId=" + userId + " Group By Type", null);
+                for (int i = 0; i < types.Count; i++)
                 {
-                    hash[tr_file[i].GetString("Type")] = tr_file[i].GetInt("Files");
+                    hash[types[i].GetString("Type")] = types[i].GetInt("Files");
                 }
                 return hash;
             }
