@@ -85,18 +85,17 @@ namespace TeldeRen
             {
                 requestUrl = requestUrl.Substring(Current.Virtual.Length);
             }
-            string requestUrlParam = requestUrl.ToUpper();
-            string[] UrlParams = requestUrlParam.Split(Convert.ToChar("/"));
+            string[] segments = requestUrl.ToUpper().Split(Convert.ToChar("/"));
             //解析请求参数
-            if (UrlParams.Length == 2)
+            if (segments.Length == 2)
             {
-                switch (UrlParams[0])
+                switch (segments[0])
                 {
                     case "DOWNLOAD":
-                        DownloadFile(Base.ToInt(UrlParams[1].ToLower().Replace(".ldd", "")), Context);
+                        DownloadFile(Base.ToInt(segments[1].ToLower().Replace(".ldd", "")), Context);
                         break;
                     case "PREVIEW":
-                        PreviewFile(Base.ToInt(UrlParams[1].ToLower().Replace(".ldd", "")), Context);
+                        PreviewFile(Base.ToInt(segments[1].ToLower().Replace(".ldd", "")), Context);
                         break;
                 }
             }
