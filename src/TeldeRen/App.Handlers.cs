@@ -42,10 +42,10 @@ namespace TeldeRen
                         if (referer.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase) || referer.StartsWith("https://", StringComparison.InvariantCultureIgnoreCase))
                         {
                             //向黑名单登记
-                            Hash urlParams = new Hash();
-                            urlParams["VerityId"] = Current.VerityId(); urlParams["State"] = 1;
-                            urlParams["Url"] = (referer.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase)) ? "http://" + referer.Substring(7, referer.Replace("http://", "").IndexOf("/")) : "https://" + referer.Substring(8, referer.Replace("https://", "").IndexOf("/"));
-                            Arrest.AddUrl(urlParams);
+                            Hash arrestUrl = new Hash();
+                            arrestUrl["VerityId"] = Current.VerityId(); arrestUrl["State"] = 1;
+                            arrestUrl["Url"] = (referer.StartsWith("http://", StringComparison.InvariantCultureIgnoreCase)) ? "http://" + referer.Substring(7, referer.Replace("http://", "").IndexOf("/")) : "https://" + referer.Substring(8, referer.Replace("https://", "").IndexOf("/"));
+                            Arrest.AddUrl(arrestUrl);
                         }
 
                         //来自名单外的引用
