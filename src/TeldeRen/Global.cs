@@ -499,12 +499,12 @@ namespace TeldeRen
         /// <param name="filename">物理文件路径文件名</param>
         /// <param name="node">节点名称</param>
         /// <param name="name">属性名称</param>
-        public static void SetConfigItem(string filename, string node, string name, string str)
+        public static void SetConfigItem(string filename, string node, string name, string value)
         {
             Config config = new Config(filename);
             try
             {
-                config.SetNodeAttributeValue("configuration/" + node + "/add[@key='" + name + "']", "value", str);
+                config.SetNodeAttributeValue("configuration/" + node + "/add[@key='" + name + "']", "value", value);
             }
             finally
             {
