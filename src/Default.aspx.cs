@@ -42,7 +42,7 @@ public partial class _Default : System.Web.UI.Page
 		int CatalogType = SXCL.Base.ToInt(Request.Params["Type"]);
 		int NodeId = SXCL.Base.ToInt(Request.Params["ResourceId"]);
 		int NodeType = SXCL.Base.ToInt(Request.Params["ResourceType"]);
-		int FolderId = NodeId;
+		int RequiredId = NodeId;
 		string Keyword = SXCL.Base.ToString(Request.Params["Keyword"]);
 		string Tags = SXCL.Base.ToString(Request.Params["Tags"]);
 		string OrderBy = SXCL.Base.ToString(Server.UrlDecode(SXCL.Current.Cookie("LISTVIEWORDER")), "First Desc");
@@ -61,16 +61,16 @@ public partial class _Default : System.Web.UI.Page
 			if (TeldeRen.Db.Resource.Popem.Exists(NodeId, NodeType, ticket.GetInt("UserId"), ticket.GetInt("GradeId"), ticket.GetInt("Popem")))
 			{
 				NodePath = TeldeRen.Db.Resource.Resource.NodePath(StorageId, ParentId);
-				FolderId = StorageId; // TreeNodes(0,0,required) lists storages: required is the storage id
+				RequiredId = StorageId; // TreeNodes(0,0,required) lists storages: required is the storage id
 			}
 			else 
 			{
-				FolderId = 0;
+				RequiredId = 0;
 				TeldeRen.Global.Result = new SXCL.Core.Result (1, "您没有对路径[" + TeldeRen.Db.Resource.Resource.NodePath(StorageId, ParentId, "{2}") + "]的访问权限");
 			}
 		}
 
-		SXCL.Core.Table trees = TeldeRen.Db.Resource.Resource.TreeNodes (0, 0, FolderId, "Name Asc, ResourceId Asc");
+		SXCL.Core.Table trees = TeldeRen.Db.Resource.Resource.TreeNodes (0, 0, RequiredId, "Name Asc, ResourceId Asc");
 		SXCL.Core.Table items = TeldeRen.Db.Resource.Resource.ListItems (0, 0, Mode, CatalogType, Keyword, Tags, 1, 30, OrderBy);
 
 		ListViewMode = SXCL.Base.ToInt(SXCL.Current.Cookie("LISTVIEWMODE"), 1).ToString();
