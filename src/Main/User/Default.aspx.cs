@@ -44,7 +44,7 @@ public partial class Main_User_Default : System.Web.UI.Page
             {
                 if (Ticket.GetInt("Popem") > 1)
                 {
-                    int UserId = Base.ToInt(Request.Params["GradeId"]);
+                    int RequestedGradeId = Base.ToInt(Request.Params["GradeId"]);
                     int Scope = (Ticket.GetInt("Popem") <= 2) ? Ticket.GetInt("GradeId") : 0;
 
                     TicketId = Ticket.GetInt("UserId").ToString();
@@ -65,7 +65,7 @@ public partial class Main_User_Default : System.Web.UI.Page
 
                     Hash SubRange = Manage.Grade.SubRange(Scope);
 
-                    if ((UserId > SubRange.GetInt("Min")) && (UserId < SubRange.GetInt("Max")) || (UserId.ToString() == Scope.ToString()))
+                    if ((RequestedGradeId > SubRange.GetInt("Min")) && (RequestedGradeId < SubRange.GetInt("Max")) || (RequestedGradeId.ToString() == Scope.ToString()))
                     {
                         GradeId = Request.Params["GradeId"];
                     }
