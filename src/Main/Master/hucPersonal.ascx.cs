@@ -16,10 +16,10 @@ public partial class Main_Master_hucPersonal : System.Web.UI.UserControl
   public Hash Navigate = new Hash();
   protected void Page_Load(object sender, EventArgs e)
   {
-    Hash t = Global.GetTicket(false);
-    if (t.GetInt("UserId") > 0)
+    Hash ticket = Global.GetTicket(false);
+    if (ticket.GetInt("UserId") > 0)
     {
-      if (Global.IPSignIn || Global.AnySignIn || Member.SameIP(t.GetInt("UserId"), Current.UserAddress))
+      if (Global.IPSignIn || Global.AnySignIn || Member.SameIP(ticket.GetInt("UserId"), Current.UserAddress))
       {
         Virtual = Current.Virtual;
         this.DataBind();
