@@ -21,15 +21,15 @@ public partial class Main_Global_Broswer_AjaxFolderPopem : System.Web.UI.Page
   protected void Page_Load(object sender, EventArgs e)
   {
     Response.Cache.SetNoStore();
-    int i = Base.ToInt(Request.Params["index"], -1);
-    int f = Base.ToInt(Request.Params["FolderId"]);
-    Result r = Global.Result;
+    int index = Base.ToInt(Request.Params["index"], -1);
+    int folderId = Base.ToInt(Request.Params["FolderId"]);
+    Result result = Global.Result;
     VerityId = Current.VerityId();
-    this.Result = r.Code == -11111 ? "" : "<div class=\"" + (r.Code == 0 ? "success" : "failed") + "\">" + r.Message + "</div>";
+    this.Result = result.Code == -11111 ? "" : "<div class=\"" + (result.Code == 0 ? "success" : "failed") + "\">" + result.Message + "</div>";
     this.SetChild = Base.ToInt(Request.Params["SetChild"], 1).ToString();
-    this.TheFolder = Resource.Folder.Detail(f);
-    this.rPopems.DataSource = Resource.Popem.All(f, 2).ToDataTable("Popem");
-    this.rPopems.EditItemIndex = i;
+    this.TheFolder = Resource.Folder.Detail(folderId);
+    this.rPopems.DataSource = Resource.Popem.All(folderId, 2).ToDataTable("Popem");
+    this.rPopems.EditItemIndex = index;
     this.DataBind();
   }
 }
