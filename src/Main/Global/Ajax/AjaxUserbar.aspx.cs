@@ -27,7 +27,7 @@ public partial class Main_Global_Ajax_AjaxUserbar : System.Web.UI.Page
         Response.Cache.SetNoStore();
 
         Hash Ticket =TeldeRen.Global.GetTicket();
-        Hash ApplyFolder = Folder.Detail();
+        Hash MyFolder = Folder.Detail();
 
         Virtual = Current.Virtual;
 
@@ -42,10 +42,10 @@ public partial class Main_Global_Ajax_AjaxUserbar : System.Web.UI.Page
         JoinInUrl = TeldeRen.Global.SSO ? TeldeRen.Global.SSOJoinInUrl : "javascript:goJoinIn(" + TeldeRen.Global.JoinIn.ToString().ToLower() + ");";
         JoinInText = TeldeRen.Global.JoinIn ? "注册新用户" : "如何成为注册用户";
 
-        if (ApplyFolder.GetInt("FolderId") > 0)
+        if (MyFolder.GetInt("FolderId") > 0)
         {
-            int StorageId = ApplyFolder.GetInt("StorageId");
-            int FolderId = ApplyFolder.GetInt("FolderId");
+            int StorageId = MyFolder.GetInt("StorageId");
+            int FolderId = MyFolder.GetInt("FolderId");
 
             NodePath = Resource.NodePath(StorageId, FolderId);
             MyFolderLinks = "<a href=\"javascript:goMyDocument(" + StorageId + "," + FolderId + ",'" + NodePath + "');\"><font>我的资源</font></a> ┊ ";
