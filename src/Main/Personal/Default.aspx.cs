@@ -17,7 +17,7 @@ public partial class Main_Personal_Default : System.Web.UI.Page
     public string VerityId;
     public string HeaderUrl;
 
-    public Hash Ticket;
+    public Hash TheUser;
 
     protected Main_Master_hucPersonal hucPersonal;
 
@@ -31,14 +31,14 @@ public partial class Main_Personal_Default : System.Web.UI.Page
         Hash RootFolder = Folder.Detail();
 
         VerityId = Current.VerityId();
-        Ticket = TeldeRen.Db.User.Detail(TeldeRen.Global.GetTicket().GetInt("UserId"));
+        TheUser = TeldeRen.Db.User.Detail(TeldeRen.Global.GetTicket().GetInt("UserId"));
 
-        this.Ticket["DefaultPath"] = "<a href=\"../../Default.aspx?ResourceId=" + RootFolder.GetInt("FolderId")
+        this.TheUser["DefaultPath"] = "<a href=\"../../Default.aspx?ResourceId=" + RootFolder.GetInt("FolderId")
                                    + "&ResourceType=2\" target=\"_blank\">" + Resource.NodePath(RootFolder.GetInt("StorageId"), RootFolder.GetInt("FolderId"), "{2}") + "</a>";
 
-        this.Ticket["Age"] = this.Ticket.IsNull("Birthday") ? "未知" : (DateTime.Now.Year - this.Ticket.GetDateTime("Birthday").Year).ToString();
+        this.TheUser["Age"] = this.TheUser.IsNull("Birthday") ? "未知" : (DateTime.Now.Year - this.TheUser.GetDateTime("Birthday").Year).ToString();
 
-        rLogs.DataSource = TeldeRen.Db.Resource.Log.List(this.Ticket.GetInt("UserId"), this.Ticket.GetInt("UserId")
+        rLogs.DataSource = TeldeRen.Db.Resource.Log.List(this.TheUser.GetInt("UserId"), this.TheUser.GetInt("UserId")
                                                          , 0, 0, "", DateTime.Now.AddDays(1).ToString("yyyy-MM-dd"), 1, 10
                                                     ).ToDataTable("Log");
 
