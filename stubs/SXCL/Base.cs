@@ -61,8 +61,8 @@ namespace SXCL
                 try { return Convert.ToDecimal(value, CultureInfo.InvariantCulture) != 0; } catch { return false; }
             }
             string text = value.ToString().Trim();
-            bool flag;
-            if (bool.TryParse(text, out flag)) return flag;
+            bool result;
+            if (bool.TryParse(text, out result)) return result;
             if (text.Equals("on", StringComparison.OrdinalIgnoreCase) || text.Equals("yes", StringComparison.OrdinalIgnoreCase)) return true;
             decimal number;
             return decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out number) && number != 0;
