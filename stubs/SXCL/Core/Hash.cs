@@ -28,7 +28,7 @@ namespace SXCL.Core
 
         public int GetInt(string key) { return Base.ToInt(this[key]); }
 
-        public int GetInt(string key, int value) { return Base.ToInt(this[key], value); }
+        public int GetInt(string key, int defaultValue) { return Base.ToInt(this[key], defaultValue); }
 
         public long GetLong(string key) { return Base.ToLong(this[key]); }
 
@@ -50,7 +50,7 @@ namespace SXCL.Core
 
         public string GetString(string key) { return Base.ToString(this[key]); }
 
-        public string GetString(string key, string value) { return Base.ToString(this[key], value); }
+        public string GetString(string key, string defaultValue) { return Base.ToString(this[key], defaultValue); }
 
         public void SetValue(string key, object value) { this[key] = value; }
 
