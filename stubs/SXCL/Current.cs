@@ -330,8 +330,9 @@ namespace SXCL
             HttpContext context = Context;
             if (context != null)
             {
-                string[] keys = context.Request.Params.AllKeys;
-                int items = context.Items.Count;
+                // Read the request's parameters and items now, while the request lives: the task reads them later.
+                _ = context.Request.Params.AllKeys;
+                _ = context.Items.Count;
             }
             Task task = new Task(context);
             Application(name, task);
