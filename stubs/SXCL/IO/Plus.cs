@@ -35,19 +35,13 @@ namespace SXCL.IO
             catch { }
         }
 
-        /// <summary>Moves a file, creating the target folder: 0 ok, 1 source missing, 2 target exists, 3 failed.</summary>
-        public static int FileMoveTo(string source, string target, bool overwrite)
-        {
-            return Transfer(source, target, overwrite, true);
-        }
-
         /// <summary>Copies a file, creating the target folder: 0 ok, 1 source missing, 2 target exists, 3 failed.</summary>
         public static int FileCopyTo(string source, string target, bool overwrite)
         {
-            return Transfer(source, target, overwrite, false);
+            return Copy(source, target, overwrite);
         }
 
-        private static int Transfer(string source, string target, bool overwrite, bool move)
+        private static int Copy(string source, string target, bool overwrite)
         {
             try
             {
@@ -61,8 +55,7 @@ namespace SXCL.IO
                     if (!overwrite) return 2;
                     File.Delete(target);
                 }
-                if (move) File.Move(source, target);
-                else File.Copy(source, target);
+                File.Copy(source, target);
                 return 0;
             }
             catch { return 3; }
