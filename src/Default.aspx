@@ -9,7 +9,7 @@
 	┊ <a href="javascript:goFileUpload();">上传文件</a>
 	┊ <form method="post" action="<%= ResolveUrl("~/Command.ashx") %>" style="display:inline" onsubmit="return doShort(this);"><input type="hidden" name="VerityId" value="<%= SXCL.Current.VerityId() %>" /><input type="hidden" name="Class" value="Resource.Resource" /><input type="hidden" name="Command" value="Short" /><input type="hidden" name="ResourceType" value="2" />快速访问 <input type="text" name="ResourceId" /> <input type="submit" value="转到" /></form>
 	┊ 剪贴板：<span id="clipboard" dataOfClipMode="<%# ClipMode %>" dataOfClipNodeId="<%# ClipNodeId %>"><%# ClipMode == "1" ? "剪切" : (ClipMode == "2" ? "复制" : "空") %> <%# ClipCount %> 个资源</span>
-	┊ <a href="javascript:doClipboard('Cut');">剪切</a> <a href="javascript:doClipboard('Copy');">复制</a> <a href="javascript:doTask('Patse');">粘贴</a> <a href="javascript:doTask('Move');">移动</a> <a href="javascript:doTask('Delete');">删除</a> <a href="javascript:doRotate('TurnLeft');">左旋转</a> <a href="javascript:doRotate('TurnRight');">右旋转</a>
+	┊ <a href="javascript:doClipboard('Cut');">剪切</a> <a href="javascript:doClipboard('Copy');">复制</a> <a href="javascript:doTask('Paste');">粘贴</a> <a href="javascript:doTask('Move');">移动</a> <a href="javascript:doTask('Delete');">删除</a> <a href="javascript:doRotate('TurnLeft');">左旋转</a> <a href="javascript:doRotate('TurnRight');">右旋转</a>
 	┊ <a href="javascript:goFileForm('AjaxFileRename');">重命名</a> <a href="javascript:goFileForm('AjaxFileAttribute');">扩展属性</a> <a href="javascript:goFileForm('AjaxFileTags');">标签</a>
 	<div id="taskStatus" style="display:none"></div>
 </div>

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using Xunit;
 
-/// <summary>Cut, copy, paste, move and delete as background tasks: started by Thread.Patse/Move/Delete, read by Thread.Status.</summary>
+/// <summary>Cut, copy, paste, move and delete as background tasks: started by Thread.Paste/Move/Delete, read by Thread.Status.</summary>
 [Collection("Site")]
 public class TaskTests
 {
@@ -62,10 +62,10 @@ public class TaskTests
         File("a.txt", source, "1>1/" + source + "/");
         Assert.Contains("复制 1 个资源成功", admin.Command("Default.aspx", "Resource.Resource", "Copy", "Resources", source + "_2", "Current", "1_2"));
         Assert.Contains("复制 1 个资源", admin.Get("Default.aspx"));
-        Assert.Contains("文件夹 [ " + unique + "src ] 粘贴成功", Run(admin, "Patse", "TargetId", target + "_2"));
+        Assert.Contains("文件夹 [ " + unique + "src ] 粘贴成功", Run(admin, "Paste", "TargetId", target + "_2"));
         int copy = Convert.ToInt32(FolderIn(target, "src"));
         Assert.Equal(1L, Count("SELECT Count(*) FROM TR_FILE WHERE ParentId=@p0 AND Name='a.txt' AND FileName=(SELECT FileName FROM TR_FILE WHERE ParentId=@p1)", copy, source));
-        Run(admin, "Patse", "TargetId", target + "_2");
+        Run(admin, "Paste", "TargetId", target + "_2");
         Assert.Equal(1L, Count("SELECT Count(*) FROM TR_FILE WHERE ParentId=@p0 AND Name='a(1).txt'", copy));
         Assert.NotNull(FolderIn(1, "src"));
     }
@@ -77,8 +77,8 @@ public class TaskTests
         int source = Folder("ow", 1, "1>1/"), target = Folder("owdst", 1, "1>1/");
         string physical = File("f.txt", source, "1>1/" + source + "/");
         admin.Command("Default.aspx", "Resource.Resource", "Copy", "Resources", site.Sql("SELECT FileId FROM TR_FILE WHERE ParentId=@p0", source) + "_3", "Current", source + "_2");
-        Run(admin, "Patse", "TargetId", target + "_2");
-        Assert.Contains("文件 [ f.txt ] 粘贴成功", Run(admin, "Patse", "TargetId", target + "_2", "IsConvert", "1"));
+        Run(admin, "Paste", "TargetId", target + "_2");
+        Assert.Contains("文件 [ f.txt ] 粘贴成功", Run(admin, "Paste", "TargetId", target + "_2", "IsConvert", "1"));
         Assert.Equal(1L, Count("SELECT Count(*) FROM TR_FILE WHERE ParentId=@p0", target));
         Assert.True(System.IO.File.Exists(physical));
     }
@@ -90,7 +90,7 @@ public class TaskTests
         int source = Folder("cut", 1, "1>1/"), target = Folder("cutdst", 1, "1>1/");
         string physical = File("b.txt", source, "1>1/" + source + "/");
         admin.Command("Default.aspx", "Resource.Resource", "Cut", "Resources", source + "_2", "Current", "1_2");
-        Run(admin, "Patse", "TargetId", target + "_2");
+        Run(admin, "Paste", "TargetId", target + "_2");
         Assert.Null(FolderIn(1, "cut"));
         Assert.Equal(1L, Count("SELECT Count(*) FROM TR_FILE WHERE ParentId=@p0 AND Name='b.txt'", FolderIn(target, "cut")));
         Assert.True(System.IO.File.Exists(physical));
@@ -139,13 +139,13 @@ public class TaskTests
     [Fact]
     public void TasksAreRefusedWithoutATokenOrRightsOnTheTarget()
     {
-        Assert.Contains("不安全的网页请求", Admin().Post("Command.ashx", new Dictionary<string, string> { { "Class", "Thread" }, { "Command", "Patse" }, { "TargetId", "1_2" }, { "VerityId", "nothing" } }));
+        Assert.Contains("不安全的网页请求", Admin().Post("Command.ashx", new Dictionary<string, string> { { "Class", "Thread" }, { "Command", "Paste" }, { "TargetId", "1_2" }, { "VerityId", "nothing" } }));
         site.Sql("INSERT INTO TU_USER (Username,Password,Nick,Email,Sex,GradeId,Popem,Capacity,Used,State,Status) VALUES (@p0,'pgknV2O3eL2bPQelmeuizg','t',@p1,1,1000000,2,1073741824,0,0,0)", "t" + unique, "t" + unique + "@localhost");
         var user = new Browser(site);
         Assert.Contains("Result:0", user.SignIn("t" + unique, "admin"));
         int source = Folder("ref", 1, "1>1/");
         user.Command("Default.aspx", "Resource.Resource", "Copy", "Resources", source + "_2", "Current", "1_2");
-        Assert.Contains("粘贴失败，目标路径不允许创建文件夹", Run(user, "Patse", "TargetId", "1_2"));
+        Assert.Contains("粘贴失败，目标路径不允许创建文件夹", Run(user, "Paste", "TargetId", "1_2"));
         Assert.Contains("移动失败，目标路径不允许创建文件夹", Run(user, "Move", "Resources", source + "_2", "TargetId", "1_2"));
         Assert.Equal(1L, Count("SELECT Count(*) FROM TR_FOLDER WHERE ParentId=1 AND Name=@p0", unique + "ref"));
     }

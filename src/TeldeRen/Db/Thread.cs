@@ -730,10 +730,10 @@ namespace TeldeRen.Db
         }
 
         /// <summary>
-        /// TaskPatse
+        /// TaskPaste
         /// </summary>
         /// <param name="task">task</param>
-        public static void TaskPatse(Task task)
+        public static void TaskPaste(Task task)
         {
             try
             {
@@ -779,7 +779,7 @@ namespace TeldeRen.Db
                                         if (isCreate)
                                         {
                                             Hash hashSourceFolder = sqlProvider.SqlReader("Select * From TR_FOLDER Where FolderId=" + Base.ToInt(resource[0]));
-                                            Result result = FolderPatse(Base.ToInt(resource[0]), isCut, hashTargetStorage, hashTargetFolder, hashArgument, task);
+                                            Result result = FolderPaste(Base.ToInt(resource[0]), isCut, hashTargetStorage, hashTargetFolder, hashArgument, task);
                                             AppendStatus(task, result);
                                             if (result.Message.EndsWith("成功</label>")) { AppendLog("粘贴文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(hashSourceFolder.GetString("Name")) + "</label>)至(<label>" + System.Web.HttpUtility.HtmlEncode(ResourcePath(hashTargetStorage.GetInt("StorageId"), hashTargetFolder.GetInt("FolderId"), hashArgument)) + "</label>)", hashSourceFolder.GetInt("FolderId"), 2, hashSourceFolder.GetInt("OwnerId"), hashArgument.GetInt("UserId"), 6, hashArgument); }
                                         }
@@ -802,7 +802,7 @@ namespace TeldeRen.Db
                                             }
                                             else
                                             {
-                                                result = FilePatse(Base.ToInt(resource[0]), isCut, hashTargetStorage, hashTargetFolder, hashArgument, task);
+                                                result = FilePaste(Base.ToInt(resource[0]), isCut, hashTargetStorage, hashTargetFolder, hashArgument, task);
                                             }
                                             AppendStatus(task, result);
                                             if (result.Message.EndsWith("成功</label>")) { AppendLog("粘贴文件(<label>" + System.Web.HttpUtility.HtmlEncode(hashFile.GetString("Name")) + "</label>)至(<label>" + System.Web.HttpUtility.HtmlEncode(ResourcePath(hashTargetStorage.GetInt("StorageId"), hashTargetFolder.GetInt("FolderId"), hashArgument)) + "</label>)", hashFile.GetInt("FileId"), 3, hashFile.GetInt("OwnerId"), hashArgument.GetInt("UserId"), 6, hashArgument); }
@@ -835,7 +835,7 @@ namespace TeldeRen.Db
         }
 
         /// <summary>
-        /// FolderPatse
+        /// FolderPaste
         /// </summary>
         /// <param name="folderId">folderId</param>
         /// <param name="isCut">isCut</param>
@@ -844,7 +844,7 @@ namespace TeldeRen.Db
         /// <param name="hashArgument">hashArgument</param>
         /// <param name="task">task</param>
         /// <returns>Result</returns>
-        private static Result FolderPatse(int folderId, bool isCut, Hash targetStorage, Hash targetFolder, Hash hashArgument, Task task)
+        private static Result FolderPaste(int folderId, bool isCut, Hash targetStorage, Hash targetFolder, Hash hashArgument, Task task)
         {
             SqlProvider sqlProvider = null;
             try
@@ -894,7 +894,7 @@ namespace TeldeRen.Db
                             {
                                 if (isCreateFolder)
                                 {
-                                    result = FolderPatse(tableResource[i].GetInt("ResourceId"), isCut, targetStorage, hashNewFolder, hashArgument, task);
+                                    result = FolderPaste(tableResource[i].GetInt("ResourceId"), isCut, targetStorage, hashNewFolder, hashArgument, task);
                                 }
                                 else
                                 {
@@ -912,7 +912,7 @@ namespace TeldeRen.Db
                                     }
                                     else
                                     {
-                                        result = FilePatse(tableResource[i].GetInt("ResourceId"), isCut, targetStorage, hashNewFolder, hashArgument, task);
+                                        result = FilePaste(tableResource[i].GetInt("ResourceId"), isCut, targetStorage, hashNewFolder, hashArgument, task);
                                     }
                                 }
                                 else
@@ -964,7 +964,7 @@ namespace TeldeRen.Db
         }
 
         /// <summary>
-        /// FilePatse
+        /// FilePaste
         /// </summary>
         /// <param name="fileId">fileId</param>
         /// <param name="isCut">isCut</param>
@@ -973,7 +973,7 @@ namespace TeldeRen.Db
         /// <param name="hashArgument">hashArgument</param>
         /// <param name="task">task</param>
         /// <returns>Result</returns>
-        private static Result FilePatse(int fileId, bool isCut, Hash targetStorage, Hash targetFolder, Hash hashArgument, Task task)
+        private static Result FilePaste(int fileId, bool isCut, Hash targetStorage, Hash targetFolder, Hash hashArgument, Task task)
         {
             SqlProvider sqlProvider = null;
             try
@@ -1116,7 +1116,7 @@ namespace TeldeRen.Db
         /// <summary>
         /// 粘贴、移动、删除：以用户命名启动后台任务，参数同任务所读
         /// </summary>
-        public static Result Patse(Hash querys) { return TaskStart(querys, TaskPatse); }
+        public static Result Paste(Hash querys) { return TaskStart(querys, TaskPaste); }
         public static Result Move(Hash querys) { return TaskStart(querys, TaskMove); }
         public static Result Delete(Hash querys) { return TaskStart(querys, TaskDelete); }
 

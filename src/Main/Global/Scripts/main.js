@@ -97,7 +97,7 @@ function doNodePath(nodePath) {
 }
 
 // Browser toolbar: each folder or file in the list gets a box to choose it (value "id_type"); cut and copy fill the session clipboard,
-// paste, move and delete start a background task (Thread.Patse/Move/Delete) whose status lines are read until "…完毕".
+// paste, move and delete start a background task (Thread.Paste/Move/Delete) whose status lines are read until "…完毕".
 function doMarkItems() {
 	var links = document.querySelectorAll('#listItems li.item span.title a');
 	for (var i = 0; i < links.length; i++) {
