@@ -39,5 +39,5 @@
 		<%# PageNext %>
 	</ul>
 </div>
-<script type="text/javascript">var Annoyone = <%# Annoyone.ToString().ToLower() %>; doNodePath('<%# NodePath %>');</script>
+<script type="text/javascript">var Anonymous = <%# Anonymous.ToString().ToLower() %>; doNodePath('<%# NodePath %>');</script>
 </asp:Content>

@@ -13,7 +13,7 @@ public partial class _Default : System.Web.UI.Page
 	protected Repeater rTreeNodes;
 	protected Repeater rListItems;
 
-	public bool Annoyone;
+	public bool Anonymous;
 	public bool Treat;
 
 	public string PageNext;
@@ -48,7 +48,7 @@ public partial class _Default : System.Web.UI.Page
 		string OrderBy = SXCL.Base.ToString(Server.UrlDecode(SXCL.Current.Cookie("LISTVIEWORDER")), "First Desc");
 		string[] Clipboard = SXCL.Base.ToString(SXCL.Current.Session("SOLLEVEX_BROSWER_CLIPBOARD")).Split(Convert.ToChar("#"));
 
-		Annoyone = TeldeRen.Global.Ananyone;
+		Anonymous = TeldeRen.Global.Anonymous;
 
 		if (NodeId > 0) 
 		{

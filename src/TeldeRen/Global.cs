@@ -98,7 +98,7 @@ namespace TeldeRen
         /// <summary>
         /// 获得系统是否允许匿名访问
         /// </summary>
-        public static bool Ananyone
+        public static bool Anonymous
         {
             get
             {

@@ -28,7 +28,7 @@ public partial class Main_Master_hucMain : System.Web.UI.MasterPage
 	public string Robots;
 	public string Domain;
 	public string Virtual;
-	public string Ananyone;
+	public string Anonymous;
 
 	public string Result;
 
@@ -48,7 +48,7 @@ public partial class Main_Master_hucMain : System.Web.UI.MasterPage
 		Robots = TeldeRen.Global.Robots ? "none" : "all";
 		Domain = SXCL.Current.Http + SXCL.Current.Domain + SXCL.Current.Virtual;
 		Virtual = SXCL.Current.Virtual;
-		Ananyone = TeldeRen.Global.Ananyone.ToString().ToLower ();
+		Anonymous = TeldeRen.Global.Anonymous.ToString().ToLower ();
 
 		TicketId = ticket.GetInt("UserId").ToString ();
 		TicketHeader = ticket.GetString ("Header", "Themes/icons/icon_nobody.gif");

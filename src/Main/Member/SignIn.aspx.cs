@@ -13,7 +13,7 @@ public partial class Main_Member_SignIn : System.Web.UI.Page
     {
         Response.Cache.SetNoStore();
         VerityId = Current.VerityId();
-        if (!TeldeRen.Global.Ananyone)
+        if (!TeldeRen.Global.Anonymous)
         {
             lResult.Text = "<label class=\"error\">系统禁止匿名访问，请先登录</label>";
         }

@@ -135,7 +135,7 @@ namespace TeldeRen.Db.Resource
             }
         }
 
-        public static Hash Ananyone(int id, int type)
+        public static Hash Anonymous(int id, int type)
         {
             using (SqlProvider da = new SqlProvider(Global.ConnectionString))
             {
