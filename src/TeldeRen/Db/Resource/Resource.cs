@@ -4,7 +4,7 @@ using System.Web;
 namespace TeldeRen.Db.Resource {
 	public class Resource {
 		// 判断资源是否有密码保护
-		public static bool hasPassword(int id, int type, string path, string password, SXCL.Core.Hash allPassword) {
+		public static bool HasPassword(int id, int type, string path, string password, SXCL.Core.Hash allPassword) {
 			if (allPassword == null) { return false; }
 			string subPath = type == 1 ? id + ">" : path + id + "/";
 			foreach (string key in allPassword.Keys) {
@@ -275,7 +275,7 @@ namespace TeldeRen.Db.Resource {
 						nodes[i]["IconUrl"] = nodes[i]["Share"];
 						nodes[i]["CanPassword"] = "false";
 					} else {
-						if (hasPassword(nodeId, nodeType, nodes[i].GetString("Path"), canPassword, allPassword)) {
+						if (HasPassword(nodeId, nodeType, nodes[i].GetString("Path"), canPassword, allPassword)) {
 							nodes[i]["IconUrl"] = 1;
 							nodes[i]["CanPassword"] = "false";
 						} else {
@@ -618,7 +618,7 @@ namespace TeldeRen.Db.Resource {
 					} else if (canPassword == null || canPassword.Trim() == "") {
 						items[i]["ShareIcon"] = items[i]["Share"];
 					} else {
-                        items[i]["ShareIcon"] = hasPassword(nodeId, nodeType, items[i].GetString("Path"), canPassword, allPassword) ? 1 : 3;
+                        items[i]["ShareIcon"] = HasPassword(nodeId, nodeType, items[i].GetString("Path"), canPassword, allPassword) ? 1 : 3;
 					}
 				}
 				return items;
