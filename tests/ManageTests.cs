@@ -82,7 +82,7 @@ public class ManageTests
             Assert.Contains("\"Name\":\"" + name + "\\\"\\\\\"", admin.Get("Main/Manage/Config/Default.aspx"));
             Assert.Contains("恢复默认系统配置信息成功", admin.Command("Main/Manage/Config/Default.aspx", "Manage.Config", "Reset"));
             Assert.DoesNotContain(name, File.ReadAllText(file));
-            Assert.Matches("机器码：[0-9a-f]{8,}", admin.Get("Main/Manage/Config/MathineId.aspx"));
+            Assert.Matches("机器码：[0-9a-f]{8,}", admin.Get("Main/Manage/Config/MachineId.aspx"));
         }
         finally { File.WriteAllText(file, original); }
     }
@@ -456,7 +456,7 @@ public class ManageTests
             Assert.True(response.RequestMessage.RequestUri.AbsolutePath == "/Default.aspx", page);
             Assert.Contains("您不具备系统配置操作权限", response.Content.ReadAsStringAsync().Result);
         }
-        Assert.Matches("机器码：</p>", member.Get("Main/Manage/Config/MathineId.aspx"));
+        Assert.Matches("机器码：</p>", member.Get("Main/Manage/Config/MachineId.aspx"));
         Assert.Contains("您不具备系统配置操作权限", member.Command("Main/Manage/Tag/Default.aspx", "Manage.Tag", "Add", "Name", username));
         Assert.Contains("您不具备系统配置操作权限", member.Command("Main/Manage/Action/Default.aspx", "Resource.Log", "Clear"));
         Assert.Equal(0L, Long("Select Count(*) From TS_TAG Where Name=@p0", username));

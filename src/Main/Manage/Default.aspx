@@ -31,7 +31,7 @@
 <asp:Repeater ID="rUploadWeek" runat="server" DataSource='<%# UploadWeek.ToDataTable("UploadWeek") %>'><ItemTemplate><tr><td><%# Eval("Week") %></td><td><%# Eval("Files") %></td></tr></ItemTemplate></asp:Repeater>
 </table>
 <p>
-<a href="Config/Default.aspx">系统配置</a> | <a href="Config/MathineId.aspx">机器码</a> |
+<a href="Config/Default.aspx">系统配置</a> | <a href="Config/MachineId.aspx">机器码</a> |
 <a href="Storage/Default.aspx">网络硬盘</a> | <a href="Grade/Default.aspx">用户分组</a> |
 <a href="Extension/Default.aspx">文件类型</a> | <a href="Extand/Default.aspx">用户扩展属性</a> |
 <a href="Attribute/Default.aspx">文件扩展属性</a> | <a href="Tag/Default.aspx">标签</a> |

@@ -13,7 +13,7 @@ using SXCL.Security;
 using TeldeRen;
 using TeldeRen.Db;
 
-public partial class Main_Manage_Config_MathineId : System.Web.UI.Page
+public partial class Main_Manage_Config_MachineId : System.Web.UI.Page
 {
     public string MachineId;
 
