@@ -7,7 +7,6 @@ using SXCL.Core;
 using SXCL.Data;
 using SXCL.HttpHandle;
 using SXCL.IO;
-using SXCL.Design;
 using TeldeRen.Db.Manage;
 
 namespace TeldeRen

@@ -6,7 +6,6 @@ using SXCL;
 using SXCL.Core;
 using SXCL.Data;
 using SXCL.IO;
-using SXCL.Web;
 using TeldeRen.Db;
 using TeldeRen.Db.Resource;
 using Global = TeldeRen.Global;

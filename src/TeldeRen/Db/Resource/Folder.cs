@@ -2,7 +2,6 @@ using System.Data.SqlClient;
 using SXCL;
 using SXCL.Core;
 using SXCL.Data;
-using SXCL.Design;
 
 namespace TeldeRen.Db.Resource
 {

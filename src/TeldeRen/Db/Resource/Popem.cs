@@ -6,7 +6,6 @@ using System.Data.SqlClient;
 using SXCL;
 using SXCL.Core;
 using SXCL.Data;
-using SXCL.Web;
 
 using TeldeRen.Db.Manage;
 
