@@ -46,7 +46,7 @@ public partial class _Default : System.Web.UI.Page
 		string Keyword = SXCL.Base.ToString(Request.Params["Keyword"]);
 		string Tags = SXCL.Base.ToString(Request.Params["Tags"]);
 		string OrderBy = SXCL.Base.ToString(Server.UrlDecode(SXCL.Current.Cookie("LISTVIEWORDER")), "First Desc");
-		string[] Clipboard = SXCL.Base.ToString(SXCL.Current.Session("SOLLEVEX_BROSWER_CLIPBOARD")).Split(Convert.ToChar("#"));
+		string[] Clipboard = SXCL.Base.ToString(SXCL.Current.Session(TeldeRen.Global.BROWSERCLIPBOARD)).Split(Convert.ToChar("#"));
 
 		Anonymous = TeldeRen.Global.Anonymous;
 

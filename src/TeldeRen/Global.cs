@@ -16,9 +16,9 @@ namespace TeldeRen
 
         public const string RESULTSESSION = "SOLLEVEX_RESULT";
 
-        public const string BROSWERPASSWORDSESSION = "SOLLEVEX_BROSWER_PASSWORD";
+        public const string BROWSERPASSWORDSESSION = "SOLLEVEX_BROSWER_PASSWORD";
 
-        public const string BROSWERCLIPBOARD = "SOLLEVEX_BROSWER_CLIPBOARD";
+        public const string BROWSERCLIPBOARD = "SOLLEVEX_BROSWER_CLIPBOARD";
 
         public const string COLORCODE = "#00A7D8,#5BDD45,#FFE805,#FF585E,#7E60CE,#00AE97,#FFA243,#FF1CAC";
 
@@ -34,9 +34,9 @@ namespace TeldeRen
 
         public const string CHINESECHARS = "A_吖,B_八,C_嚓,D_咑,E_妸,F_发,G_旮,H_铪,J_丌,K_咔,L_垃,M_嘸,N_拏,O_噢,P_妑,Q_七,R_呥,S_仨,T_他,W_屲,X_夕,Y_丫,Z_帀";
 
-        public const string CONFGPATH = @"Data\Config\App.Config";
+        public const string CONFIGPATH = @"Data\Config\App.Config";
 
-        public static string CONFIGFILENAME = Current.PhysicalPath + @"Data\Config\App.Config";
+        public static string CONFIGFILENAME = Current.PhysicalPath + CONFIGPATH;
 
        
         /// <summary>

@@ -96,10 +96,10 @@ namespace TeldeRen.Db
                             if (!Global.IPSignIn) field["Address"] = Current.UserAddress;
                             dal.DoUpdate("TU_USER", field, true, "UserId=" + data.GetInt("UserId"));
                         }
-                        Current.Session("SOLLEVEX_TICKET", User.Detail(data.GetInt("UserId")));
+                        Current.Session(Global.TICKETSESSION, User.Detail(data.GetInt("UserId")));
                         if (querys.GetInt("Remember") == 1)
                         {
-                            Current.Cookie("SOLLEVEX_TICKET", MD5.Encrypt("UserId=" + data.GetInt("UserId")), DateTime.Now.AddDays(14.0));
+                            Current.Cookie(Global.TICKETSESSION, MD5.Encrypt("UserId=" + data.GetInt("UserId")), DateTime.Now.AddDays(14.0));
                         }
                         return new Result(0, "登录成功");
                     }
@@ -116,8 +116,8 @@ namespace TeldeRen.Db
          */
         public static Result SignOut()
         {
-            Current.Session("SOLLEVEX_TICKET", null);
-            Current.Cookie("SOLLEVEX_TICKET", "", DateTime.Now.AddMinutes(-1.0));
+            Current.Session(Global.TICKETSESSION, null);
+            Current.Cookie(Global.TICKETSESSION, "", DateTime.Now.AddMinutes(-1.0));
             return new Result(0, "当前用户已退出");
         }
 
@@ -182,7 +182,7 @@ namespace TeldeRen.Db
                         Hash user = User.Detail(querys.GetString("Username"), "");
                         SaveExtands(dal, user.GetInt("UserId"), querys);
                         CreateFolder(dal, querys.GetString("Username"), user.GetInt("UserId"), gradeId);
-                        Current.Session("SOLLEVEX_TICKET", user);
+                        Current.Session(Global.TICKETSESSION, user);
                         return new Result(0, "注册新用户成功");
                     }
                     else { return new Result(1, "注册新用户失败，数据库错误"); }

@@ -742,7 +742,7 @@ namespace TeldeRen.Db
                 AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">开始资源粘贴操作</label>"));
                 using (SqlProvider sqlProvider = new SqlProvider(hashArgument.GetString("ConnectionString")))
                 {
-                    string[] clipboard = hashArgument.GetString("SOLLEVEX_BROSWER_CLIPBOARD").Split(Convert.ToChar("#"));
+                    string[] clipboard = hashArgument.GetString(Global.BROWSERCLIPBOARD).Split(Convert.ToChar("#"));
                     if (clipboard.Length == 3)
                     {
                         bool isCut=(clipboard[0] == "1");
@@ -1131,7 +1131,7 @@ namespace TeldeRen.Db
                 args["UserId"] = ticket.GetInt("UserId");
                 args["GradeId"] = ticket.GetInt("GradeId");
                 args["Popem"] = ticket.GetInt("Popem");
-                args["SOLLEVEX_BROSWER_CLIPBOARD"] = Base.ToString(Current.Session("SOLLEVEX_BROSWER_CLIPBOARD"));
+                args[Global.BROWSERCLIPBOARD] = Base.ToString(Current.Session(Global.BROWSERCLIPBOARD));
                 args["Resources"] = querys.GetString("Resources");
                 args["TargetId"] = querys.GetString("TargetId");
                 args["IsConvert"] = querys.GetString("IsConvert");

@@ -88,7 +88,7 @@ namespace TeldeRen.Db.Resource {
 
 		// 获取访问过且有访问密码的资源
 		public static SXCL.Core.Hash AllPassword() {
-			object hash = SXCL.Current.Session("SOLLEVEX_BROSWER_PASSWORD");
+			object hash = SXCL.Current.Session(Global.BROWSERPASSWORDSESSION);
 			if (hash == null || hash.GetType().Name != "Hash") { return null; }
 			return (SXCL.Core.Hash)hash;
 		}
@@ -641,7 +641,7 @@ namespace TeldeRen.Db.Resource {
 						: "Select Password From TR_POPEM Where ResourceId=" + resourceId + " And ResourceType=" + resourceType + " And OwnerId=0 And OwnerType=2", null));
 					if (pass == querys.GetString("Password")) {
 						string path = SubPath(resourceId, resourceType);
-						object hash = SXCL.Current.Session("SOLLEVEX_BROSWER_PASSWORD");
+						object hash = SXCL.Current.Session(Global.BROWSERPASSWORDSESSION);
 						SXCL.Core.Hash allPassword;
 						if (hash == null || hash.GetType().Name != "Hash") { 
 							allPassword = new SXCL.Core.Hash();
@@ -649,7 +649,7 @@ namespace TeldeRen.Db.Resource {
 							allPassword = (SXCL.Core.Hash)hash;
 						}
 						allPassword[path] = querys.GetString("Password");
-						SXCL.Current.Session("SOLLEVEX_BROSWER_PASSWORD", allPassword);
+						SXCL.Current.Session(Global.BROWSERPASSWORDSESSION, allPassword);
 						return new SXCL.Core.Result(0, "恭喜您！访问密码正确");
 					}
 					return new SXCL.Core.Result(1, "很抱歉！您提供的访问密码有误");
@@ -663,7 +663,7 @@ namespace TeldeRen.Db.Resource {
 		public static SXCL.Core.Result Cut(SXCL.Core.Hash querys) {
 			if (SXCL.Current.VerityId(querys.GetString("VerityId"), 60)) {
 				string[] items = SXCL.Base.ToStrings(querys.GetString("Resources"));
-				SXCL.Current.Session("SOLLEVEX_BROSWER_CLIPBOARD", "1#" + querys.GetString("Current") + "#" + querys.GetString("Resources"));
+				SXCL.Current.Session(Global.BROWSERCLIPBOARD, "1#" + querys.GetString("Current") + "#" + querys.GetString("Resources"));
 				return new SXCL.Core.Result(0, "剪切 " + items.Length + " 个资源成功");
 			}
 			return new SXCL.Core.Result(1, "不安全的网页请求，请返回上一页重试");
@@ -674,7 +674,7 @@ namespace TeldeRen.Db.Resource {
 		public static SXCL.Core.Result Copy(SXCL.Core.Hash querys) {
 			if (SXCL.Current.VerityId(querys.GetString("VerityId"), 60)) {
 				string[] items = SXCL.Base.ToStrings(querys.GetString("Resources"));
-				SXCL.Current.Session("SOLLEVEX_BROSWER_CLIPBOARD", "2#" + querys.GetString("Current") + "#" + querys.GetString("Resources"));
+				SXCL.Current.Session(Global.BROWSERCLIPBOARD, "2#" + querys.GetString("Current") + "#" + querys.GetString("Resources"));
 				return new SXCL.Core.Result(0, "复制 " + items.Length + " 个资源成功");
 			}
 			return new SXCL.Core.Result(1, "不安全的网页请求，请返回上一页重试");
