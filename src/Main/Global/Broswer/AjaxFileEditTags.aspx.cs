@@ -17,7 +17,6 @@ public partial class Main_Global_Broswer_AjaxFileEditTags : System.Web.UI.Page
   {
     Response.Cache.SetNoStore();
     this.Code = HttpUtility.HtmlEncode(Base.ToString(Request.Params["Code"]).ToUpper());
-    this.Code = HttpUtility.HtmlEncode(Base.ToString(Request.Params["Code"]).ToUpper());
     rTags.DataSource = Tag.List(Request.Params["keyword"], Request.Params["code"], 1, 50).ToDataTable("Tags");
     this.DataBind();
   }

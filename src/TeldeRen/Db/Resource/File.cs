@@ -223,11 +223,11 @@ namespace TeldeRen.Db.Resource
 				//转大写
 				string extension = Plus.GetFileExtension(fileName).Replace(".","").ToUpper();
 				
-				if(("{JPEG},{JPG},{GIF},{PNG},{BMP},{TIFF},{TIF},{EMF},{WMF},{PSD},{ICON},{ICO},{CUR},{SWF}").IndexOf("{"+extension+"}") >= 0) type = 1;
-				else if(("{MP3},{WMA}").IndexOf("{"+extension+"}") >= 0) type = 2;
-				else if(("{ASX},{ASF},{MPG},{MPEG},{WMV},{3GP},{MP4},{MOV},{AVI},{FLV},{RA},{RM},{RAM},{RMVB}").IndexOf("{"+extension+"}") >= 0) type = 3;
-				else if(("{RTF},{TXT},{HTM},{HTML},{MHT},{PDF},{DOC},{DOCX},{XLS},{XLSX},{PPT},{PPTX}").IndexOf("{"+extension+"}") >= 0) type = 4;
-				else if(("{EXE},{DLL},{MSI}").IndexOf("{"+extension+"}") >= 0) type = 5;
+				if(Global.IMAGEEXTENSION.IndexOf("{"+extension+"}") >= 0) type = 1;
+				else if(Global.SOUNDEXTENSION.IndexOf("{"+extension+"}") >= 0) type = 2;
+				else if(Global.VIDEOEXTENSION.IndexOf("{"+extension+"}") >= 0) type = 3;
+				else if(Global.DOCUMENTEXTENSION.IndexOf("{"+extension+"}") >= 0) type = 4;
+				else if(Global.SOFTEXTENSION.IndexOf("{"+extension+"}") >= 0) type = 5;
 				else type = 6;
 				
 				//验证是否为危险文件类型，如果是危险文件将被页面进行处理显示提示信息
