@@ -127,23 +127,23 @@ namespace TeldeRen.Db
             string name = Path.GetFileName(file.FileName);
             #region prepare
             #region extension type
-            if ("{JPEG},{JPG},{GIF},{PNG},{BMP},{TIFF},{TIF},{EMF},{WMF},{PSD},{ICON},{ICO},{CUR},{SWF}".IndexOf("{" + ext + "}") >= 0)
+            if (Global.IMAGEEXTENSION.IndexOf("{" + ext + "}") >= 0)
             {
                 type = 1;
             }
-            else if ("{MP3},{WMA}".IndexOf("{" + ext + "}") >= 0)
+            else if (Global.SOUNDEXTENSION.IndexOf("{" + ext + "}") >= 0)
             {
                 type = 2;
             }
-            else if ("{ASX},{ASF},{MPG},{MPEG},{WMV},{3GP},{MP4},{MOV},{AVI},{FLV},{RA},{RM},{RAM},{RMVB}".IndexOf("{" + ext + "}") >= 0)
+            else if (Global.VIDEOEXTENSION.IndexOf("{" + ext + "}") >= 0)
             {
                 type = 3;
             }
-            else if ("{RTF},{TXT},{HTM},{HTML},{MHT},{PDF},{DOC},{DOCX},{XLS},{XLSX},{PPT},{PPTX}".IndexOf("{" + ext + "}") >= 0)
+            else if (Global.DOCUMENTEXTENSION.IndexOf("{" + ext + "}") >= 0)
             {
                 type = 4;
             }
-            else if ("{EXE},{DLL},{MSI}".IndexOf("{" + ext + "}") >= 0)
+            else if (Global.SOFTEXTENSION.IndexOf("{" + ext + "}") >= 0)
             {
                 type = 5;
             }

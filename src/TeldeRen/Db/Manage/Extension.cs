@@ -89,23 +89,23 @@ namespace TeldeRen.Db.Manage {
 
                                 Hash data = new Hash();
 
-                                if ("{JPEG},{JPG},{GIF},{PNG},{BMP},{TIFF},{TIF},{EMF},{WMF},{PSD},{ICON},{ICO},{CUR},{SWF}".IndexOf("{" + extension + "}") >= 0) {
+                                if (Global.IMAGEEXTENSION.IndexOf("{" + extension + "}") >= 0) {
 
                                     data["Type"] = 1;
 
-                                } else if ("{MP3},{WMA}".IndexOf("{" + extension + "}") >= 0) {
+                                } else if (Global.SOUNDEXTENSION.IndexOf("{" + extension + "}") >= 0) {
 
                                     data["Type"] = 2;
 
-                                } else if ("{ASX},{ASF},{MPG},{MPEG},{WMV},{3GP},{MP4},{MOV},{AVI},{FLV},{RA},{RM},{RAM},{RMVB}".IndexOf("{" + extension + "}") >= 0) {
+                                } else if (Global.VIDEOEXTENSION.IndexOf("{" + extension + "}") >= 0) {
 
                                     data["Type"] = 3;
 
-                                } else if ("{RTF},{TXT},{HTM},{HTML},{MHT},{PDF},{DOC},{DOCX},{XLS},{XLSX},{PPT},{PPTX}".IndexOf("{" + extension + "}") >= 0) {
+                                } else if (Global.DOCUMENTEXTENSION.IndexOf("{" + extension + "}") >= 0) {
 
                                     data["Type"] = 4;
 
-                                } else if ("{EXE},{DLL},{MSI}".IndexOf("{" + extension + "}") >= 0) {
+                                } else if (Global.SOFTEXTENSION.IndexOf("{" + extension + "}") >= 0) {
 
                                     data["Type"] = 5;
 
