@@ -202,7 +202,7 @@ namespace TeldeRen
             if (method == null) method = (type == null) ? null : type.GetMethod(querys.GetString("Command"), System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static, null, Type.EmptyTypes, null);
             if (method == null || (method.ReturnType != typeof(Result) && method.ReturnType != typeof(void)))
             {
-                Reply(Context, new Result(1, "不安全的网页请求"));
+                Reply(Context, new Result(Result.FAIL, "不安全的网页请求"));
                 return;
             }
             Result refused = Guard(name.StartsWith("Manage.") || name == "Resource.Log" ? 3 : name == "User" ? 2 : name == "Personal" ? 1 : 0);
@@ -236,9 +236,9 @@ namespace TeldeRen
         {
             if (popem <= 0) return null;
             Hash ticket = Global.GetTicket(false);
-            if (ticket.GetInt("UserId") <= 0) return new Result(1, "尚未登录或登录已过期，请重新登录");
-            if (!(Global.IPSignIn || Global.AnySignIn || Db.Member.SameIP(ticket.GetInt("UserId"), Current.UserAddress))) return new Result(1, "您的帐号在别处登录了");
-            if (popem > 1 && ticket.GetInt("Popem") < popem) return new Result(1, popem > 2 ? "您不具备系统配置操作权限" : "您不具备用户管理权限");
+            if (ticket.GetInt("UserId") <= 0) return new Result(Result.FAIL, "尚未登录或登录已过期，请重新登录");
+            if (!(Global.IPSignIn || Global.AnySignIn || Db.Member.SameIP(ticket.GetInt("UserId"), Current.UserAddress))) return new Result(Result.FAIL, "您的帐号在别处登录了");
+            if (popem > 1 && ticket.GetInt("Popem") < popem) return new Result(Result.FAIL, popem > 2 ? "您不具备系统配置操作权限" : "您不具备用户管理权限");
             return null;
         }
     }

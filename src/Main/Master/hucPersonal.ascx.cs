@@ -27,14 +27,14 @@ public partial class Main_Master_hucPersonal : System.Web.UI.UserControl
       else
       {
         Member.SignOut();
-        Global.Result = new Result(1, "您的帐号在别处登录了");
+        Global.Result = new Result(Result.FAIL, "您的帐号在别处登录了");
         Response.Redirect(Current.Virtual + "Default.aspx?ReturnUrl=" + Global.GetReturnUrl());
       }
     }
     else
     {
       Member.SignOut();
-      Global.Result = new Result(1, "尚未登录或登录已过期，请重新登录");
+      Global.Result = new Result(Result.FAIL, "尚未登录或登录已过期，请重新登录");
       Response.Redirect(Current.Virtual + "Default.aspx?ReturnUrl=" + Global.GetReturnUrl());
     }
   }

@@ -84,7 +84,7 @@ public partial class Main_User_Default : System.Web.UI.Page
                 }
                 else
                 {
-                    Global.Result = new Result(1, "您不具备用户管理权限");
+                    Global.Result = new Result(Result.FAIL, "您不具备用户管理权限");
                     Response.Redirect(Current.Virtual + "Default.aspx?ReturnUrl=" + Global.GetReturnUrl());
                 }
             }
@@ -92,7 +92,7 @@ public partial class Main_User_Default : System.Web.UI.Page
             {
                 Member.SignOut();
 
-                Global.Result = new Result(1, "您的帐号在别处登录了");
+                Global.Result = new Result(Result.FAIL, "您的帐号在别处登录了");
                 Response.Redirect(Current.Virtual + "Default.aspx?ReturnUrl=" + Global.GetReturnUrl());
             }
         }
@@ -100,7 +100,7 @@ public partial class Main_User_Default : System.Web.UI.Page
         {
             Member.SignOut();
 
-            Global.Result = new Result(1, "尚未登录或登录已过期，请重新登录");
+            Global.Result = new Result(Result.FAIL, "尚未登录或登录已过期，请重新登录");
             Response.Redirect(Current.Virtual + "Default.aspx?ReturnUrl=" + Global.GetReturnUrl());
         }
     }

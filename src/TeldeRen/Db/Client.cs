@@ -26,7 +26,7 @@ namespace TeldeRen.Db
             using (SqlProvider m = new SqlProvider(Global.ConnectionString))
             {
                 m.SqlQuery("Update TU_USER Set State=0 Where Last<DateAdd(minute, -5, GetDate())");
-                return m.DoScalar("TU_USER", "Count(*)", true, "State=1").ToInt() < i ? new Result(0, "正常") : new Result(1, "客户端同时连接数不能超过 " + i + " 个");
+                return m.DoScalar("TU_USER", "Count(*)", true, "State=1").ToInt() < i ? new Result(Result.SUCCESS, "正常") : new Result(Result.FAIL, "客户端同时连接数不能超过 " + i + " 个");
             }
         }
 
@@ -170,7 +170,7 @@ namespace TeldeRen.Db
                     }
                     else
                     {
-                        if (Extension.Add(new Hash("VerityId=" + Current.VerityId() + ",Extension=" + ext + ",Name=" + ext + ",State=1")).Code != 0)
+                        if (Extension.Add(new Hash("VerityId=" + Current.VerityId() + ",Extension=" + ext + ",Name=" + ext + ",State=1")).Code != Result.SUCCESS)
                         {
                             HttpContext.Current.Response.Write("4");
                             flag = false;

@@ -88,7 +88,7 @@ namespace TeldeRen.Db
                 {
                     if (querys.GetString("Password") == MD5.Decrypt(data.GetString("Password")))
                     {
-                        if (data.GetInt("Status") == 2) { return new Result(1, "您的帐号已被屏蔽无法登录，请与管理员联系"); }
+                        if (data.GetInt("Status") == 2) { return new Result(Result.FAIL, "您的帐号已被屏蔽无法登录，请与管理员联系"); }
                         using (SqlProvider dal = new SqlProvider(Global.ConnectionString))
                         {
                             Hash field = new Hash();
@@ -101,13 +101,13 @@ namespace TeldeRen.Db
                         {
                             Current.Cookie(Global.TICKETSESSION, MD5.Encrypt("UserId=" + data.GetInt("UserId")), DateTime.Now.AddDays(14.0));
                         }
-                        return new Result(0, "登录成功");
+                        return new Result(Result.SUCCESS, "登录成功");
                     }
-                    else { return new Result(1, "您输入的登录密码不正确"); }
+                    else { return new Result(Result.FAIL, "您输入的登录密码不正确"); }
                 }
-                else { return new Result(1, "您输入的用户名或电子邮箱不存在"); }
+                else { return new Result(Result.FAIL, "您输入的用户名或电子邮箱不存在"); }
             }
-            else { return new Result(1, "不安全的登录请求，请返回上一页重试"); }
+            else { return new Result(Result.FAIL, "不安全的登录请求，请返回上一页重试"); }
         }
 
         /**
@@ -118,7 +118,7 @@ namespace TeldeRen.Db
         {
             Current.Session(Global.TICKETSESSION, null);
             Current.Cookie(Global.TICKETSESSION, "", DateTime.Now.AddMinutes(-1.0));
-            return new Result(0, "当前用户已退出");
+            return new Result(Result.SUCCESS, "当前用户已退出");
         }
 
         /**
@@ -136,22 +136,22 @@ namespace TeldeRen.Db
                 {
                     if (querys.GetString("Email") == data.GetString("Email"))
                     {
-                        if (Base.IsNull(Global.SmtpServer)) { return new Result(1, "当前系统没有配置 SMTP 邮件服务器"); }
+                        if (Base.IsNull(Global.SmtpServer)) { return new Result(Result.FAIL, "当前系统没有配置 SMTP 邮件服务器"); }
                         WebMail webMail = new WebMail(Global.SmtpServer, Global.SmtpAccount, Global.SmtpPassword);
                         if (webMail.Send(Global.SmtpEmail, Global.Name, data.GetString("Email"), Global.Name + " 找回密码", "用户名：" + data.GetString("Username") + "<br/>登录密码：" + MD5.Decrypt(data.GetString("Password"))))
                         {
-                            return new Result(0, "找回丢失的密码成功");
+                            return new Result(Result.SUCCESS, "找回丢失的密码成功");
                         }
                         else
                         {
-                            return new Result(1, "向电子邮箱 <label>" + data.GetString("Email") + "</label> 发送找回密码邮件失败");
+                            return new Result(Result.FAIL, "向电子邮箱 <label>" + data.GetString("Email") + "</label> 发送找回密码邮件失败");
                         }
                     }
-                    else { return new Result(1, "您输入的电子邮箱不正确"); }
+                    else { return new Result(Result.FAIL, "您输入的电子邮箱不正确"); }
                 }
-                else { return new Result(1, "您输入的用户名不存在"); }
+                else { return new Result(Result.FAIL, "您输入的用户名不存在"); }
             }
-            else { return new Result(1, "不安全的网页请求，请返回上一页重试"); }
+            else { return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试"); }
         }
 
         /**
@@ -164,8 +164,8 @@ namespace TeldeRen.Db
         {
             if (Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                if (Exists(querys.GetString("Username"))) { return new Result(1, "用户名 <label>" + querys.GetString("Username") + "</label> 已被使用"); }
-                if (Exists(querys.GetString("Username"), querys.GetString("Email"))) { return new Result(1, "电子邮箱 <label>" + querys.GetString("Email") + "</label> 已被使用"); }
+                if (Exists(querys.GetString("Username"))) { return new Result(Result.FAIL, "用户名 <label>" + querys.GetString("Username") + "</label> 已被使用"); }
+                if (Exists(querys.GetString("Username"), querys.GetString("Email"))) { return new Result(Result.FAIL, "电子邮箱 <label>" + querys.GetString("Email") + "</label> 已被使用"); }
                 using (SqlProvider dal = new SqlProvider(Global.ConnectionString))
                 {
                     int gradeId = Manage.Grade.DefaultId();
@@ -183,12 +183,12 @@ namespace TeldeRen.Db
                         SaveExtands(dal, user.GetInt("UserId"), querys);
                         CreateFolder(dal, querys.GetString("Username"), user.GetInt("UserId"), gradeId);
                         Current.Session(Global.TICKETSESSION, user);
-                        return new Result(0, "注册新用户成功");
+                        return new Result(Result.SUCCESS, "注册新用户成功");
                     }
-                    else { return new Result(1, "注册新用户失败，数据库错误"); }
+                    else { return new Result(Result.FAIL, "注册新用户失败，数据库错误"); }
                 }
             }
-            else { return new Result(1, "不安全的注册请求，请返回上一页重试"); }
+            else { return new Result(Result.FAIL, "不安全的注册请求，请返回上一页重试"); }
         }
 
         /**

@@ -46,18 +46,18 @@ namespace TeldeRen.Db
         {
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
             using (SqlProvider sqlProvider = new SqlProvider(Global.ConnectionString))
             {
                 Hash ticket = Global.GetTicket(true);
                 if (ticket.GetInt("UserId") <= 0)
                 {
-                    return new Result(1, "当前登录状态已过期");
+                    return new Result(Result.FAIL, "当前登录状态已过期");
                 }
                 if (querys.GetString("Email").Trim() != "" && Member.Exists(ticket.GetString("Username"), querys.GetString("Email")))
                 {
-                    return new Result(1, "您输入的电子邮箱[" + querys.GetString("Email") + "]已被使用");
+                    return new Result(Result.FAIL, "您输入的电子邮箱[" + querys.GetString("Email") + "]已被使用");
                 }
                 querys["Sex"] = querys.GetInt("Sex", 1);
                 Hash field = new Hash();
@@ -67,9 +67,9 @@ namespace TeldeRen.Db
                     sqlProvider.DoDelete("TU_EXTAND", true, "UserId=" + ticket.GetInt("UserId"), "Exists(Select * From TS_EXTAND Where ExtandId=TU_EXTAND.ExtandId And Manager<=0)");
                     Member.SaveExtands(sqlProvider, ticket.GetInt("UserId"), querys);
                     Current.Session(Global.TICKETSESSION, User.Detail(ticket.GetInt("UserId")));
-                    return new Result(0, "修改基础资料成功");
+                    return new Result(Result.SUCCESS, "修改基础资料成功");
                 }
-                return new Result(1, "修改基础资料失败");
+                return new Result(Result.FAIL, "修改基础资料失败");
             }
         }
 
@@ -81,26 +81,26 @@ namespace TeldeRen.Db
         {
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
             using (SqlProvider sqlProvider = new SqlProvider(Global.ConnectionString))
             {
                 Hash user = User.Detail(Global.GetTicket(true).GetInt("UserId"));
                 if (user.GetInt("UserId") <= 0)
                 {
-                    return new Result(1, "当前登录状态已过期");
+                    return new Result(Result.FAIL, "当前登录状态已过期");
                 }
                 if (querys.GetString("OldPassword") != SXCL.Security.MD5.Decrypt(user.GetString("Password")))
                 {
-                    return new Result(1, "您输入的旧密码不正确");
+                    return new Result(Result.FAIL, "您输入的旧密码不正确");
                 }
                 Hash field = new Hash();
                 field.Add("Password", SXCL.Security.MD5.Encrypt(querys.GetString("Password")));
                 if (sqlProvider.DoUpdate("TU_USER", field, true, "UserId=" + user.GetInt("UserId")) > 0)
                 {
-                    return new Result(0, "修改用户密码安全信息成功");
+                    return new Result(Result.SUCCESS, "修改用户密码安全信息成功");
                 }
-                return new Result(1, "修改用户密码安全信息失败");
+                return new Result(Result.FAIL, "修改用户密码安全信息失败");
             }
         }
 
@@ -112,14 +112,14 @@ namespace TeldeRen.Db
         {
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
             using (SqlProvider sqlProvider = new SqlProvider(Global.ConnectionString))
             {
                 Hash user = User.Detail(Global.GetTicket(true).GetInt("UserId"));
                 if (user.GetInt("UserId") <= 0)
                 {
-                    return new Result(1, "当前登录状态已过期");
+                    return new Result(Result.FAIL, "当前登录状态已过期");
                 }
                 byte[] postedFile = new byte[0];
                 if (Current.SavePostedFile("Header", ref postedFile) == 0)
@@ -129,7 +129,7 @@ namespace TeldeRen.Db
                     if (postedFile.Length > 512000)
                     {
                         postedFile = null;
-                        return new Result(1, "提交的头像图片不能大于 500 KB");
+                        return new Result(Result.FAIL, "提交的头像图片不能大于 500 KB");
                     }
                     byte[] zoomed = SXCL.IO.Picture.ZoomImage(postedFile, 120d, true);
                     byte[] header = SXCL.IO.Picture.CutImage(zoomed, querys.GetInt("HeaderTop"), querys.GetInt("HeaderLeft"), 120, 120);
@@ -143,13 +143,13 @@ namespace TeldeRen.Db
                         if (sqlProvider.DoUpdate("TU_USER", new Hash("Header=" + headerPath), true, "UserId=" + user.GetInt("UserId")) > 0)
                         {
                             Current.Session(Global.TICKETSESSION, User.Detail(user.GetInt("UserId")));
-                            return new Result(0, "修改用户头像图片成功");
+                            return new Result(Result.SUCCESS, "修改用户头像图片成功");
                         }
-                        return new Result(1, "修改用户头像图片失败");
+                        return new Result(Result.FAIL, "修改用户头像图片失败");
                     }
                     catch
                     {
-                        return new Result(1, "修改用户头像图片失败，保存头像图片失败");
+                        return new Result(Result.FAIL, "修改用户头像图片失败，保存头像图片失败");
                     }
                     finally
                     {
@@ -163,7 +163,7 @@ namespace TeldeRen.Db
                 else
                 {
                     postedFile = null;
-                    return new Result(1, "提交的头像图片已损坏");
+                    return new Result(Result.FAIL, "提交的头像图片已损坏");
                 }
             }
         }
@@ -176,14 +176,14 @@ namespace TeldeRen.Db
         {
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
             using (SqlProvider sqlProvider = new SqlProvider(Global.ConnectionString))
             {
                 Hash user = User.Detail(Global.GetTicket(true).GetInt("UserId"));
                 if (user.GetInt("UserId") <= 0)
                 {
-                    return new Result(1, "当前登录状态已过期");
+                    return new Result(Result.FAIL, "当前登录状态已过期");
                 }
                 try
                 {
@@ -191,13 +191,13 @@ namespace TeldeRen.Db
                     if (sqlProvider.SqlQuery("Update TU_USER Set Header=null Where UserId=" + user.GetInt("UserId"), null) > 0)
                     {
                         Current.Session(Global.TICKETSESSION, User.Detail(user.GetInt("UserId")));
-                        return new Result(0, "取消头像图片成功");
+                        return new Result(Result.SUCCESS, "取消头像图片成功");
                     }
-                    return new Result(1, "取消头像图片失败");
+                    return new Result(Result.FAIL, "取消头像图片失败");
                 }
                 catch
                 {
-                    return new Result(1, "头像图片删除失败");
+                    return new Result(Result.FAIL, "头像图片删除失败");
                 }
             }
         }

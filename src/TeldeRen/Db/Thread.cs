@@ -141,11 +141,11 @@ namespace TeldeRen.Db
                     sqlProvider.SqlQuery("INSERT INTO TR_FILE_ATTRIBUTE (FileId,AttributeId,AttributeValue) Select " + fileId + ",AttributeId,AttributeValue From TR_FILE_ATTRIBUTE Where FileId=" + file.GetInt("FileId"));
                     sqlProvider.SqlQuery("Update TU_USER Set Used=(Select Sum(Length) From TR_FILE Where OwnerId=TU_USER.UserId) Where UserId=" + file.GetInt("OwnerId"));
                     sqlProvider.SqlQuery("Update TR_STORAGE Set Used=(Select Sum(Length) From TR_FILE Where StorageId=TR_STORAGE.StorageId) Where StorageId=" + file.GetInt("StorageId"));
-                    return new Result(0, "");
+                    return new Result(Result.SUCCESS, "");
                 }
                 else
                 {
-                    return new Result(1, "");
+                    return new Result(Result.FAIL, "");
                 }
             }
             finally
@@ -186,7 +186,7 @@ namespace TeldeRen.Db
             {
                 if (sqlProvider != null) sqlProvider.Dispose();
             }
-            return new Result(0, "");
+            return new Result(Result.SUCCESS, "");
         }
 
         /// <summary>
@@ -199,7 +199,7 @@ namespace TeldeRen.Db
             {
                 Hash hashArgument = task.Contexts.Items["Argument"] != null && task.Contexts.Items["Argument"].GetType().Name == "Hash" ? (Hash)task.Contexts.Items["Argument"] : new Hash();
 
-                AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">开始资源删除操作</label>"));
+                AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"success\">开始资源删除操作</label>"));
                 using (SqlProvider sqlProvider = new SqlProvider(hashArgument.GetString("ConnectionString")))
                 {
                     string[] resources = Base.ToStrings(task.Contexts.Request.Params["Resources"]);
@@ -224,7 +224,7 @@ namespace TeldeRen.Db
                                 Result result;
                                 if (hashFile.GetInt("Treat") == 0 && hashFile.GetString("TreatRemark") == "正在处理..")
                                 {
-                                    result = new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行删除操作</label>");
+                                    result = new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行删除操作</label>");
                                 }
                                 else
                                 {
@@ -236,7 +236,7 @@ namespace TeldeRen.Db
                         }
                     }
                 }
-                AppendStatus(task, new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源删除完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看删除日志"));
+                AppendStatus(task, new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源删除完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看删除日志"));
             }
             catch (Exception ex)
             {
@@ -276,7 +276,7 @@ namespace TeldeRen.Db
                         {
                             if (tableResource[i].GetInt("Treat") == 0 && tableResource[i].GetString("TreatRemark") == "正在处理..")
                             {
-                                result = new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行删除操作</label>");
+                                result = new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行删除操作</label>");
                                 isDelete = false;
                             }
                             else
@@ -295,21 +295,21 @@ namespace TeldeRen.Db
                         if (sqlProvider.SqlQuery("Delete TR_FOLDER Where FolderId=" + hashFolder.GetInt("FolderId")) > 0)
                         {
                             sqlProvider.SqlQuery("Delete TR_POPEM Where ResourceId=" + hashFolder.GetInt("FolderId") + " And ResourceType=2");
-                            return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件夹 [ " + hashFolder.GetString("Name") + " ] 删除成功</label>");
+                            return new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件夹 [ " + hashFolder.GetString("Name") + " ] 删除成功</label>");
                         }
                         else
                         {
-                            return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 删除失败</label>");
+                            return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 删除失败</label>");
                         }
                     }
                     else
                     {
-                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 删除失败，有子文件或文件夹无法删除</label>");
+                        return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 删除失败，有子文件或文件夹无法删除</label>");
                     }
                 }
                 else
                 {
-                    return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹不存在或已删除</label>");
+                    return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹不存在或已删除</label>");
                 }
             }
             finally
@@ -354,16 +354,16 @@ namespace TeldeRen.Db
                         sqlProvider.SqlQuery("Update TU_USER Set Used=(Select Sum(Length) From TR_FILE Where OwnerId=TU_USER.UserId) Where UserId=" + hashFile.GetInt("OwnerId"));
                         sqlProvider.SqlQuery("Update TR_STORAGE Set Used=(Select Sum(Length) From TR_FILE Where StorageId=TR_STORAGE.StorageId) Where StorageId=" + hashFile.GetInt("StorageId"));
                         sqlProvider.SqlQuery("Delete TR_POPEM Where ResourceId=" + hashFile.GetInt("FileId") + " And ResourceType=3");
-                        return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件 [ " + hashFile.GetString("Name") + " ] 删除成功</label>");
+                        return new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件 [ " + hashFile.GetString("Name") + " ] 删除成功</label>");
                     }
                     else
                     {
-                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 删除失败</label>");
+                        return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 删除失败</label>");
                     }
                 }
                 else
                 {
-                    return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件不存在或已删除</label>");
+                    return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件不存在或已删除</label>");
                 }
             }
             finally
@@ -382,7 +382,7 @@ namespace TeldeRen.Db
             {
                 Hash hashArgument = task.Contexts.Items["Argument"] != null && task.Contexts.Items["Argument"].GetType().Name == "Hash" ? (Hash)task.Contexts.Items["Argument"] : new Hash();
 
-                AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">开始资源移动操作</label>"));
+                AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"success\">开始资源移动操作</label>"));
                 using (SqlProvider sqlProvider = new SqlProvider(hashArgument.GetString("ConnectionString")))
                 {
                     string[] targetId = Base.ToString(task.Contexts.Request.Params["TargetId"]).Split(Convert.ToChar("_"));
@@ -424,7 +424,7 @@ namespace TeldeRen.Db
                                     else
                                     {
                                         Hash hashSourceFolder = sqlProvider.SqlReader("Select * From TR_FOLDER Where FolderId=" + Base.ToInt(resource[0]));
-                                        AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashSourceFolder.GetString("Name") + " ] 移动失败，目标路径不允许创建文件夹</label>"));
+                                        AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashSourceFolder.GetString("Name") + " ] 移动失败，目标路径不允许创建文件夹</label>"));
                                     }
                                 }
                                 else
@@ -436,7 +436,7 @@ namespace TeldeRen.Db
                                         Result result;
                                         if (hashFile.GetInt("Treat") == 0 && hashFile.GetString("TreatRemark") == "正在处理..")
                                         {
-                                            result = new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行移动操作</label>");
+                                            result = new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行移动操作</label>");
                                         }
                                         else
                                         {
@@ -448,7 +448,7 @@ namespace TeldeRen.Db
                                     else
                                     {
                                         Hash hashFile = sqlProvider.SqlReader("Select * From TR_FILE Where FileId=" + Base.ToInt(resource[0]));
-                                        AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，目标路径不允许上传文件</label>"));
+                                        AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，目标路径不允许上传文件</label>"));
                                     }
                                 }
                             }
@@ -456,10 +456,10 @@ namespace TeldeRen.Db
                     }
                     else
                     {
-                        AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">资源移动失败，目标路径不正确</label>"));
+                        AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">资源移动失败，目标路径不正确</label>"));
                     }
                 }
-                AppendStatus(task, new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源移动完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看移动日志"));
+                AppendStatus(task, new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源移动完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看移动日志"));
             }
             catch (Exception ex)
             {
@@ -495,7 +495,7 @@ namespace TeldeRen.Db
                     hashInsert["Share"] = hashInsert.GetInt("ParentId") > 0 ? targetFolder.GetInt("Share") : targetStorage.GetInt("Share");
                     if (hashInsert.GetString("Path") == hashFolder.GetString("Path") || hashInsert.GetString("Path").StartsWith(hashFolder.GetString("Path") + hashFolder.GetString("FolderId") + "/"))  //自身文件夹下不允许移动
                     {
-                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败，无法移动文件夹至源路径或下级路径</label>");
+                        return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败，无法移动文件夹至源路径或下级路径</label>");
                     }
                     Hash hashNewFolder = sqlProvider.SqlReader("Select Top 1 * From TR_FOLDER Where StorageId=" + hashInsert.GetInt("StorageId") + " And ParentId=" + hashInsert.GetInt("ParentId") + " And Name=@Name Order By FolderId Asc", new SqlParameter[] { new SqlParameter("@Name", hashFolder.GetString("Name") ?? string.Empty) });
                     if (hashNewFolder.GetInt("FolderId") <= 0)  //如目标路径无同名文件夹则进行插入操作
@@ -530,7 +530,7 @@ namespace TeldeRen.Db
                                 }
                                 else
                                 {
-                                    result = new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + tableResource[i].GetString("Name") + " ] 移动失败，目标路径不允许创建文件夹</label>");
+                                    result = new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + tableResource[i].GetString("Name") + " ] 移动失败，目标路径不允许创建文件夹</label>");
                                 }
                             }
                             else
@@ -539,7 +539,7 @@ namespace TeldeRen.Db
                                 {
                                     if (tableResource[i].GetInt("Treat") == 0 && tableResource[i].GetString("TreatRemark") == "正在处理..")
                                     {
-                                        result = new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行移动操作</label>");
+                                        result = new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行移动操作</label>");
                                         isDelete = false;
                                     }
                                     else
@@ -549,7 +549,7 @@ namespace TeldeRen.Db
                                 }
                                 else
                                 {
-                                    result = new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + tableResource[i].GetString("Name") + " ] 移动失败，目标路径不允许上传文件</label>");
+                                    result = new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + tableResource[i].GetString("Name") + " ] 移动失败，目标路径不允许上传文件</label>");
                                 }
                             }
                             AppendStatus(task, result);
@@ -560,26 +560,26 @@ namespace TeldeRen.Db
                             if (sqlProvider.SqlQuery("Delete TR_FOLDER Where FolderId=" + hashFolder.GetInt("FolderId")) > 0)
                             {
                                 sqlProvider.SqlQuery("Delete TR_POPEM Where ResourceId=" + hashFolder.GetInt("FolderId") + " And ResourceType=2");
-                                return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动成功</label>");
+                                return new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动成功</label>");
                             }
                             else
                             {
-                                return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败</label>");
+                                return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败</label>");
                             }
                         }
                         else
                         {
-                            return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败，有子文件或文件夹无法移动</label>");
+                            return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败，有子文件或文件夹无法移动</label>");
                         }
                     }
                     else
                     {
-                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败，无法创建目标文件夹</label>");
+                        return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 移动失败，无法创建目标文件夹</label>");
                     }
                 }
                 else
                 {
-                    return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹不存在或已删除</label>");
+                    return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹不存在或已删除</label>");
                 }
             }
             finally
@@ -616,17 +616,17 @@ namespace TeldeRen.Db
                     hashInsert["Share"] = hashInsert.GetInt("ParentId") > 0 ? targetFolder.GetInt("Share") : targetStorage.GetInt("Share");
                     if (hashInsert.GetString("Path") == hashFile.GetString("Path"))  //自身文件夹下不允许移动
                     {
-                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，无法移动文件至源路径及下级路径</label>");
+                        return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，无法移动文件至源路径及下级路径</label>");
                     }
                     Hash hashTargetStorage = sqlProvider.SqlReader("Select Used, Capacity From TR_STORAGE Where StorageId=" + targetStorage.GetInt("StorageId"));  //获取目标网络硬盘的可用空间
                     if (hashFile.GetInt("StorageId") != targetStorage.GetInt("StorageId") && hashInsert.GetLong("Length") + hashTargetStorage.GetLong("Used") > hashTargetStorage.GetLong("Capacity"))
                     {
-                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，目标网络硬盘空间已满</label>");
+                        return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，目标网络硬盘空间已满</label>");
                     }
                     Hash hashUser = sqlProvider.SqlReader("Select Used, Capacity From TU_USER Where UserId=" + hashArgument.GetInt("UserId"));  //获取操作者的可用空间
                     if (hashFile.GetInt("OwnerId") != hashInsert.GetInt("OwnerId") && hashInsert.GetLong("Length") + hashUser.GetLong("Used") > hashUser.GetLong("Capacity"))
                     {
-                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，个人空间已满</label>");
+                        return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，个人空间已满</label>");
                     }
                     if (hashFile.GetInt("StorageId") != targetStorage.GetInt("StorageId"))  //不是在同一个网络硬盘内移动
                     {
@@ -676,11 +676,11 @@ namespace TeldeRen.Db
                                     Plus.FileDelete(Plus.GetPhysicalPath(targetStorage.GetString("Path"), hashFileNew.GetString("FileName")));
                                 }
                                 FileDelete(fileId, hashArgument, task);
-                                return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件 [ " + hashFile.GetString("Name") + " ] 移动成功</label>");
+                                return new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件 [ " + hashFile.GetString("Name") + " ] 移动成功</label>");
                             }
                             else
                             {
-                                return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败</label>");
+                                return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败</label>");
                             }
                         }
                         else
@@ -693,34 +693,34 @@ namespace TeldeRen.Db
                                 fileName = Path.GetFileNameWithoutExtension(hashInsert.GetString("Name")) + "(" + index + ")" + Path.GetExtension(hashInsert.GetString("Name"));
                             }
                             hashInsert["Name"] = fileName;
-                            if (FileAppend(hashInsert, hashArgument, task).Code == 0)
+                            if (FileAppend(hashInsert, hashArgument, task).Code == Result.SUCCESS)
                             {
                                 //删除源文件
                                 FileDelete(fileId, hashArgument, task);
-                                return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件 [ " + hashFile.GetString("Name") + " ] 移动成功</label>");
+                                return new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件 [ " + hashFile.GetString("Name") + " ] 移动成功</label>");
                             }
                             else
                             {
-                                return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败</label>");
+                                return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败</label>");
                             }
                         }
                     }
                     else
                     {
-                        if (FileAppend(hashInsert, hashArgument, task).Code == 0)
+                        if (FileAppend(hashInsert, hashArgument, task).Code == Result.SUCCESS)
                         {
                             FileDelete(fileId, hashArgument, task);
-                            return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件 [ " + hashFile.GetString("Name") + " ] 移动成功</label>");
+                            return new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件 [ " + hashFile.GetString("Name") + " ] 移动成功</label>");
                         }
                         else
                         {
-                            return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败</label>");
+                            return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败</label>");
                         }
                     }
                 }
                 else
                 {
-                    return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件不存在或已删除</label>");
+                    return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件不存在或已删除</label>");
                 }
             }
             finally
@@ -739,7 +739,7 @@ namespace TeldeRen.Db
             {
                 Hash hashArgument = task.Contexts.Items["Argument"] != null && task.Contexts.Items["Argument"].GetType().Name == "Hash" ? (Hash)task.Contexts.Items["Argument"] : new Hash();
 
-                AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">开始资源粘贴操作</label>"));
+                AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"success\">开始资源粘贴操作</label>"));
                 using (SqlProvider sqlProvider = new SqlProvider(hashArgument.GetString("ConnectionString")))
                 {
                     string[] clipboard = hashArgument.GetString(Global.BROWSERCLIPBOARD).Split(Convert.ToChar("#"));
@@ -786,7 +786,7 @@ namespace TeldeRen.Db
                                         else
                                         {
                                             Hash hashSourceFolder = sqlProvider.SqlReader("Select * From TR_FOLDER Where FolderId=" + Base.ToInt(resource[0]));
-                                            AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashSourceFolder.GetString("Name") + " ] 粘贴失败，目标路径不允许创建文件夹</label>"));
+                                            AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashSourceFolder.GetString("Name") + " ] 粘贴失败，目标路径不允许创建文件夹</label>"));
                                         }
                                     }
                                     else
@@ -798,7 +798,7 @@ namespace TeldeRen.Db
                                             Result result;
                                             if (hashFile.GetInt("Treat") == 0 && hashFile.GetString("TreatRemark") == "正在处理..")
                                             {
-                                                result = new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行粘贴操作</label>");
+                                                result = new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行粘贴操作</label>");
                                             }
                                             else
                                             {
@@ -810,7 +810,7 @@ namespace TeldeRen.Db
                                         else
                                         {
                                             Hash hashFile = sqlProvider.SqlReader("Select * From TR_FILE Where FileId=" + Base.ToInt(resource[0]));
-                                            AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，目标路径不允许上传文件</label>"));
+                                            AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，目标路径不允许上传文件</label>"));
                                         }
                                     }
                                 }
@@ -818,15 +818,15 @@ namespace TeldeRen.Db
                         }
                         else
                         {
-                            AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">资源粘贴失败，目标路径不正确</label>"));
+                            AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">资源粘贴失败，目标路径不正确</label>"));
                         }
                     }
                     else
                     {
-                        AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">资源粘贴失败，剪贴板内容不正确</label>"));
+                        AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">资源粘贴失败，剪贴板内容不正确</label>"));
                     }
                 }
-                AppendStatus(task, new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源粘贴完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看粘贴日志"));
+                AppendStatus(task, new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源粘贴完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看粘贴日志"));
             }
             catch (Exception ex)
             {
@@ -863,7 +863,7 @@ namespace TeldeRen.Db
                     hashInsert["Share"] = hashInsert.GetInt("ParentId") > 0 ? targetFolder.GetInt("Share") : targetStorage.GetInt("Share");
                     if (hashInsert.GetString("Path") == hashFolder.GetString("Path") || hashInsert.GetString("Path").StartsWith(hashFolder.GetString("Path") + hashFolder.GetString("FolderId") + "/")) //自身文件夹下不允许移动
                     {
-                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败，无法粘贴文件夹至源路径及下级路径</label>");
+                        return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败，无法粘贴文件夹至源路径及下级路径</label>");
                     }
                     Hash hashNewFolder = sqlProvider.SqlReader("Select Top 1 * From TR_FOLDER Where StorageId=" + hashInsert.GetInt("StorageId") + " And ParentId=" + hashInsert.GetInt("ParentId") + " And Name=@Name Order By FolderId Asc", new SqlParameter[] { new SqlParameter("@Name", hashFolder.GetString("Name") ?? string.Empty) });
                     if (hashNewFolder.GetInt("FolderId") <= 0)  //如目标路径无同名文件夹则进行插入操作
@@ -898,7 +898,7 @@ namespace TeldeRen.Db
                                 }
                                 else
                                 {
-                                    result = new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + tableResource[i].GetString("Name") + " ] 粘贴失败，目标路径不允许创建文件夹</label>");
+                                    result = new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + tableResource[i].GetString("Name") + " ] 粘贴失败，目标路径不允许创建文件夹</label>");
                                 }
                             }
                             else
@@ -907,7 +907,7 @@ namespace TeldeRen.Db
                                 {
                                     if (tableResource[i].GetInt("Treat") == 0 && tableResource[i].GetString("TreatRemark") == "正在处理..")
                                     {
-                                        result = new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行粘贴操作</label>");
+                                        result = new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行粘贴操作</label>");
                                         isDelete = false;
                                     }
                                     else
@@ -917,7 +917,7 @@ namespace TeldeRen.Db
                                 }
                                 else
                                 {
-                                    result = new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + tableResource[i].GetString("Name") + " ] 粘贴失败，目标路径不允许上传文件</label>");
+                                    result = new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + tableResource[i].GetString("Name") + " ] 粘贴失败，目标路径不允许上传文件</label>");
                                 }
                             }
                             AppendStatus(task, result);
@@ -930,31 +930,31 @@ namespace TeldeRen.Db
                                 if (sqlProvider.SqlQuery("Delete TR_FOLDER Where FolderId=" + hashFolder.GetInt("FolderId")) > 0)
                                 {
                                     sqlProvider.SqlQuery("Delete TR_POPEM Where ResourceId=" + hashFolder.GetInt("FolderId") + " And ResourceType=2");
-                                    return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴成功</label>");
+                                    return new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴成功</label>");
                                 }
                                 else
                                 {
-                                    return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败</label>");
+                                    return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败</label>");
                                 }
                             }
                             else
                             {
-                                return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴成功</label>");
+                                return new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴成功</label>");
                             }
                         }
                         else
                         {
-                            return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败，有子文件或文件夹无法移动</label>");
+                            return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败，有子文件或文件夹无法移动</label>");
                         }
                     }
                     else
                     {
-                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败，无法创建目标文件夹</label>");
+                        return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashFolder.GetString("Name") + " ] 粘贴失败，无法创建目标文件夹</label>");
                     }
                 }
                 else
                 {
-                    return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹不存在或已删除</label>");
+                    return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹不存在或已删除</label>");
                 }
             }
             finally
@@ -992,17 +992,17 @@ namespace TeldeRen.Db
                     hashInsert["Share"] = hashInsert.GetInt("ParentId") > 0 ? targetFolder.GetInt("Share") : targetStorage.GetInt("Share");
                     if (hashInsert.GetString("Path") == hashFile.GetString("Path"))  //自身文件夹下不允许粘贴
                     {
-                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，无法粘贴文件至源路径及下级路径</label>");
+                        return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，无法粘贴文件至源路径及下级路径</label>");
                     }
                     Hash hashTargetStorage = sqlProvider.SqlReader("Select Used, Capacity From TR_STORAGE Where StorageId=" + targetStorage.GetInt("StorageId"));  //获取目标网络硬盘的可用空间
                     if (hashFile.GetInt("StorageId") != targetStorage.GetInt("StorageId") && hashInsert.GetLong("Length") + hashTargetStorage.GetLong("Used") > hashTargetStorage.GetLong("Capacity"))
                     {
-                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，目标网络硬盘空间已满</label>");
+                        return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，目标网络硬盘空间已满</label>");
                     }
                     Hash hashUser = sqlProvider.SqlReader("Select Used, Capacity From TU_USER Where UserId=" + hashArgument.GetInt("UserId"));  //获取操作者的可用空间
                     if (hashFile.GetInt("OwnerId") != hashInsert.GetInt("OwnerId") && hashInsert.GetLong("Length") + hashUser.GetLong("Used") > hashUser.GetLong("Capacity"))
                     {
-                        return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，个人空间已满</label>");
+                        return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，个人空间已满</label>");
                     }
                     if (hashFile.GetInt("StorageId") != targetStorage.GetInt("StorageId"))  //不是在同一个网络硬盘内粘贴
                     {
@@ -1055,11 +1055,11 @@ namespace TeldeRen.Db
                                 {
                                     FileDelete(fileId, hashArgument, task);
                                 }
-                                return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴成功</label>");
+                                return new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴成功</label>");
                             }
                             else
                             {
-                                return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败</label>");
+                                return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败</label>");
                             }
                         }
                         else
@@ -1072,39 +1072,39 @@ namespace TeldeRen.Db
                                 fileName = Path.GetFileNameWithoutExtension(hashInsert.GetString("Name")) + "(" + index + ")" + Path.GetExtension(hashInsert.GetString("Name"));
                             }
                             hashInsert["Name"] = fileName;
-                            if (FileAppend(hashInsert, hashArgument, task).Code == 0)
+                            if (FileAppend(hashInsert, hashArgument, task).Code == Result.SUCCESS)
                             {
                                 if (isCut)
                                 {
                                     FileDelete(fileId, hashArgument, task);
                                 }
-                                return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴成功</label>");
+                                return new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴成功</label>");
                             }
                             else
                             {
-                                return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败</label>");
+                                return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败</label>");
                             }
                         }
                     }
                     else
                     {
-                        if (FileAppend(hashInsert, hashArgument, task).Code == 0)
+                        if (FileAppend(hashInsert, hashArgument, task).Code == Result.SUCCESS)
                         {
                             if (isCut)
                             {
                                 FileDelete(fileId, hashArgument, task);
                             }
-                            return new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴成功</label>");
+                            return new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"success\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴成功</label>");
                         }
                         else
                         {
-                            return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败</label>");
+                            return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败</label>");
                         }
                     }
                 }
                 else
                 {
-                    return new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件不存在或已删除</label>");
+                    return new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件不存在或已删除</label>");
                 }
             }
             finally
@@ -1137,9 +1137,9 @@ namespace TeldeRen.Db
                 args["IsConvert"] = querys.GetString("IsConvert");
                 System.Web.HttpContext.Current.Items["Argument"] = args;
                 Current.GlobalTaskStart("Task_" + ticket.GetInt("UserId"), callback);
-                return new Result(0, "任务已开始");
+                return new Result(Result.SUCCESS, "任务已开始");
             }
-            return new Result(1, "不安全的网页请求，请返回上一页重试");
+            return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
         }
 
         /// <summary>
@@ -1148,10 +1148,10 @@ namespace TeldeRen.Db
         public static Result Status()
         {
             Task task = Current.Application("Task_" + Global.GetTicket(true).GetInt("UserId")) as Task;
-            if (task == null) return new Result(1, "没有正在执行的任务");
+            if (task == null) return new Result(Result.FAIL, "没有正在执行的任务");
             string text = string.Empty;
             foreach (Result status in (task.Argument as ArrayList ?? new ArrayList()).ToArray()) text = text + status.Message + "<br />";
-            return new Result(0, text);
+            return new Result(Result.SUCCESS, text);
         }
 
         /// <summary>

@@ -100,14 +100,14 @@ namespace TeldeRen.Db
         {
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
-            if (Member.Exists(querys.GetString("Username"))) { return new Result(1, "用户名 <label>" + querys.GetString("Username") + "</label> 已被使用"); }
-            if (querys.GetString("Email").Trim() != "" && Member.Exists(querys.GetString("Username"), querys.GetString("Email"))) { return new Result(1, "电子邮箱 <label>" + querys.GetString("Email") + "</label> 已被使用"); }
+            if (Member.Exists(querys.GetString("Username"))) { return new Result(Result.FAIL, "用户名 <label>" + querys.GetString("Username") + "</label> 已被使用"); }
+            if (querys.GetString("Email").Trim() != "" && Member.Exists(querys.GetString("Username"), querys.GetString("Email"))) { return new Result(Result.FAIL, "电子邮箱 <label>" + querys.GetString("Email") + "</label> 已被使用"); }
             using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
             {
                 int gradeId = querys.GetInt("GradeId") > 0 ? querys.GetInt("GradeId") : Grade.DefaultId();
-                if (!InScope(querys.GetInt("Popem"), gradeId)) { return new Result(1, "您不具备用户管理权限"); }
+                if (!InScope(querys.GetInt("Popem"), gradeId)) { return new Result(Result.FAIL, "您不具备用户管理权限"); }
                 querys["Sex"] = querys.GetInt("Sex", 1);
                 querys["Password"] = SXCL.Security.MD5.Encrypt(querys.GetString("Password"));
                 querys["GradeId"] = gradeId;
@@ -115,9 +115,9 @@ namespace TeldeRen.Db
                 if (provider.DoInsert("TU_USER", querys) > 0)
                 {
                     Member.CreateFolder(provider, querys.GetString("Username"), Detail(querys.GetString("Username"), "").GetInt("UserId"), gradeId);
-                    return new Result(0, "添加新用户成功");
+                    return new Result(Result.SUCCESS, "添加新用户成功");
                 }
-                return new Result(1, "添加新用户失败，数据库错误");
+                return new Result(Result.FAIL, "添加新用户失败，数据库错误");
             }
         }
 
@@ -128,20 +128,20 @@ namespace TeldeRen.Db
         {
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
             Hash user = Detail(querys.GetInt("UserId"));
             if (user.GetInt("UserId") <= 0)
             {
-                return new Result(1, "要修改的用户不存在");
+                return new Result(Result.FAIL, "要修改的用户不存在");
             }
             if (!InScope(querys.GetInt("Popem"), user.GetInt("GradeId"), querys.ContainsKey("GradeId") ? querys.GetInt("GradeId") : user.GetInt("GradeId")))
             {
-                return new Result(1, "您不具备用户管理权限");
+                return new Result(Result.FAIL, "您不具备用户管理权限");
             }
             if (querys.GetString("Email").Trim() != "" && Member.Exists(user.GetString("Username"), querys.GetString("Email")))
             {
-                return new Result(1, "电子邮箱[" + querys.GetString("Email") + "]已被使用");
+                return new Result(Result.FAIL, "电子邮箱[" + querys.GetString("Email") + "]已被使用");
             }
             using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
             {
@@ -150,9 +150,9 @@ namespace TeldeRen.Db
                 {
                     provider.DoDelete("TU_EXTAND", true, "UserId=" + user.GetInt("UserId"));
                     Member.SaveExtands(provider, user.GetInt("UserId"), querys);
-                    return new Result(0, "修改用户资料成功");
+                    return new Result(Result.SUCCESS, "修改用户资料成功");
                 }
-                return new Result(1, "修改用户资料失败");
+                return new Result(Result.FAIL, "修改用户资料失败");
             }
         }
 
@@ -163,11 +163,11 @@ namespace TeldeRen.Db
         {
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
             if (!InScope(0, Detail(querys.GetInt("UserId")).GetInt("GradeId")))
             {
-                return new Result(1, "您不具备用户管理权限");
+                return new Result(Result.FAIL, "您不具备用户管理权限");
             }
             using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
             {
@@ -175,9 +175,9 @@ namespace TeldeRen.Db
                 field.Add("Password", SXCL.Security.MD5.Encrypt(querys.GetString("Password")));
                 if (provider.DoUpdate("TU_USER", field, true, "UserId=" + querys.GetInt("UserId")) > 0)
                 {
-                    return new Result(0, "重设用户密码成功");
+                    return new Result(Result.SUCCESS, "重设用户密码成功");
                 }
-                return new Result(1, "重设用户密码失败，要修改的用户不存在");
+                return new Result(Result.FAIL, "重设用户密码失败，要修改的用户不存在");
             }
         }
     }

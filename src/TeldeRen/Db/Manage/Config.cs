@@ -123,19 +123,19 @@ namespace TeldeRen.Db.Manage
 
 					Log.Append("修改系统配置信息");
 
-					return new Result(0, "修改系统配置信息成功"); 
+					return new Result(Result.SUCCESS, "修改系统配置信息成功"); 
 				}
 				catch (System.IO.IOException)
 				{
-					return new Result(1, "修改系统配置信息失败，请检查 App.Config 文件是否拥有可写权限"); 
+					return new Result(Result.FAIL, "修改系统配置信息失败，请检查 App.Config 文件是否拥有可写权限"); 
 				}
 				catch (Exception e)
 				{
-					return new Result(1, "修改系统配置信息失败，" + e.Message); 
+					return new Result(Result.FAIL, "修改系统配置信息失败，" + e.Message); 
 				}
 			}
 			else 
-				return new Result(1, "不安全的网页请求，请返回上一页重试"); 
+				return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试"); 
 		}
 
 		public static Result Reset(Hash querys)
@@ -166,19 +166,19 @@ namespace TeldeRen.Db.Manage
 
 					Log.Append("恢复默认系统配置信息");
 
-					return new Result(0, "恢复默认系统配置信息成功");
+					return new Result(Result.SUCCESS, "恢复默认系统配置信息成功");
 				}
 				catch (System.IO.IOException)
 				{
-					return new Result(1, "恢复默认系统配置信息失败，请检查 App.Config 文件是否拥有可写权限"); 
+					return new Result(Result.FAIL, "恢复默认系统配置信息失败，请检查 App.Config 文件是否拥有可写权限"); 
 				}
 				catch
 				{
-					return new Result(1, "恢复默认系统配置信息失败"); 
+					return new Result(Result.FAIL, "恢复默认系统配置信息失败"); 
 				}
 			}
 			else 
-				return new Result(1, "不安全的网页请求，请返回上一页重试"); 
+				return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试"); 
 		}
 	}
 }

@@ -118,7 +118,7 @@ namespace TeldeRen.Db.Manage
                 int extandid = NewId();
                 if (Exists(0, querys.GetString("Name")))
                 {
-                    return new Result(1, "用户扩展属性[" + querys.GetString("Name") + "]已存在");
+                    return new Result(Result.FAIL, "用户扩展属性[" + querys.GetString("Name") + "]已存在");
                 }
                 using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
                 {
@@ -130,16 +130,16 @@ namespace TeldeRen.Db.Manage
                     {
                         // 添加成功
                         Log.Append("添加新的用户扩展属性(" + querys.GetString("Name") + ")");
-                        return new Result(0, "添加新的用户扩展属性成功");
+                        return new Result(Result.SUCCESS, "添加新的用户扩展属性成功");
                     }
                     else
                     {
                         // 添加失败
-                        return new Result(1, "添加新的用户扩展属性失败");
+                        return new Result(Result.FAIL, "添加新的用户扩展属性失败");
                     }
                 }
             }
-            return new Result(1, "不安全的网页请求，请返回上一页重试");
+            return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
         }
 
         /// <summary>
@@ -155,7 +155,7 @@ namespace TeldeRen.Db.Manage
                 {
                     if (Exists(extandid, querys.GetString("Name")))
                     {
-                        return new Result(1, "用户扩展属性[" + querys.GetString("Name") + "]已存在");
+                        return new Result(Result.FAIL, "用户扩展属性[" + querys.GetString("Name") + "]已存在");
                     }
                     using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
                     {
@@ -166,21 +166,21 @@ namespace TeldeRen.Db.Manage
                         {
                             // 修改成功
                             Log.Append("修改用户扩展属性信息(" + querys.GetString("Name") + ")");
-                            return new Result(0, "修改用户扩展属性信息成功");
+                            return new Result(Result.SUCCESS, "修改用户扩展属性信息成功");
                         }
                         else
                         {
                             // 修改失败
-                            return new Result(1, "修改用户扩展属性信息失败");
+                            return new Result(Result.FAIL, "修改用户扩展属性信息失败");
                         }
                     }
                 }
                 else
                 {
-                    return new Result(1, "要修改的用户扩展属性不存在");
+                    return new Result(Result.FAIL, "要修改的用户扩展属性不存在");
                 }
             }
-            return new Result(1, "不安全的网页请求，请返回上一页重试");
+            return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
         }
 
         /// <summary>
@@ -203,21 +203,21 @@ namespace TeldeRen.Db.Manage
                         {
                             // 删除成功
                             Log.Append("删除用户扩展属性(" + detail.GetString("Name") + ")");
-                            return new Result(0, "删除用户扩展属性成功");
+                            return new Result(Result.SUCCESS, "删除用户扩展属性成功");
                         }
                         else
                         {
                             // 删除失败
-                            return new Result(1, "删除用户扩展属性失败");
+                            return new Result(Result.FAIL, "删除用户扩展属性失败");
                         }
                     }
                 }
                 else
                 {
-                    return new Result(1, "要删除的用户扩展属性不存在");
+                    return new Result(Result.FAIL, "要删除的用户扩展属性不存在");
                 }
             }
-            return new Result(1, "不安全的网页请求，请返回上一页重试");
+            return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
         }
 
         /// <summary>
@@ -249,26 +249,26 @@ namespace TeldeRen.Db.Manage
                                 provider.SqlQuery("Update TS_EXTAND Set ExtandId=" + previd + " Where ExtandId=" + tempid);
                                 // 更新成功
                                 Log.Append("向上移动用户扩展属性(" + detail.GetString("Name") + ")");
-                                return new Result(0, "用户扩展属性向上移动成功");
+                                return new Result(Result.SUCCESS, "用户扩展属性向上移动成功");
                             }
                             else
                             {
                                 // 更新失败
-                                return new Result(1, "用户扩展属性向上移动失败");
+                                return new Result(Result.FAIL, "用户扩展属性向上移动失败");
                             }
                         }
                         else
                         {
-                            return new Result(1, "此用户扩展属性已经位于最顶端了");
+                            return new Result(Result.FAIL, "此用户扩展属性已经位于最顶端了");
                         }
                     }
                 }
                 else
                 {
-                    return new Result(1, "要移动的用户扩展属性不存在");
+                    return new Result(Result.FAIL, "要移动的用户扩展属性不存在");
                 }
             }
-            return new Result(1, "不安全的网页请求，请返回上一页重试");
+            return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
         }
 
         /// <summary>
@@ -300,26 +300,26 @@ namespace TeldeRen.Db.Manage
                                 provider.SqlQuery("Update TS_EXTAND Set ExtandId=" + nextid + " Where ExtandId=" + tempid);
                                 // 更新成功
                                 Log.Append("向下移动用户扩展属性(" + detail.GetString("Name") + ")");
-                                return new Result(0, "用户扩展属性向下移动成功");
+                                return new Result(Result.SUCCESS, "用户扩展属性向下移动成功");
                             }
                             else
                             {
                                 // 更新失败
-                                return new Result(1, "用户扩展属性向下移动失败");
+                                return new Result(Result.FAIL, "用户扩展属性向下移动失败");
                             }
                         }
                         else
                         {
-                            return new Result(1, "此用户扩展属性已经位于最底端了");
+                            return new Result(Result.FAIL, "此用户扩展属性已经位于最底端了");
                         }
                     }
                 }
                 else
                 {
-                    return new Result(1, "要移动的用户扩展属性不存在");
+                    return new Result(Result.FAIL, "要移动的用户扩展属性不存在");
                 }
             }
-            return new Result(1, "不安全的网页请求，请返回上一页重试");
+            return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
         }
 
         #endregion

@@ -143,15 +143,15 @@ namespace TeldeRen.Db.Manage {
 
                     if (sum > 0) {
 
-                        return new Result(0, "添加新的" + (querys.GetInt("State", 1) == 1 ? "" : "危险") + "文件类型成功");
+                        return new Result(Result.SUCCESS, "添加新的" + (querys.GetInt("State", 1) == 1 ? "" : "危险") + "文件类型成功");
 
                     }
 
-                    return new Result(1, "添加新的" + (querys.GetInt("State", 1) == 1 ? "" : "危险") + "文件类型失败");
+                    return new Result(Result.FAIL, "添加新的" + (querys.GetInt("State", 1) == 1 ? "" : "危险") + "文件类型失败");
 
                 }
 
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
 
         }
 
@@ -224,25 +224,25 @@ namespace TeldeRen.Db.Manage {
                                     // 记录日志
                                     Log.Append("修改文件类型(" + data.GetString("Extension") + ")信息");
 
-                                    return new Result(0, "修改文件类型信息成功");
+                                    return new Result(Result.SUCCESS, "修改文件类型信息成功");
 
                                 }
 
-                                return new Result(1, "修改文件类型信息失败");
+                                return new Result(Result.FAIL, "修改文件类型信息失败");
 
                             }
 
-                            return new Result(1, msg);
+                            return new Result(Result.FAIL, msg);
 
                         }
 
-                        return new Result(1, "要删除的文件类型不存在");
+                        return new Result(Result.FAIL, "要删除的文件类型不存在");
 
                     }
 
                 }
 
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
 
         }
 
@@ -269,21 +269,21 @@ namespace TeldeRen.Db.Manage {
                                 // 记录日志
                                 Log.Append("禁止上传文件类型(" + data.GetString("Extension") + ")");
 
-                                return new Result(0, "禁止文件类型上传成功");
+                                return new Result(Result.SUCCESS, "禁止文件类型上传成功");
 
                             }
 
-                            return new Result(1, "禁止文件类型上传失败");
+                            return new Result(Result.FAIL, "禁止文件类型上传失败");
 
                         }
 
                     }
 
-                    return new Result(1, "要禁止的文件类型不存在");
+                    return new Result(Result.FAIL, "要禁止的文件类型不存在");
 
                 }
 
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
 
         }
 
@@ -310,21 +310,21 @@ namespace TeldeRen.Db.Manage {
                                 // 记录日志
                                 Log.Append("恢复上传文件类型(" + data.GetString("Extension") + ")");
 
-                                return new Result(0, "恢复文件类型上传成功");
+                                return new Result(Result.SUCCESS, "恢复文件类型上传成功");
 
                             }
 
-                            return new Result(1, "恢复文件类型上传失败");
+                            return new Result(Result.FAIL, "恢复文件类型上传失败");
 
                         }
 
                     }
 
-                    return new Result(1, "要恢复的文件类型不存在");
+                    return new Result(Result.FAIL, "要恢复的文件类型不存在");
 
                 }
 
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
 
         }
 
@@ -355,21 +355,21 @@ namespace TeldeRen.Db.Manage {
                                 // 记录日志
                                 Log.Append("删除文件类型(" + data.GetString("Extension") + ")");
 
-                                return new Result(0, "删除文件类型成功");
+                                return new Result(Result.SUCCESS, "删除文件类型成功");
 
                             }
 
-                            return new Result(1, "删除文件类型失败");
+                            return new Result(Result.FAIL, "删除文件类型失败");
 
                         }
 
                     }
 
-                    return new Result(1, "要删除的文件类型不存在");
+                    return new Result(Result.FAIL, "要删除的文件类型不存在");
 
                 }
 
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
 
         }
 

@@ -227,15 +227,15 @@ namespace TeldeRen.Db.Manage
                 int gradeid = NewId(querys.GetInt("ParentId"));
                 if (gradeid == -2)
                 {
-                    return new Result(1, "添加新用户分组失败，上级路径不正确");
+                    return new Result(Result.FAIL, "添加新用户分组失败，上级路径不正确");
                 }
                 if (gradeid == -1)
                 {
-                    return new Result(1, "添加新用户分组失败，此路径下分组数量已满");
+                    return new Result(Result.FAIL, "添加新用户分组失败，此路径下分组数量已满");
                 }
                 if (Exists(querys.GetInt("ParentId"), gradeid, querys.GetString("Name")))
                 {
-                    return new Result(1, "添加新用户分组失败，用户分组[" + querys.GetString("Name") + "]已存在");
+                    return new Result(Result.FAIL, "添加新用户分组失败，用户分组[" + querys.GetString("Name") + "]已存在");
                 }
                 Hash range = SubRange(querys.GetInt("ParentId"));
                 querys["GradeId"] = gradeid;
@@ -250,16 +250,16 @@ namespace TeldeRen.Db.Manage
                         provider.SqlQuery("Update TS_GRADE Set Childs=(Select Count(*) From TS_GRADE G Where G.GradeId>" + range.GetInt("Min") + " And  G.GradeId<" + range.GetInt("Max") + " And G.GradeId%" + range.GetInt("Basic") + "=0) Where GradeId=" + querys.GetInt("ParentId"));
                         // 添加成功
                         Log.Append("添加新用户分组(" + querys.GetString("Name") + ")");
-                        return new Result(0, "添加新用户分组成功");
+                        return new Result(Result.SUCCESS, "添加新用户分组成功");
                     }
                     else
                     {
                         // 添加失败
-                        return new Result(1, "添加新用户分组失败");
+                        return new Result(Result.FAIL, "添加新用户分组失败");
                     }
                 }
             }
-            return new Result(1, "不安全的网页请求，请返回上一页重试");
+            return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
         }
 
         /// <summary>
@@ -275,7 +275,7 @@ namespace TeldeRen.Db.Manage
                 {
                     if (Exists(querys.GetInt("ParentId"), gradeid, querys.GetString("Name")))
                     {
-                        return new Result(1, "用户分组[" + querys.GetString("Name") + "]已存在");
+                        return new Result(Result.FAIL, "用户分组[" + querys.GetString("Name") + "]已存在");
                     }
                     using (SqlProvider provider = new SqlProvider(Global.ConnectionString))
                     {
@@ -289,21 +289,21 @@ namespace TeldeRen.Db.Manage
                             provider.SqlQuery("Update TU_USER Set Capacity=" + querys.GetLong("Capacity") + " Where GradeId=" + gradeid + " And Capacity=" + detail.GetLong("Capacity"));
                             // 添加成功
                             Log.Append("修改用户分组信息(" + querys.GetString("Name") + ")");
-                            return new Result(0, "修改用户分组信息成功");
+                            return new Result(Result.SUCCESS, "修改用户分组信息成功");
                         }
                         else
                         {
                             // 添加失败
-                            return new Result(1, "修改用户分组信息失败");
+                            return new Result(Result.FAIL, "修改用户分组信息失败");
                         }
                     }
                 }
                 else
                 {
-                    return new Result(1, "修改用户分组信息失败，要修改的用户分组不存在");
+                    return new Result(Result.FAIL, "修改用户分组信息失败，要修改的用户分组不存在");
                 }
             }
-            return new Result(1, "不安全的网页请求，请返回上一页重试");
+            return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
         }
 
         /// <summary>
@@ -335,21 +335,21 @@ namespace TeldeRen.Db.Manage
                             provider.SqlQuery("Update TU_USER Set GradeId=0 Where (GradeId>" + range.GetInt("Min") + " And GradeId<" + range.GetInt("Max") + ") Or GradeId=" + gradeid);
                             // 删除成功
                             Log.Append("删除用户分组(" + detail.GetString("Name") + ")");
-                            return new Result(0, "删除用户分组成功");
+                            return new Result(Result.SUCCESS, "删除用户分组成功");
                         }
                         else
                         {
                             // 删除失败
-                            return new Result(1, "删除用户分组失败");
+                            return new Result(Result.FAIL, "删除用户分组失败");
                         }
                     }
                 }
                 else
                 {
-                    return new Result(1, "删除用户分组失败，要删除的用户分组不存在");
+                    return new Result(Result.FAIL, "删除用户分组失败，要删除的用户分组不存在");
                 }
             }
-            return new Result(1, "不安全的网页请求，请返回上一页重试");
+            return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
         }
 
         /// <summary>
@@ -373,20 +373,20 @@ namespace TeldeRen.Db.Manage
                         {
                             provider.DoUpdate("TS_GRADE", new Hash("IsDefault=0"), true, "GradeId>0", "GradeId<>" + gradeid);
                             Log.Append("设置默认用户分组(" + detail.GetString("Name") + ")");
-                            return new Result(0, "设为默认分组成功");
+                            return new Result(Result.SUCCESS, "设为默认分组成功");
                         }
                         else
                         {
-                            return new Result(1, "设为默认分组失败");
+                            return new Result(Result.FAIL, "设为默认分组失败");
                         }
                     }
                 }
                 else
                 {
-                    return new Result(1, "设为默认分组失败，要设定的用户分组不存在");
+                    return new Result(Result.FAIL, "设为默认分组失败，要设定的用户分组不存在");
                 }
             }
-            return new Result(1, "不安全的网页请求，请返回上一页重试");
+            return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
         }
 
         #endregion

@@ -121,26 +121,26 @@ namespace TeldeRen.Db.Manage
             // stops before touching the database if the check fails.
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
 
             // Name and path are checked in separate calls so that each conflict gets its own
             // message. The empty argument in each call is the one not being checked.
             if (Exists(0, querys.GetString("Name"), ""))
             {
-                return new Result(1, "网络硬盘名称[" + querys.GetString("Name") + "]已存在");
+                return new Result(Result.FAIL, "网络硬盘名称[" + querys.GetString("Name") + "]已存在");
             }
 
             if (Exists(0, "", querys.GetString("Path")))
             {
-                return new Result(1, "网络硬盘路径[" + querys.GetString("Path") + "]已存在");
+                return new Result(Result.FAIL, "网络硬盘路径[" + querys.GetString("Path") + "]已存在");
             }
 
             // The 100-disk limit is checked against Count(), which leaves out the default disk, so
             // the default disk is not counted toward the limit.
             if (Count() >= 100)
             {
-                return new Result(1, "系统支持最大网络硬盘数量为 100 个");
+                return new Result(Result.FAIL, "系统支持最大网络硬盘数量为 100 个");
             }
 
             using (SqlProvider hSP = new SqlProvider(Global.ConnectionString))
@@ -170,11 +170,11 @@ namespace TeldeRen.Db.Manage
                         Capacity();
 
                         Log.Append("添加新的网络硬盘(" + querys.GetString("Name") + ")");
-                        return new Result(0, "添加新的网络硬盘成功");
+                        return new Result(Result.SUCCESS, "添加新的网络硬盘成功");
                     }
-                    return new Result(1, "添加新的网络硬盘失败");
+                    return new Result(Result.FAIL, "添加新的网络硬盘失败");
                 }
-                return new Result(1, "物理路径[" + querys.GetString("Path") + "]不存在或无法访问");
+                return new Result(Result.FAIL, "物理路径[" + querys.GetString("Path") + "]不存在或无法访问");
             }
         }
 
@@ -187,7 +187,7 @@ namespace TeldeRen.Db.Manage
         {
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
 
             // A missing disk gives a StorageId of 0 or less. Callers test that value, not the Hash
@@ -195,12 +195,12 @@ namespace TeldeRen.Db.Manage
             Hash hTMP = Detail(querys.GetInt("StorageId"));
             if (hTMP.GetInt("StorageId") <= 0)
             {
-                return new Result(1, "要修改的网络硬盘不存在");
+                return new Result(Result.FAIL, "要修改的网络硬盘不存在");
             }
 
             if (Exists(hTMP.GetInt("StorageId"), querys.GetString("Name"), ""))
             {
-                return new Result(1, "网络硬盘名称[" + querys.GetString("Name") + "]已存在");
+                return new Result(Result.FAIL, "网络硬盘名称[" + querys.GetString("Name") + "]已存在");
             }
 
             // Converted to bytes before the comparison with Used, which is stored in bytes.
@@ -223,13 +223,13 @@ namespace TeldeRen.Db.Manage
                         Capacity();
 
                         Log.Append("修改网络硬盘(" + querys.GetString("Name") + ")信息");
-                        return new Result(0, "修改网络硬盘信息成功");
+                        return new Result(Result.SUCCESS, "修改网络硬盘信息成功");
                     }
-                    return new Result(1, "修改网络硬盘信息失败");
+                    return new Result(Result.FAIL, "修改网络硬盘信息失败");
                 }
             }
 
-            return new Result(1, "硬盘空间[" + Base.ToSize(querys.GetLong("Capacity")) + "]不能小于已用空间[ " + Base.ToSize(hTMP.GetLong("Used")) + "]");
+            return new Result(Result.FAIL, "硬盘空间[" + Base.ToSize(querys.GetLong("Capacity")) + "]不能小于已用空间[ " + Base.ToSize(hTMP.GetLong("Used")) + "]");
         }
 
         /// <summary>
@@ -241,18 +241,18 @@ namespace TeldeRen.Db.Manage
         {
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
 
             Hash hTMP = Detail(querys.GetInt("StorageId"));
             if (hTMP.GetInt("StorageId") <= 0)
             {
-                return new Result(1, "要修改路径的网络硬盘不存在");
+                return new Result(Result.FAIL, "要修改路径的网络硬盘不存在");
             }
 
             if (Exists(hTMP.GetInt("StorageId"), "", querys.GetString("Path")))
             {
-                return new Result(1, "物理路径[" + querys.GetString("Path") + "]已被使用");
+                return new Result(Result.FAIL, "物理路径[" + querys.GetString("Path") + "]已被使用");
             }
 
             querys["PathA"] = querys.GetString("Path");
@@ -273,15 +273,15 @@ namespace TeldeRen.Db.Manage
                             Capacity();
 
                             Log.Append("修改网络硬盘路径为(" + querys.GetString("Path") + ")");
-                            return new Result(0, "修改网络硬盘物理路径成功");
+                            return new Result(Result.SUCCESS, "修改网络硬盘物理路径成功");
                         }
-                        return new Result(1, "修改网络硬盘物理路径失败");
+                        return new Result(Result.FAIL, "修改网络硬盘物理路径失败");
                     }
                 }
 
-                return new Result(1, "硬盘空间[" + Base.ToSize(querys.GetLong("Capacity")) + "]不能小于已用空间[ " + Base.ToSize(hTMP.GetLong("Used")) + "]");
+                return new Result(Result.FAIL, "硬盘空间[" + Base.ToSize(querys.GetLong("Capacity")) + "]不能小于已用空间[ " + Base.ToSize(hTMP.GetLong("Used")) + "]");
             }
-            return new Result(1, "物理路径[" + querys.GetString("Path") + "]不存在或无法访问");
+            return new Result(Result.FAIL, "物理路径[" + querys.GetString("Path") + "]不存在或无法访问");
         }
 
         /// <summary>
@@ -293,24 +293,24 @@ namespace TeldeRen.Db.Manage
         {
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
 
             Hash hTMP = Detail(querys.GetInt("StorageId"));
             if (hTMP.GetInt("StorageId") <= 0)
             {
-                return new Result(1, "要设置共享信息的网络硬盘不存在");
+                return new Result(Result.FAIL, "要设置共享信息的网络硬盘不存在");
             }
 
             using (SqlProvider hSP = new SqlProvider(Global.ConnectionString))
             {
-                if (Popem.SetShare(querys.GetInt("Share", 1), hTMP.GetInt("StorageId"), 1, querys.GetInt("SetChild")).Code == 0)
+                if (Popem.SetShare(querys.GetInt("Share", 1), hTMP.GetInt("StorageId"), 1, querys.GetInt("SetChild")).Code == Result.SUCCESS)
                 {
                     // Share value 2 is logged as not shared, and any other value as shared.
                     Log.Append("设置网络硬盘(" + hTMP.GetString("Name") + ")为(" + (querys.GetInt("Share") == 2 ? "不共享" : "共享") + ")");
-                    return new Result(0, "设置网络硬盘共享信息成功");
+                    return new Result(Result.SUCCESS, "设置网络硬盘共享信息成功");
                 }
-                return new Result(1, "设置网络硬盘共享信息失败");
+                return new Result(Result.FAIL, "设置网络硬盘共享信息失败");
             }
         }
 
@@ -323,13 +323,13 @@ namespace TeldeRen.Db.Manage
         {
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
 
             Hash hTMP = Detail(querys.GetInt("StorageId"));
             if (hTMP.GetInt("StorageId") <= 0)
             {
-                return new Result(1, "要添加共享权限的网络硬盘不存在");
+                return new Result(Result.FAIL, "要添加共享权限的网络硬盘不存在");
             }
             // This runs before the owner code is checked, so the disk is set to shared even when
             // the request is then rejected.
@@ -340,18 +340,18 @@ namespace TeldeRen.Db.Manage
             String[] hOwner = querys.GetString("OwnerId").Split(Convert.ToChar("|"));
             if (hOwner.Length != 2)
             {
-                return new Result(1, "要设置共享的用户/分组代码不正确");
+                return new Result(Result.FAIL, "要设置共享的用户/分组代码不正确");
             }
 
             // The same user or group can be granted only once per disk.
             if (Popem.Exists(hTMP.GetInt("StorageId"), 1, Base.ToInt(hOwner[0]), Base.ToInt(hOwner[1])))
             {
-                return new Result(1, "网络硬盘已对此用户/分组共享");
+                return new Result(Result.FAIL, "网络硬盘已对此用户/分组共享");
             }
 
             // A new grant starts with the four right flags at 0 and no password. The rights are
             // set later through PopemEdit.
-            if (Popem.AddPopem(hTMP.GetInt("StorageId"), 1, Base.ToInt(hOwner[0]), Base.ToInt(hOwner[1]), querys.GetInt("SetChild"), 0, 0, 0, 0, null).Code == 0)
+            if (Popem.AddPopem(hTMP.GetInt("StorageId"), 1, Base.ToInt(hOwner[0]), Base.ToInt(hOwner[1]), querys.GetInt("SetChild"), 0, 0, 0, 0, null).Code == Result.SUCCESS)
             {
                 if (Base.ToInt(hOwner[1]) == 2)
                 {
@@ -363,9 +363,9 @@ namespace TeldeRen.Db.Manage
                     Hash hGrade = Grade.Detail(Base.ToInt(hOwner[0]));
                     Log.Append("设置网络硬盘(" + hTMP.GetString("Name") + ")对分组(" + hGrade.GetString("Name") + ")的共享权限");
                 }
-                return new Result(0, "设置网络硬盘对用户/分组共享成功");
+                return new Result(Result.SUCCESS, "设置网络硬盘对用户/分组共享成功");
             }
-            return new Result(1, "设置网络硬盘对用户/分组共享失败");
+            return new Result(Result.FAIL, "设置网络硬盘对用户/分组共享失败");
         }
 
         /// <summary>
@@ -377,19 +377,19 @@ namespace TeldeRen.Db.Manage
         {
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
 
             Hash hTMP = Detail(querys.GetInt("StorageId"));
             if (hTMP.GetInt("StorageId") <= 0)
             {
-                return new Result(1, "要设置共享权限的网络硬盘不存在");
+                return new Result(Result.FAIL, "要设置共享权限的网络硬盘不存在");
             }
             Popem.SetShare(1, hTMP.GetInt("StorageId"), 1, querys.GetInt("SetChild"));
 
             // The rights are saved with the same AddPopem call that PopemAdd uses, this time with
             // the form's Download, Manage, Upload, Create and Password values.
-            if (Popem.AddPopem(hTMP.GetInt("StorageId"), 1, querys.GetInt("OwnerId"), querys.GetInt("OwnerType"), querys.GetInt("SetChild"), querys.GetInt("Download"), querys.GetInt("Manage"), querys.GetInt("Upload"), querys.GetInt("Create"), querys.GetString("Password")).Code == 0)
+            if (Popem.AddPopem(hTMP.GetInt("StorageId"), 1, querys.GetInt("OwnerId"), querys.GetInt("OwnerType"), querys.GetInt("SetChild"), querys.GetInt("Download"), querys.GetInt("Manage"), querys.GetInt("Upload"), querys.GetInt("Create"), querys.GetString("Password")).Code == Result.SUCCESS)
             {
                 // OwnerType 2 is a user, and anything else is a group. This only affects which
                 // name is written to the log.
@@ -403,9 +403,9 @@ namespace TeldeRen.Db.Manage
                     Hash hGrade = Grade.Detail(querys.GetInt("OwnerId"));
                     Log.Append("设置网络硬盘(" + hTMP.GetString("Name") + ")对分组(" + hGrade.GetString("Name") + ")可共享的权限项目");
                 }
-                return new Result(0, "设置网络硬盘的用户/分组共享项目成功");
+                return new Result(Result.SUCCESS, "设置网络硬盘的用户/分组共享项目成功");
             }
-            return new Result(1, "设置网络硬盘的用户/分组共享项目失败");
+            return new Result(Result.FAIL, "设置网络硬盘的用户/分组共享项目失败");
         }
 
         /// <summary>
@@ -417,18 +417,18 @@ namespace TeldeRen.Db.Manage
         {
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
 
             Hash hTMP = Detail(querys.GetInt("StorageId"));
             if (hTMP.GetInt("StorageId") <= 0)
             {
-                return new Result(1, "要取消共享权限的网络硬盘不存在");
+                return new Result(Result.FAIL, "要取消共享权限的网络硬盘不存在");
             }
             // Sharing is set to 1 before the grant is removed, just as in the add and edit paths.
             Popem.SetShare(1, hTMP.GetInt("StorageId"), 1, querys.GetInt("SetChild"));
 
-            if (Popem.RemovePopem(hTMP.GetInt("StorageId"), 1, querys.GetInt("OwnerId"), querys.GetInt("OwnerType"), querys.GetInt("SetChild")).Code == 0)
+            if (Popem.RemovePopem(hTMP.GetInt("StorageId"), 1, querys.GetInt("OwnerId"), querys.GetInt("OwnerType"), querys.GetInt("SetChild")).Code == Result.SUCCESS)
             {
                 if (querys.GetInt("OwnerType") == 2)
                 {
@@ -440,9 +440,9 @@ namespace TeldeRen.Db.Manage
                     Hash hGrade = Grade.Detail(querys.GetInt("OwnerId"));
                     Log.Append("取消网络硬盘(" + hTMP.GetString("Name") + ")对分组(" + hGrade.GetString("Name") + ")的共享权限");
                 }
-                return new Result(0, "取消网络硬盘的权限共享项目成功");
+                return new Result(Result.SUCCESS, "取消网络硬盘的权限共享项目成功");
             }
-            return new Result(1, "取消网络硬盘的权限共享项目失败");
+            return new Result(Result.FAIL, "取消网络硬盘的权限共享项目失败");
         }
 
         /// <summary>
@@ -454,13 +454,13 @@ namespace TeldeRen.Db.Manage
         {
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
 
             Int32 hId = querys.GetInt("StorageId");
             if (hId <= 0)
             {
-                return new Result(1, "要设为默认的网络硬盘不存在");
+                return new Result(Result.FAIL, "要设为默认的网络硬盘不存在");
             }
             Hash hTMP = Detail(hId);
 
@@ -479,9 +479,9 @@ namespace TeldeRen.Db.Manage
                     Popem.SetShare(1, hId, 1, 0);
 
                     Log.Append("设置网络硬盘(" + hTMP.GetString("Name") + ")为默认");
-                    return new Result(0, "设置网络硬盘为默认成功");
+                    return new Result(Result.SUCCESS, "设置网络硬盘为默认成功");
                 }
-                return new Result(1, "设置网络硬盘为默认失败");
+                return new Result(Result.FAIL, "设置网络硬盘为默认失败");
             }
         }
 
@@ -494,20 +494,20 @@ namespace TeldeRen.Db.Manage
         {
             if (!Current.VerityId(querys.GetString("VerityId"), 60))
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
 
             Int32 hId = querys.GetInt("StorageId");
             if (hId <= 0)
             {
-                return new Result(1, "要删除的网络硬盘不存在");
+                return new Result(Result.FAIL, "要删除的网络硬盘不存在");
             }
             Hash hTMP = Detail(hId);
 
             // Only an empty disk can be deleted. Any used space blocks it.
             if (hTMP.GetLong("Used") > 0)
             {
-                return new Result(1, "网络硬盘下还有文件不能删除");
+                return new Result(Result.FAIL, "网络硬盘下还有文件不能删除");
             }
 
             using (SqlProvider hSP = new SqlProvider(Global.ConnectionString))
@@ -520,9 +520,9 @@ namespace TeldeRen.Db.Manage
                     Capacity();
 
                     Log.Append("删除网络硬盘(" + hTMP.GetString("Name") + ")");
-                    return new Result(0, "删除网络硬盘成功");
+                    return new Result(Result.SUCCESS, "删除网络硬盘成功");
                 }
-                return new Result(1, "删除网络硬盘失败");
+                return new Result(Result.FAIL, "删除网络硬盘失败");
             }
         }
     }

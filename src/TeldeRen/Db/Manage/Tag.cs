@@ -140,12 +140,12 @@ namespace TeldeRen.Db.Manage
 				// The call succeeds if at least one name was inserted, even when others were
 				// skipped.
 				if( count > 0 )
-					return new Result( 0, "添加新的标签成功" );
+					return new Result( Result.SUCCESS, "添加新的标签成功" );
 				else 
-					return new Result( 1, "添加新的标签失败" );
+					return new Result( Result.FAIL, "添加新的标签失败" );
 			}
 			else
-				return new Result( 1, "不安全的网页请求，请返回上一页重试" );
+				return new Result( Result.FAIL, "不安全的网页请求，请返回上一页重试" );
 		}
 		
 		
@@ -170,17 +170,17 @@ namespace TeldeRen.Db.Manage
 						if( provider.DoUpdate("TS_TAG",values,true,"TagId="+detail.GetInt("TagId")) > 0 )
 						{
 							Log.Append( "修改标签(" + detail.GetString("Name") + ")信息" );
-							return new Result(0,"修改标签信息成功");
+							return new Result(Result.SUCCESS,"修改标签信息成功");
 						}
 						else
-							return new Result(1,"修改标签信息失败");
+							return new Result(Result.FAIL,"修改标签信息失败");
 					}
 				}
 				else
-					return new Result(1,"修改标签信息失败，标签不存在或已删除");
+					return new Result(Result.FAIL,"修改标签信息失败，标签不存在或已删除");
 			}
 			else
-				return new Result( 1, "不安全的网页请求，请返回上一页重试" );
+				return new Result( Result.FAIL, "不安全的网页请求，请返回上一页重试" );
 		}
 		
 		
@@ -193,7 +193,7 @@ namespace TeldeRen.Db.Manage
 			{
 				if( querys.IsNull("TagId") )
 				{
-					return new Result(1,"删除标签失败，没有选择任何标签");
+					return new Result(Result.FAIL,"删除标签失败，没有选择任何标签");
 				}
 				using( SqlProvider provider = new SqlProvider( Global.ConnectionString ) )
 				{
@@ -219,13 +219,13 @@ namespace TeldeRen.Db.Manage
 						}
 					}
 					if( count > 0 )
-						return new Result(0,"删除 "+count+" 个标签成功");
+						return new Result(Result.SUCCESS,"删除 "+count+" 个标签成功");
 					else
-						return new Result(1,"删除标签失败");
+						return new Result(Result.FAIL,"删除标签失败");
 				}
 			}
 			else
-				return new Result( 1, "不安全的网页请求，请返回上一页重试" );
+				return new Result( Result.FAIL, "不安全的网页请求，请返回上一页重试" );
 		}
 	}
 }

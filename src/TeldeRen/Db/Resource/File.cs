@@ -237,7 +237,7 @@ namespace TeldeRen.Db.Resource
 				}
 				//读取系统文件扩展
 				Result extensionResult = TeldeRen.Db.Manage.Extension.Add(new Hash("VerityId="+querys.GetString("VerityId")+",Extension="+extension+",Name="+extension+",State=1"));
-				if(extensionResult.Code != 0)
+				if(extensionResult.Code != Result.SUCCESS)
 				{
 					return new Result(9,"无此文件类型");
 				}
@@ -361,11 +361,11 @@ namespace TeldeRen.Db.Resource
 									//添加日志
 									Log.Append("覆盖文件(<label>"+System.Web.HttpUtility.HtmlEncode(originalName)+"</label>)",fileId,3,userInfo.GetInt("UserId"),userInfo.GetInt("UserId"),2);
 									
-									return new Result(0,"上传文件成功");
+									return new Result(Result.SUCCESS,"上传文件成功");
 								}
 								else
 								{
-									return new Result(1,"上传文件失败");
+									return new Result(Result.FAIL,"上传文件失败");
 								}
 							}
 							else
@@ -397,9 +397,9 @@ namespace TeldeRen.Db.Resource
 									
 									//添加日志
 									Log.Append("上传新文件(<label>"+System.Web.HttpUtility.HtmlEncode(originalName)+"</label>)",insertId,3,userInfo.GetInt("UserId"),userInfo.GetInt("UserId"),2);
-									return new Result(0,"上传文件成功");
+									return new Result(Result.SUCCESS,"上传文件成功");
 								}
-								return new Result(1,"上传文件失败");
+								return new Result(Result.FAIL,"上传文件失败");
 							}
 						}
 					}
@@ -450,7 +450,7 @@ namespace TeldeRen.Db.Resource
 					//是否存在该文件
 					if(File.Exists(fileHash.GetInt("StorageId"),fileHash.GetInt("ParentId"),fileId,querys.GetString("Name")))
 					{
-						return new Result(1,"修改文件信息失败，文件["+querys.GetString("Name")+"]已存在");
+						return new Result(Result.FAIL,"修改文件信息失败，文件["+querys.GetString("Name")+"]已存在");
 					}
 					//需要修改的主要属性信息
 					Hash hash = new Hash();
@@ -522,14 +522,14 @@ namespace TeldeRen.Db.Resource
 							//添加日志
 							Log.Append("修改文件(<label>"+System.Web.HttpUtility.HtmlEncode(querys.GetString("Name"))+"</label>)信息",fileHash.GetInt("FileId"),3,fileHash.GetInt("OwnerId"),sessionHash.GetInt("UserId"),3);
 							
-							return new Result(0,"修改文件信息成功");
+							return new Result(Result.SUCCESS,"修改文件信息成功");
 						}
-						return new Result(1,"修改文件信息失败");
+						return new Result(Result.FAIL,"修改文件信息失败");
 					}
 				}
-				return new Result(1,"修改文件信息失败，要修改信息的文件不存在");
+				return new Result(Result.FAIL,"修改文件信息失败，要修改信息的文件不存在");
 			}
-			return new Result(1,"不安全的网页请求，请返回上一页重试");
+			return new Result(Result.FAIL,"不安全的网页请求，请返回上一页重试");
 		}
 		/// <summary>
 		/// 文件重命名
@@ -570,11 +570,11 @@ namespace TeldeRen.Db.Resource
 				}
 				if(k > 0)
 				{
-					return new Result(0," "+k+" 个文件重命名成功");
+					return new Result(Result.SUCCESS," "+k+" 个文件重命名成功");
 				}
-				return new Result(1,"文件重命名失败");
+				return new Result(Result.FAIL,"文件重命名失败");
 			}
-			return new Result(1,"不安全的网页请求，请返回上一页重试");
+			return new Result(Result.FAIL,"不安全的网页请求，请返回上一页重试");
 		}
 		/// <summary>
 		/// 扩展属性操作
@@ -632,11 +632,11 @@ namespace TeldeRen.Db.Resource
 				}
 				if(k > 0)
 				{
-					return new Result(0,"修改 "+k+" 个文件扩展信息成功");
+					return new Result(Result.SUCCESS,"修改 "+k+" 个文件扩展信息成功");
 				}
-				return new Result(0,"修改文件扩展信息失败");
+				return new Result(Result.SUCCESS,"修改文件扩展信息失败");
 			}
-			return new Result(1,"不安全的网页请求，请返回上一页重试");
+			return new Result(Result.FAIL,"不安全的网页请求，请返回上一页重试");
 		}
 		
 		/// <summary>
@@ -727,11 +727,11 @@ namespace TeldeRen.Db.Resource
 				}
 				if(k > 0)
 				{
-					return new Result(0,"设置 "+k+" 个标签成功");
+					return new Result(Result.SUCCESS,"设置 "+k+" 个标签成功");
 				}
-				return new Result(1,"设置文件标签失败");
+				return new Result(Result.FAIL,"设置文件标签失败");
 			}
-			return new Result(1,"不安全的网页请求，请返回上一页重试");
+			return new Result(Result.FAIL,"不安全的网页请求，请返回上一页重试");
 		}
 		#endregion
 	}

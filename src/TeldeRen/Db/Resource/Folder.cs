@@ -97,27 +97,27 @@ namespace TeldeRen.Db.Resource
                             //如果操作成功
                             if (dc.DoInsert("TR_FOLDER", folderParams) > 0)
                             {
-                                return new Result(0, "创建我的资源文件夹成功");
+                                return new Result(Result.SUCCESS, "创建我的资源文件夹成功");
                             }
                             else
                             {
-                                return new Result(1, "创建我的资源文件夹失败");
+                                return new Result(Result.FAIL, "创建我的资源文件夹失败");
                             }
                         }
                     }
                     else
                     {
-                        return new Result(1, "没有默认网络硬盘，无法创建");
+                        return new Result(Result.FAIL, "没有默认网络硬盘，无法创建");
                     }
                 }
                 else
                 {
-                    return new Result(1, "尚未登录或登录状态已过期");
+                    return new Result(Result.FAIL, "尚未登录或登录状态已过期");
                 }
             }
             else
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
         }
 
@@ -136,7 +136,7 @@ namespace TeldeRen.Db.Resource
                 //如果有重名的不允许新建
                 if (Exists(storageId, folderId, querys.GetString("Name")))
                 {
-                    return new Result(1, "新建文件夹失败，文件夹[" + querys.GetString("Name") + "]已存在");
+                    return new Result(Result.FAIL, "新建文件夹失败，文件夹[" + querys.GetString("Name") + "]已存在");
                 }
                 else
                 {
@@ -164,18 +164,18 @@ namespace TeldeRen.Db.Resource
                             //记录日志
                             Db.Resource.Log.Append("创建新文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(querys.GetString("Name")) + "</label>)", newId, 2, userTicket.GetInt("UserId"), userTicket.GetInt("UserId"), 1);
                             //返回操作
-                            return new Result(0, "新建文件夹成功");
+                            return new Result(Result.SUCCESS, "新建文件夹成功");
                         }
                         else
                         {
-                            return new Result(1, "新建文件夹失败");
+                            return new Result(Result.FAIL, "新建文件夹失败");
                         }
                     }
                 }
             }
             else
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
         }
 
@@ -199,7 +199,7 @@ namespace TeldeRen.Db.Resource
                     //如果有重名的不允许修改
                     if (Exists(folder.GetInt("StorageId"), folder.GetInt("ParentId"), id, querys.GetString("Name")))
                     {
-                        return new Result(1, "修改文件夹信息失败，文件夹[" + querys.GetString("Name") + "]已存在");
+                        return new Result(Result.FAIL, "修改文件夹信息失败，文件夹[" + querys.GetString("Name") + "]已存在");
                     }
                     else
                     {
@@ -215,23 +215,23 @@ namespace TeldeRen.Db.Resource
                                 dc.SqlQuery("Update TR_FOLDER Set Last=GetDate() Where FolderId=" + folder.GetInt("ParentId"), null);
                                 //操作成功之后记录日志
                                 Db.Resource.Log.Append("修改文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(querys.GetString("Name")) + "</label>)信息", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 3);
-                                return new Result(0, "修改文件夹信息成功");
+                                return new Result(Result.SUCCESS, "修改文件夹信息成功");
                             }
                             else
                             {
-                                return new Result(1, "修改文件夹信息失败");
+                                return new Result(Result.FAIL, "修改文件夹信息失败");
                             }
                         }
                     }
                 }
                 else
                 {
-                    return new Result(1, "修改文件夹信息失败，要修改信息的文件夹不存在");
+                    return new Result(Result.FAIL, "修改文件夹信息失败，要修改信息的文件夹不存在");
                 }
             }
             else
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
         }
 
@@ -253,25 +253,25 @@ namespace TeldeRen.Db.Resource
                 {
                     using (SqlProvider dc = new SqlProvider(Global.ConnectionString))
                     {
-                        if (Db.Resource.Popem.SetShare(querys.GetInt("Share", 1), folder.GetInt("FolderId"), 2, querys.GetInt("SetChild")).Code == 0)
+                        if (Db.Resource.Popem.SetShare(querys.GetInt("Share", 1), folder.GetInt("FolderId"), 2, querys.GetInt("SetChild")).Code == Result.SUCCESS)
                         {
                             Db.Resource.Log.Append(@"设置文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(folder.GetString("Name")) + @"</label>)为" + ((querys.GetInt("Share") == 2) ? "不共享" : "共享"), folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
-                            return new Result(0, "设置文件夹共享信息成功");
+                            return new Result(Result.SUCCESS, "设置文件夹共享信息成功");
                         }
                         else
                         {
-                            return new Result(1, "设置文件夹共享信息失败");
+                            return new Result(Result.FAIL, "设置文件夹共享信息失败");
                         }
                     }
                 }
                 else
                 {
-                    return new Result(1, "要设置共享信息的文件夹不存在");
+                    return new Result(Result.FAIL, "要设置共享信息的文件夹不存在");
                 }
             }
             else
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
         }
 
@@ -296,10 +296,10 @@ namespace TeldeRen.Db.Resource
                     {
                         if (Db.Resource.Popem.Exists(folder.GetInt("FolderId"), 2, Base.ToInt(arrPopemOwners[0]), Base.ToInt(arrPopemOwners[1])))
                         {
-                            return new Result(1, "文件夹已对此用户/分组共享");
+                            return new Result(Result.FAIL, "文件夹已对此用户/分组共享");
                         }
                         Db.Resource.Popem.SetShare(1, folder.GetInt("FolderId"), 2, querys.GetInt("SetChild"));
-                        if (Db.Resource.Popem.AddPopem(folder.GetInt("FolderId"), 2, Base.ToInt(arrPopemOwners[0]), Base.ToInt(arrPopemOwners[1]), querys.GetInt("SetChild"), 0, 0, 0, 0, null).Code == 0)
+                        if (Db.Resource.Popem.AddPopem(folder.GetInt("FolderId"), 2, Base.ToInt(arrPopemOwners[0]), Base.ToInt(arrPopemOwners[1]), querys.GetInt("SetChild"), 0, 0, 0, 0, null).Code == Result.SUCCESS)
                         {
                             if (Base.ToInt(arrPopemOwners[1]) == 2)
                             {
@@ -311,26 +311,26 @@ namespace TeldeRen.Db.Resource
                                 Hash gradeInfo = Db.Manage.Grade.Detail(Base.ToInt(arrPopemOwners[0]));
                                 Db.Resource.Log.Append(@"设置文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(folder.GetString("Name")) + @"</label>)对分组(<label>" + ((gradeInfo.GetInt("GradeId") == 0) ? "所有注册用户" : gradeInfo.GetString("Name")) + @"</label>)的共享权限", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
                             }
-                            return new Result(0, "设置文件夹对用户/分组共享成功");
+                            return new Result(Result.SUCCESS, "设置文件夹对用户/分组共享成功");
                         }
                         else
                         {
-                            return new Result(1, "设置文件夹对用户/分组共享失败");
+                            return new Result(Result.FAIL, "设置文件夹对用户/分组共享失败");
                         }
                     }
                     else
                     {
-                        return new Result(1, "要设置共享的用户/分组代码不正确");
+                        return new Result(Result.FAIL, "要设置共享的用户/分组代码不正确");
                     }
                 }
                 else
                 {
-                    return new Result(1, "要添加共享权限的文件夹不存在");
+                    return new Result(Result.FAIL, "要添加共享权限的文件夹不存在");
                 }
             }
             else
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
         }
 
@@ -351,7 +351,7 @@ namespace TeldeRen.Db.Resource
                 if (folder.GetInt("FolderId") > 0)
                 {
                     Db.Resource.Popem.SetShare(1, folder.GetInt("FolderId"), 2, querys.GetInt("SetChild"));
-                    if (Db.Resource.Popem.AddPopem(folder.GetInt("FolderId"), 2, querys.GetInt("OwnerId"), querys.GetInt("OwnerType"), querys.GetInt("SetChild"), querys.GetInt("Download"), querys.GetInt("Manage"), querys.GetInt("Upload"), querys.GetInt("Create"), querys.GetString("Password")).Code == 0)
+                    if (Db.Resource.Popem.AddPopem(folder.GetInt("FolderId"), 2, querys.GetInt("OwnerId"), querys.GetInt("OwnerType"), querys.GetInt("SetChild"), querys.GetInt("Download"), querys.GetInt("Manage"), querys.GetInt("Upload"), querys.GetInt("Create"), querys.GetString("Password")).Code == Result.SUCCESS)
                     {
                         if (querys.GetInt("OwnerType") == 2)
                         {
@@ -363,21 +363,21 @@ namespace TeldeRen.Db.Resource
                             Hash gradeInfo = Db.Manage.Grade.Detail(querys.GetInt("OwnerId"));
                             Db.Resource.Log.Append(@"设置文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(folder.GetString("Name")) + @"</label>)对分组(<label>" + ((gradeInfo.GetInt("GradeId") == 0) ? "所有注册用户" : gradeInfo.GetString("Name")) + @"</label>)可共享的权限项目", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
                         }
-                        return new Result(0, "设置文件夹的用户/分组共享项目成功");
+                        return new Result(Result.SUCCESS, "设置文件夹的用户/分组共享项目成功");
                     }
                     else
                     {
-                        return new Result(1, "设置文件夹的用户/分组共享项目失败");
+                        return new Result(Result.FAIL, "设置文件夹的用户/分组共享项目失败");
                     }
                 }
                 else
                 {
-                    return new Result(1, "要设置共享权限的文件夹不存在");
+                    return new Result(Result.FAIL, "要设置共享权限的文件夹不存在");
                 }
             }
             else
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
         }
 
@@ -398,7 +398,7 @@ namespace TeldeRen.Db.Resource
                 if (folder.GetInt("FolderId") > 0)
                 {
                     Db.Resource.Popem.SetShare(1, folder.GetInt("FolderId"), 2, querys.GetInt("SetChild"));
-                    if (Db.Resource.Popem.RemovePopem(folder.GetInt("FolderId"), 2, querys.GetInt("OwnerId"), querys.GetInt("OwnerType"), querys.GetInt("SetChild")).Code == 0)
+                    if (Db.Resource.Popem.RemovePopem(folder.GetInt("FolderId"), 2, querys.GetInt("OwnerId"), querys.GetInt("OwnerType"), querys.GetInt("SetChild")).Code == Result.SUCCESS)
                     {
                         if (querys.GetInt("OwnerType") == 2)
                         {
@@ -410,21 +410,21 @@ namespace TeldeRen.Db.Resource
                             Hash gradeInfo = Db.Manage.Grade.Detail(querys.GetInt("OwnerId"));
                             Db.Resource.Log.Append(@"取消文件夹(<label>" + System.Web.HttpUtility.HtmlEncode(folder.GetString("Name")) + @"</label>)对分组(<label>" + ((gradeInfo.GetInt("GradeId") == 0) ? "所有注册用户" : gradeInfo.GetString("Name")) + @"</label>)的共享权限", folder.GetInt("FolderId"), 2, folder.GetInt("OwnerId"), userTicket.GetInt("UserId"), 8);
                         }
-                        return new Result(0, "取消文件夹的权限共享项目成功");
+                        return new Result(Result.SUCCESS, "取消文件夹的权限共享项目成功");
                     }
                     else
                     {
-                        return new Result(1, "取消文件夹的权限共享项目失败");
+                        return new Result(Result.FAIL, "取消文件夹的权限共享项目失败");
                     }
                 }
                 else 
                 {
-                    return new Result(1, "要取消共享权限的文件夹不存在");
+                    return new Result(Result.FAIL, "要取消共享权限的文件夹不存在");
                 }
             }
             else
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
         }
     }

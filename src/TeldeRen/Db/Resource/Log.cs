@@ -90,17 +90,17 @@ namespace TeldeRen.Db.Resource
                         // The clearing is written to the manage log, not to TR_LOG, which has just
                         // been emptied.
                         TeldeRen.Db.Manage.Log.Append("清空操作日志");
-                        return new Result(0, "清空操作日志成功");
+                        return new Result(Result.SUCCESS, "清空操作日志成功");
                     }
                     else
                     {
-                        return new Result(1, "清空操作日志失败");
+                        return new Result(Result.FAIL, "清空操作日志失败");
                     }
                 }
             }
             else
             {
-                return new Result(1, "不安全的网页请求，请返回上一页重试");
+                return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
         }
     }

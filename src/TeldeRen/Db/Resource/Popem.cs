@@ -210,7 +210,7 @@ namespace TeldeRen.Db.Resource
                 sql += folderId > 0 ? "Select OwnerId,OwnerType,OwnerName," + id + "," + type + ",@Path,[Create],Upload,Manage,Download,Password From TR_POPEM Where ResourceId=" + folderId + " And ResourceType=2" : "Select OwnerId,OwnerType,OwnerName," + id + "," + type + ",@Path,[Create],Upload,Manage,Download,Password From TR_POPEM Where ResourceId=" + storageId + " And ResourceType=1";
                 da.SqlQuery(sql, new SqlParameter[] { new SqlParameter("@Path", path ?? "") });
             }
-            return new Result(0, "继承上级对象权限成功");
+            return new Result(Result.SUCCESS, "继承上级对象权限成功");
         }
         /// 资源类型:1.档案室；2.文件夹；3.文件
         public static Result SetShare(int share, int id, int type, int setChild)
@@ -260,7 +260,7 @@ namespace TeldeRen.Db.Resource
                     }
                 }
             }
-            return new Result(0, "设置资源共享权限成功");
+            return new Result(Result.SUCCESS, "设置资源共享权限成功");
         }
 
         /// 添加权限
@@ -317,9 +317,9 @@ namespace TeldeRen.Db.Resource
                         sql += "Update TR_POPEM Set Download=" + download + ",Manage=" + manage + ",Upload=" + upload + ",[Create]=" + create + ",Password=" + pwd + " Where OwnerId=" + ownerId + " And OwnerType=" + ownerType + " And ResourceType=3 And Exists(Select * From TR_FILE Where FileId=TR_POPEM.ResourceId And StorageId=" + storageId + " And ParentId=" + parentId + ");";
                         da.SqlQuery(sql, PopemParameters(ownerName, upPath, subPath, password));
                     }
-                    return new Result(0, "添加资源共享成功");
+                    return new Result(Result.SUCCESS, "添加资源共享成功");
                 }
-                return new Result(1, "添加资源共享失败");
+                return new Result(Result.FAIL, "添加资源共享失败");
             }
         }
 
@@ -370,9 +370,9 @@ namespace TeldeRen.Db.Resource
                         da.SqlQuery(sql, null);
                     }
 
-                    return new Result(0, "移除资源共享权限成功");
+                    return new Result(Result.SUCCESS, "移除资源共享权限成功");
                 }
-                return new Result(1, "移除资源共享权限失败");
+                return new Result(Result.FAIL, "移除资源共享权限失败");
             }
         }
 
