@@ -8,7 +8,7 @@ using Xunit;
 [Collection("Site")]
 public class BrowserTests
 {
-    private const string Broswer = "Main/Global/Broswer/";
+    private const string Browser = "Main/Global/Browser/";
     private readonly Site site;
 
     public BrowserTests(Site site) { this.site = site; }
@@ -36,7 +36,7 @@ public class BrowserTests
     /// <summary>Creates a folder at the root of storage 1 through the form; returns its id.</summary>
     private string Folder(Browser browser, string name)
     {
-        Assert.Contains("新建文件夹成功", browser.Command(Broswer + "AjaxFolderCreate.aspx?StorageId=1&FolderId=0", "Resource.Folder", "Create", "StorageId", "1", "FolderId", "0", "Name", name, "Remark", "说明"));
+        Assert.Contains("新建文件夹成功", browser.Command(Browser + "AjaxFolderCreate.aspx?StorageId=1&FolderId=0", "Resource.Folder", "Create", "StorageId", "1", "FolderId", "0", "Name", name, "Remark", "说明"));
         return site.Sql("Select FolderId From TR_FOLDER Where StorageId=1 And ParentId=0 And Name=@p0", name).ToString();
     }
 
@@ -71,12 +71,12 @@ public class BrowserTests
         string tag = Unique("标签");
         site.Sql("Insert Into TR_FILE_TAG (FileId, TagId, TagName) Values (@p0, 0, @p1)", int.Parse(picture), tag);
 
-        Assert.Contains("node_" + folder + "_2", admin.Get(Broswer + "AjaxTreeNodes.aspx?StorageId=1&FolderId=0"));
-        string list = admin.Get(Broswer + "AjaxListItems.aspx?StorageId=1&FolderId=" + folder);
+        Assert.Contains("node_" + folder + "_2", admin.Get(Browser + "AjaxTreeNodes.aspx?StorageId=1&FolderId=0"));
+        string list = admin.Get(Browser + "AjaxListItems.aspx?StorageId=1&FolderId=" + folder);
         Assert.Contains("dataOfCount=\"32\"", list);
         Assert.Equal(30, Regex.Matches(list, "class=\"item ").Count);
         Assert.Contains("dataOfPageId=\"2\"", list);
-        Assert.Equal(2, Regex.Matches(admin.Get(Broswer + "AjaxListItems.aspx?StorageId=1&FolderId=" + folder + "&PageId=2"), "class=\"item ").Count);
+        Assert.Equal(2, Regex.Matches(admin.Get(Browser + "AjaxListItems.aspx?StorageId=1&FolderId=" + folder + "&PageId=2"), "class=\"item ").Count);
 
         Assert.Contains("goItem(" + picture + ",3,1)", admin.Get("Default.aspx?Mode=1&Keyword=" + word + "_pic"));
         Assert.Contains("共 1 个项目", admin.Get("Default.aspx?Mode=1&Keyword=" + word + "_7.txt"));
@@ -107,7 +107,7 @@ public class BrowserTests
         PutFile(folder, "hidden.txt", 4);
         string shared = PutFile(folder, "shared.txt", 4);
         site.Sql("Insert Into TR_POPEM (OwnerId, OwnerType, ResourceId, ResourceType, Download) Values (0, 2, @p0, 3, 1)", int.Parse(shared));
-        string list = user.Get(Broswer + "AjaxListItems.aspx?StorageId=1&FolderId=" + folder);
+        string list = user.Get(Browser + "AjaxListItems.aspx?StorageId=1&FolderId=" + folder);
         Assert.Equal(1, Regex.Matches(list, "class=\"item ").Count);
         Assert.Contains("dataOfCount=\"1\"", list);
     }
@@ -163,8 +163,8 @@ public class BrowserTests
         var admin = Admin();
         string name = Unique("新建");
         string id = Folder(admin, name);
-        Assert.Contains("value=\"" + name + "\"", admin.Get(Broswer + "AjaxFolderEdit.aspx?FolderId=" + id));
-        Assert.Contains("修改文件夹信息成功", admin.Command(Broswer + "AjaxFolderEdit.aspx?FolderId=" + id, "Resource.Folder", "Edit", "FolderId", id, "Name", name + "改", "Remark", "新说明"));
+        Assert.Contains("value=\"" + name + "\"", admin.Get(Browser + "AjaxFolderEdit.aspx?FolderId=" + id));
+        Assert.Contains("修改文件夹信息成功", admin.Command(Browser + "AjaxFolderEdit.aspx?FolderId=" + id, "Resource.Folder", "Edit", "FolderId", id, "Name", name + "改", "Remark", "新说明"));
         Assert.Equal("新说明", site.Sql("Select Remark From TR_FOLDER Where FolderId=@p0 And Name=@p1", int.Parse(id), name + "改"));
         Assert.Equal(2L, site.Sql("Select Count(*) From TR_LOG Where ResourceId=@p0 And ResourceType=2 And ActionId In (1, 3)", int.Parse(id)));
     }
@@ -176,9 +176,9 @@ public class BrowserTests
         string name = Unique("重名"), other = Unique("另一");
         string id = Folder(admin, name);
         Folder(admin, other);
-        Assert.Contains("文件夹[" + name + "]已存在", admin.Command(Broswer + "AjaxFolderCreate.aspx?StorageId=1&FolderId=0", "Resource.Folder", "Create", "StorageId", "1", "FolderId", "0", "Name", name));
-        Assert.Contains("文件夹[" + other + "]已存在", admin.Command(Broswer + "AjaxFolderEdit.aspx?FolderId=" + id, "Resource.Folder", "Edit", "FolderId", id, "Name", other));
-        Assert.Contains("要修改信息的文件夹不存在", admin.Command(Broswer + "AjaxFolderEdit.aspx?FolderId=0", "Resource.Folder", "Edit", "FolderId", "0", "Name", Unique("x")));
+        Assert.Contains("文件夹[" + name + "]已存在", admin.Command(Browser + "AjaxFolderCreate.aspx?StorageId=1&FolderId=0", "Resource.Folder", "Create", "StorageId", "1", "FolderId", "0", "Name", name));
+        Assert.Contains("文件夹[" + other + "]已存在", admin.Command(Browser + "AjaxFolderEdit.aspx?FolderId=" + id, "Resource.Folder", "Edit", "FolderId", id, "Name", other));
+        Assert.Contains("要修改信息的文件夹不存在", admin.Command(Browser + "AjaxFolderEdit.aspx?FolderId=0", "Resource.Folder", "Edit", "FolderId", "0", "Name", Unique("x")));
         Assert.Equal(1L, site.Sql("Select Count(*) From TR_FOLDER Where Name=@p0", name));
     }
 
@@ -190,9 +190,9 @@ public class BrowserTests
         string user = UserId(name).ToString();
         var admin = Admin();
         string id = Folder(admin, Unique("共享"));
-        string page = Broswer + "AjaxFolderPopem.aspx?FolderId=" + id;
-        Assert.Contains("dataOfOwner=\"" + user + "|2\"", admin.Get(Broswer + "AjaxFolderOwnersComplete.aspx?keyword=" + name));
-        Assert.Contains("dataOfOwner=\"" + user + "|2\"", admin.Get(Broswer + "AjaxFolderOwners.aspx?ParentId=" + site.Sql("Select GradeId From TU_USER Where UserId=@p0", int.Parse(user))));
+        string page = Browser + "AjaxFolderPopem.aspx?FolderId=" + id;
+        Assert.Contains("dataOfOwner=\"" + user + "|2\"", admin.Get(Browser + "AjaxFolderOwnersComplete.aspx?keyword=" + name));
+        Assert.Contains("dataOfOwner=\"" + user + "|2\"", admin.Get(Browser + "AjaxFolderOwners.aspx?ParentId=" + site.Sql("Select GradeId From TU_USER Where UserId=@p0", int.Parse(user))));
         Assert.Contains("设置文件夹共享信息成功", admin.Command(page, "Resource.Folder", "Share", "FolderId", id, "SetChild", "1", "Share", "2"));
         Assert.Equal("2", site.Sql("Select Share From TR_FOLDER Where FolderId=@p0", int.Parse(id)).ToString());
         Assert.Contains("设置文件夹对用户/分组共享成功", admin.Command(page, "Resource.Folder", "PopemAdd", "FolderId", id, "SetChild", "1", "OwnerId", user + "|2"));
@@ -209,7 +209,7 @@ public class BrowserTests
     {
         var admin = Admin();
         string id = Folder(admin, Unique("共享拒绝"));
-        string page = Broswer + "AjaxFolderPopem.aspx?FolderId=" + id;
+        string page = Browser + "AjaxFolderPopem.aspx?FolderId=" + id;
         admin.Command(page, "Resource.Folder", "PopemAdd", "FolderId", id, "OwnerId", "1|2");
         Assert.Contains("文件夹已对此用户/分组共享", admin.Command(page, "Resource.Folder", "PopemAdd", "FolderId", id, "OwnerId", "1|2"));
         Assert.Contains("要设置共享的用户/分组代码不正确", admin.Command(page, "Resource.Folder", "PopemAdd", "FolderId", id, "OwnerId", "1"));
@@ -225,13 +225,13 @@ public class BrowserTests
     {
         var admin = Admin();
         string id = Folder(admin, Unique("加密"));
-        string page = Broswer + "AjaxFolderPopem.aspx?FolderId=" + id;
+        string page = Browser + "AjaxFolderPopem.aspx?FolderId=" + id;
         admin.Command(page, "Resource.Folder", "PopemAdd", "FolderId", id, "OwnerId", "0|2");
         admin.Command(page, "Resource.Folder", "PopemEdit", "FolderId", id, "OwnerId", "0", "OwnerType", "2", "Download", "1", "Password", "secret");
         var guest = new Browser(site);
-        string tree = Broswer + "AjaxTreeNodes.aspx?StorageId=1&FolderId=0";
+        string tree = Browser + "AjaxTreeNodes.aspx?StorageId=1&FolderId=0";
         Assert.Contains("node_" + id + "_2\" class=\"share3\"", guest.Get(tree));
-        string form = Broswer + "AjaxTreePassword.aspx?ResourceId=" + id + "&ResourceType=2";
+        string form = Browser + "AjaxTreePassword.aspx?ResourceId=" + id + "&ResourceType=2";
         Assert.Contains("很抱歉！您提供的访问密码有误", guest.Command(form, "Resource.Resource", "AddPassword", "ResourceId", id, "ResourceType", "2", "Password", "wrong"));
         Assert.Contains("node_" + id + "_2\" class=\"share3\"", guest.Get(tree));
         Assert.Contains("恭喜您！访问密码正确", guest.Command(form, "Resource.Resource", "AddPassword", "ResourceId", id, "ResourceType", "2", "Password", "secret"));
@@ -276,7 +276,7 @@ public class BrowserTests
         site.Sql("Insert Or Ignore Into TS_ATTRIBUTE (AttributeId, Name, Type, Manager) Values (9402, 'BT作者', 1, 0)");
         var admin = Admin();
         string id = PutFile(Folder(admin, Unique("详情")), Unique("f") + ".txt", 4);
-        string page = Broswer + "AjaxFileEdit.aspx?FileId=" + id;
+        string page = Browser + "AjaxFileEdit.aspx?FileId=" + id;
         Assert.Contains("name=\"FileAttribute.9402\"", admin.Get(page));
         string name = Unique("改名"), tag = Unique("tg");
         Assert.Contains("修改文件信息成功", admin.Command(page, "Resource.File", "Edit", "FileId", id, "Name", name + ".txt", "Remark", "备注", "Tags", tag + "a," + tag + "b", "FileAttribute.9402", "作者甲"));
@@ -285,8 +285,8 @@ public class BrowserTests
         string edit = admin.Get(page);
         Assert.Contains("value=\"" + tag + "a," + tag + "b\"", edit);
         Assert.Contains("value=\"作者甲\"", edit);
-        Assert.Contains("dataOfTag=\"" + tag + "b\"", admin.Get(Broswer + "AjaxFileEditTags.aspx?keyword=" + tag + "b"));
-        Assert.Contains("dataOfTag=\"" + tag + "a\"", admin.Get(Broswer + "AjaxFileEditTagsComplete.aspx?Tags=" + tag));
+        Assert.Contains("dataOfTag=\"" + tag + "b\"", admin.Get(Browser + "AjaxFileEditTags.aspx?keyword=" + tag + "b"));
+        Assert.Contains("dataOfTag=\"" + tag + "a\"", admin.Get(Browser + "AjaxFileEditTagsComplete.aspx?Tags=" + tag));
     }
 
     [Fact]
@@ -296,12 +296,12 @@ public class BrowserTests
         var admin = Admin();
         string id = PutFile(Folder(admin, Unique("批量")), Unique("f") + ".txt", 4);
         string name = Unique("批");
-        Assert.Contains(" 1 个文件重命名成功", admin.Command(Broswer + "AjaxFileRename.aspx?FileId=" + id, "Resource.File", "Rename", "FileId", id, "Name", name, "Numeric", "5"));
+        Assert.Contains(" 1 个文件重命名成功", admin.Command(Browser + "AjaxFileRename.aspx?FileId=" + id, "Resource.File", "Rename", "FileId", id, "Name", name, "Numeric", "5"));
         Assert.Equal(name + "(5)", site.Sql("Select Name From TR_FILE Where FileId=@p0", int.Parse(id)));
-        Assert.Contains("name=\"FileAttribute.9402\"", admin.Get(Broswer + "AjaxFileAttribute.aspx?FileId=" + id));
-        Assert.Contains("修改 1 个文件扩展信息成功", admin.Command(Broswer + "AjaxFileAttribute.aspx?FileId=" + id, "Resource.File", "Attribute", "FileId", id, "FileAttribute.9402", "乙"));
+        Assert.Contains("name=\"FileAttribute.9402\"", admin.Get(Browser + "AjaxFileAttribute.aspx?FileId=" + id));
+        Assert.Contains("修改 1 个文件扩展信息成功", admin.Command(Browser + "AjaxFileAttribute.aspx?FileId=" + id, "Resource.File", "Attribute", "FileId", id, "FileAttribute.9402", "乙"));
         Assert.Equal("乙", site.Sql("Select AttributeValue From TR_FILE_ATTRIBUTE Where FileId=@p0 And AttributeId=9402", int.Parse(id)));
-        string tag = Unique("tg"), tags = Broswer + "AjaxFileTags.aspx?FileId=" + id;
+        string tag = Unique("tg"), tags = Browser + "AjaxFileTags.aspx?FileId=" + id;
         Assert.Contains("设置 1 个标签成功", admin.Command(tags, "Resource.File", "Tags", "FileId", id, "SetTag", tag + "_2"));
         Assert.Contains("value=\"" + tag + "_1\"", admin.Get(tags));
         Assert.Contains("设置 1 个标签成功", admin.Command(tags, "Resource.File", "Tags", "FileId", id, "SetTag", tag + "_1"));
@@ -317,10 +317,10 @@ public class BrowserTests
         string taken = Unique("f") + ".txt";
         PutFile(folder, taken, 4);
         string id = PutFile(folder, Unique("f") + ".txt", 4);
-        Assert.Contains("文件[" + taken + "]已存在", admin.Command(Broswer + "AjaxFileEdit.aspx?FileId=" + id, "Resource.File", "Edit", "FileId", id, "Name", taken));
-        Assert.Contains("要修改信息的文件不存在", admin.Command(Broswer + "AjaxFileEdit.aspx?FileId=0", "Resource.File", "Edit", "FileId", "0", "Name", Unique("x")));
-        Assert.Contains("文件重命名失败", admin.Command(Broswer + "AjaxFileRename.aspx?FileId=0", "Resource.File", "Rename", "FileId", "0", "Name", "x"));
-        Assert.Contains("设置文件标签失败", admin.Command(Broswer + "AjaxFileTags.aspx?FileId=" + id, "Resource.File", "Tags", "FileId", id, "SetTag", Unique("tg") + "_1"));
+        Assert.Contains("文件[" + taken + "]已存在", admin.Command(Browser + "AjaxFileEdit.aspx?FileId=" + id, "Resource.File", "Edit", "FileId", id, "Name", taken));
+        Assert.Contains("要修改信息的文件不存在", admin.Command(Browser + "AjaxFileEdit.aspx?FileId=0", "Resource.File", "Edit", "FileId", "0", "Name", Unique("x")));
+        Assert.Contains("文件重命名失败", admin.Command(Browser + "AjaxFileRename.aspx?FileId=0", "Resource.File", "Rename", "FileId", "0", "Name", "x"));
+        Assert.Contains("设置文件标签失败", admin.Command(Browser + "AjaxFileTags.aspx?FileId=" + id, "Resource.File", "Tags", "FileId", id, "SetTag", Unique("tg") + "_1"));
         Assert.Equal(2L, site.Sql("Select Count(*) From TR_FILE Where ParentId=@p0", int.Parse(folder)));
     }
 
@@ -329,7 +329,7 @@ public class BrowserTests
     {
         var admin = Admin();
         string folder = Folder(admin, Unique("上传"));
-        string page = Broswer + "AjaxFileUpload.aspx?StorageId=1&FolderId=" + folder;
+        string page = Browser + "AjaxFileUpload.aspx?StorageId=1&FolderId=" + folder;
         var form = new MultipartFormDataContent();
         form.Add(new StringContent(admin.Token(page)), "VerityId");
         form.Add(new StringContent("Resource.File"), "Class");

@@ -76,7 +76,7 @@ public class FileTests
         string physical;
         int fileId = Image(userId, out physical);
         Transcode();
-        Assert.Contains("<img id=\"previewImage\" src=\"" + site.Url + "Preview/" + fileId + ".ldd?", owner.Get("Main/Global/Broswer/AjaxFilePreview.aspx?FileId=" + fileId));
+        Assert.Contains("<img id=\"previewImage\" src=\"" + site.Url + "Preview/" + fileId + ".ldd?", owner.Get("Main/Global/Browser/AjaxFilePreview.aspx?FileId=" + fileId));
         using (var preview = Picture(owner.GetResponse("Preview/" + fileId + ".ldd")))
             Assert.Equal(new Size(40, 20), preview.Size);
         Assert.Equal(1L, Convert.ToInt64(site.Sql("SELECT Visited FROM TR_FILE WHERE FileId=@p0", fileId)));
@@ -89,7 +89,7 @@ public class FileTests
         var owner = User(out userId);
         int fileId = Convert.ToInt32(site.Sql("INSERT INTO TR_FILE (StorageId,ParentId,Name,OwnerId,OwnerGradeId,Path,FileName,Preview,Extension,Type,Share,Treat,TreatRemark,Length) VALUES (1,0,@p0,@p1,1000000,'1>','FLV/x.flv','FLV/pre_x.flv','FLV',3,1,1,'已保存',1); SELECT last_insert_rowid()",
             "say \"hi\" & go.flv", userId));
-        string page = owner.Get("Main/Global/Broswer/AjaxFilePreview.aspx?FileId=" + fileId);
+        string page = owner.Get("Main/Global/Browser/AjaxFilePreview.aspx?FileId=" + fileId);
         Assert.Contains("&title=say+%22hi%22+%26+go.flv&autostart=true\"", page);
         Assert.Contains("<h3>say &quot;hi&quot; &amp; go.flv</h3>", page);
     }

@@ -202,7 +202,7 @@ public class ManageTests
         Assert.Equal(16, JpegWidth(icon));
         Assert.Equal(32, JpegWidth(thumb));
         Assert.Contains("m5改名", admin.Get("Main/Manage/Extension/Default.aspx"));
-        Func<string> upload = () => Multipart(admin, site, new Dictionary<string, string> { { "VerityId", admin.Token("Main/Global/Broswer/AjaxFileUpload.aspx?StorageId=1&FolderId=0") }, { "Class", "Resource.File" }, { "Command", "Upload" }, { "StorageId", "1" }, { "FolderId", "0" }, { "Filename", "m5." + ext.ToLower() } },
+        Func<string> upload = () => Multipart(admin, site, new Dictionary<string, string> { { "VerityId", admin.Token("Main/Global/Browser/AjaxFileUpload.aspx?StorageId=1&FolderId=0") }, { "Class", "Resource.File" }, { "Command", "Upload" }, { "StorageId", "1" }, { "FolderId", "0" }, { "Filename", "m5." + ext.ToLower() } },
             new Dictionary<string, Tuple<string, byte[]>> { { "FileData", Tuple.Create("m5." + ext.ToLower(), new byte[] { 1, 2, 3 }) } });
         Assert.Contains("禁止文件类型上传成功", admin.Command("Main/Manage/Extension/Default.aspx", "Manage.Extension", "Warning", "ExtensionId", id));
         Assert.Equal(2L, Long("Select State From TS_EXTENSION Where ExtensionId=@p0", id));
@@ -284,7 +284,7 @@ public class ManageTests
     [Fact]
     public void FileAttributeIsAddedEditedMovedShownOnUploadAndDeleted()
     {
-        FieldsJob("Attribute", "AttributeId", "Main/Manage/Attribute/Form.aspx", "Main/Manage/Attribute/Default.aspx", "Main/Global/Broswer/AjaxFileUpload.aspx?StorageId=1&FolderId=0", "FileAttribute.");
+        FieldsJob("Attribute", "AttributeId", "Main/Manage/Attribute/Form.aspx", "Main/Manage/Attribute/Default.aspx", "Main/Global/Browser/AjaxFileUpload.aspx?StorageId=1&FolderId=0", "FileAttribute.");
     }
 
     [Fact]

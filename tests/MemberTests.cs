@@ -294,7 +294,7 @@ public class MemberTests
         var browser = Join(out name);
         string folder = site.Sql("Select FolderId From TR_FOLDER Where OwnerId=@p0", Id(name)).ToString();
         string storage = site.Sql("Select StorageId From TR_FOLDER Where OwnerId=@p0", Id(name)).ToString();
-        Assert.Contains("新建文件夹成功", browser.Command("Main/Global/Broswer/AjaxFolderCreate.aspx?StorageId=" + storage + "&FolderId=" + folder, "Resource.Folder", "Create", "StorageId", storage, "FolderId", folder, "Name", "日志" + name));
+        Assert.Contains("新建文件夹成功", browser.Command("Main/Global/Browser/AjaxFolderCreate.aspx?StorageId=" + storage + "&FolderId=" + folder, "Resource.Folder", "Create", "StorageId", storage, "FolderId", folder, "Name", "日志" + name));
         Assert.Contains("创建新文件夹(<label>日志" + name + "</label>)", browser.Get("Main/Personal/Log.aspx"));
         Assert.Contains("创建新文件夹(<label>日志" + name + "</label>)", browser.Get("Main/Personal/Default.aspx"));
         Assert.DoesNotContain("日志" + name, browser.Get("Main/Personal/Log.aspx?ActionId=3"));

@@ -60,14 +60,14 @@ public class SiteTests
         browser.SignIn("admin", "admin");
         string page = browser.Get("Default.aspx");
         Assert.Contains("默认网络硬盘", page);
-        Assert.Contains("admin的资源", browser.Get("Main/Global/Broswer/AjaxListItems.aspx?StorageId=1&FolderId=0"));
+        Assert.Contains("admin的资源", browser.Get("Main/Global/Browser/AjaxListItems.aspx?StorageId=1&FolderId=0"));
     }
 
     [Fact]
     public void AnErrorInARequestLandsInTheLog()
     {
         var browser = new Browser(site);
-        Assert.Equal(500, (int)browser.GetResponse("Main/Global/Broswer/AjaxListItems.aspx?Order=Nothing%20Desc").StatusCode);
+        Assert.Equal(500, (int)browser.GetResponse("Main/Global/Browser/AjaxListItems.aspx?Order=Nothing%20Desc").StatusCode);
         string logs = Path.Combine(site.Root, "Data", "Logs");
         Assert.Contains(Directory.GetFiles(logs, "error_*.xml"), file => File.ReadAllText(file).Contains("SqliteException"));
     }

@@ -2,7 +2,7 @@
 // open the page it names, load a fragment into the page, or post the form it names.
 // The master page sets Virtual (the site's root path) before including this file.
 
-var Broswer = { StorageId: 0, FolderId: 0 };
+var Browser = { StorageId: 0, FolderId: 0 };
 
 function $id(id) { return document.getElementById(id); }
 
@@ -32,12 +32,12 @@ function doMyDocument() { $id('fMyDocument').submit(); }
 
 // Tree and list of the file browser.
 function goNode(storageId, folderId, resourceId, resourceType, needPassword) {
-	if (needPassword) { goDialog('Main/Global/Broswer/AjaxTreePassword.aspx?ResourceId=' + resourceId + '&ResourceType=' + resourceType); return; }
-	Broswer.StorageId = storageId; Broswer.FolderId = folderId;
+	if (needPassword) { goDialog('Main/Global/Browser/AjaxTreePassword.aspx?ResourceId=' + resourceId + '&ResourceType=' + resourceType); return; }
+	Browser.StorageId = storageId; Browser.FolderId = folderId;
 	var node = $id('node_' + resourceId + '_' + resourceType);
 	if (node) {
 		var childs = node.getElementsByTagName('ul')[0];
-		if (childs) doLoad('Main/Global/Broswer/AjaxTreeNodes.aspx?StorageId=' + storageId + '&FolderId=' + folderId, childs);
+		if (childs) doLoad('Main/Global/Browser/AjaxTreeNodes.aspx?StorageId=' + storageId + '&FolderId=' + folderId, childs);
 	}
 	doListItems(1);
 }
@@ -45,7 +45,7 @@ function goNode(storageId, folderId, resourceId, resourceType, needPassword) {
 function doListItems(pageId) {
 	var list = $id('listItems');
 	if (!list) return;
-	var path = 'Main/Global/Broswer/AjaxListItems.aspx?StorageId=' + Broswer.StorageId + '&FolderId=' + Broswer.FolderId + '&PageId=' + pageId + doSearch();
+	var path = 'Main/Global/Browser/AjaxListItems.aspx?StorageId=' + Browser.StorageId + '&FolderId=' + Browser.FolderId + '&PageId=' + pageId + doSearch();
 	doLoad(path, function (html) {
 		if (pageId == 1) list.innerHTML = html;
 		else { var more = list.querySelector('li.loading'); if (more) more.outerHTML = html; }
@@ -64,20 +64,20 @@ function doSearch() {
 function goItem(resourceId, resourceType, storageId) {
 	if (resourceType == 1) goNode(resourceId, 0, resourceId, 1, false);
 	else if (resourceType == 2) goNode(storageId, resourceId, resourceId, 2, false);
-	else goDialog('Main/Global/Broswer/AjaxFilePreview.aspx?FileId=' + resourceId);
+	else goDialog('Main/Global/Browser/AjaxFilePreview.aspx?FileId=' + resourceId);
 }
 
-function goFolderCreate() { goDialog('Main/Global/Broswer/AjaxFolderCreate.aspx?StorageId=' + Broswer.StorageId + '&FolderId=' + Broswer.FolderId); }
+function goFolderCreate() { goDialog('Main/Global/Browser/AjaxFolderCreate.aspx?StorageId=' + Browser.StorageId + '&FolderId=' + Browser.FolderId); }
 // Opens a file form (AjaxFileRename, AjaxFileAttribute, AjaxFileTags) for the chosen file.
 function goFileForm(page) {
 	var file = /(\d+)_3/.exec(doSelected());
-	if (file) goDialog('Main/Global/Broswer/' + page + '.aspx?FileId=' + file[1]); else alert('请选择一个文件');
+	if (file) goDialog('Main/Global/Browser/' + page + '.aspx?FileId=' + file[1]); else alert('请选择一个文件');
 }
-function goFileUpload() { goDialog('Main/Global/Broswer/AjaxFileUpload.aspx?StorageId=' + Broswer.StorageId + '&FolderId=' + Broswer.FolderId); }
+function goFileUpload() { goDialog('Main/Global/Browser/AjaxFileUpload.aspx?StorageId=' + Browser.StorageId + '&FolderId=' + Browser.FolderId); }
 
 // Links written by Resource.ListItems and AjaxFilePreview.
-function goResourceEdit(id, type) { goDialog(type == 2 ? 'Main/Global/Broswer/AjaxFolderEdit.aspx?FolderId=' + id : 'Main/Global/Broswer/AjaxFileEdit.aspx?FileId=' + id); }
-function doResourcePopem(id, setChild, index) { goDialog('Main/Global/Broswer/AjaxFolderPopem.aspx?FolderId=' + id + '&SetChild=' + setChild + '&index=' + index); }
+function goResourceEdit(id, type) { goDialog(type == 2 ? 'Main/Global/Browser/AjaxFolderEdit.aspx?FolderId=' + id : 'Main/Global/Browser/AjaxFileEdit.aspx?FileId=' + id); }
+function doResourcePopem(id, setChild, index) { goDialog('Main/Global/Browser/AjaxFolderPopem.aspx?FolderId=' + id + '&SetChild=' + setChild + '&index=' + index); }
 function doResourceRemove(id) { doTask('Delete', id + '_2'); }
 function doResourcePreviewPath(storageId, folderId) { goUrl(folderId > 0 ? 'Default.aspx?ResourceId=' + folderId + '&ResourceType=2' : 'Default.aspx?ResourceId=' + storageId + '&ResourceType=1'); }
 function doResourcePreviewResize() { }
@@ -113,7 +113,7 @@ function doSelected() {
 	return ids.join(',');
 }
 
-function doCurrentNode() { return Broswer.FolderId > 0 ? Broswer.FolderId + '_2' : Broswer.StorageId + '_1'; }
+function doCurrentNode() { return Browser.FolderId > 0 ? Browser.FolderId + '_2' : Browser.StorageId + '_1'; }
 
 // Posts a command with the page's token; calls back with the reply {Result, Message}.
 function doCommand(type, command, fields, done) {

@@ -564,14 +564,14 @@ namespace TeldeRen.Db.Resource {
 					// 节点
 					if (nodeType == 1) {
 						string icon = items[i].GetInt("IsDefault") > 0 ? "4" : "1";
-						items[i]["IconUrl"] = "Themes/Icons/icon_broswer_" + icon + ".gif";
-						items[i]["ThumbUrl"] = "Themes/Icons/icon_broswer_" + icon + "_x.gif";
+						items[i]["IconUrl"] = "Themes/Icons/icon_browser_" + icon + ".gif";
+						items[i]["ThumbUrl"] = "Themes/Icons/icon_browser_" + icon + "_x.gif";
 						items[i]["Tooltip"] = HttpUtility.HtmlEncode(items[i].GetString("OwnerName")) + " <img src=\"themes/icons/icon_arrow_white.gif\" />";
 						items[i]["Hint"] = "名称：" + HttpUtility.HtmlEncode(items[i].GetString("Name")) + "<br />用户：" + HttpUtility.HtmlEncode(items[i].GetString("OwnerName")) + "<br />空间：" + SXCL.Base.ToSize(items[i].GetLong("Capacity")) + "<br />已用：" + SXCL.Base.ToSize(items[i].GetLong("Used")) + "<br />说明：" + HttpUtility.HtmlEncode(items[i].GetString("Remark"));
 						items[i]["SubName"] = HttpUtility.HtmlEncode(items[i].GetString("Name"));
 					} else if (nodeType == 2) {
-						items[i]["IconUrl"] = "Themes/Icons/icon_broswer_2.gif";
-						items[i]["ThumbUrl"] = "Themes/Icons/icon_broswer_2_x.gif";
+						items[i]["IconUrl"] = "Themes/Icons/icon_browser_2.gif";
+						items[i]["ThumbUrl"] = "Themes/Icons/icon_browser_2_x.gif";
 						items[i]["Tooltip"] = "快捷:" + nodeId.ToString().PadLeft(8, System.Convert.ToChar("0"));
 						items[i]["Hint"] = "名称：" + HttpUtility.HtmlEncode(items[i].GetString("Name")) + "<br />用户：" + HttpUtility.HtmlEncode(items[i].GetString("OwnerName")) + "<br />说明：" + HttpUtility.HtmlEncode(items[i].GetString("Remark"));
 						if (isDefault > 0 && items[i].GetInt("ParentId") == 0) {	// 桌面目录

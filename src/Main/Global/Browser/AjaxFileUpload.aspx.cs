@@ -1,0 +1,28 @@
+using System;
+using System.Web;
+using System.Web.Security;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Web.UI.WebControls.WebParts;
+using System.Web.UI.HtmlControls;
+using SXCL;
+using TeldeRen;
+using TeldeRen.Db;
+using Resource = TeldeRen.Db.Resource;
+
+public partial class Main_Global_Browser_AjaxFileUpload : System.Web.UI.Page
+{
+  protected Repeater rAttributes;
+  public string VerityId;
+  public string StorageId;
+  public string FolderId;
+  protected void Page_Load(object sender, EventArgs e)
+  {
+    Response.Cache.SetNoStore();
+    VerityId = Current.VerityId();
+    StorageId = Base.ToInt(Request.Params["StorageId"]).ToString();
+    FolderId = Base.ToInt(Request.Params["FolderId"]).ToString();
+    rAttributes.DataSource = Resource.File.AttributeInputs().ToDataTable("Attributes");
+    this.DataBind();
+  }
+}
