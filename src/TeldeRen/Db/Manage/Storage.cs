@@ -69,12 +69,12 @@ namespace TeldeRen.Db.Manage
             {
                 // Sums Capacity over every disk with a positive id and returns it in a Hash keyed
                 // "Capacity", so it can be passed straight to DoUpdate as the column to write.
-                Hash hTMP = hSP.DoReader("TR_STORAGE", "Sum(Capacity) As Capacity", true, "StorageId>0");
+                Hash hCapacity = hSP.DoReader("TR_STORAGE", "Sum(Capacity) As Capacity", true, "StorageId>0");
                 // Writes the combined disk capacity into every TU_USER row whose Popem is 4 or
                 // more. Returns true only if at least one such row was updated. Every method that
                 // adds a disk, deletes one or changes a size calls this afterwards, so the stored
                 // total follows those changes.
-                return hSP.DoUpdate("TU_USER", hTMP, true, "Popem>=4") > 0;
+                return hSP.DoUpdate("TU_USER", hCapacity, true, "Popem>=4") > 0;
             }
         }
 
@@ -192,13 +192,13 @@ namespace TeldeRen.Db.Manage
 
             // A missing disk gives a StorageId of 0 or less. Callers test that value, not the Hash
             // itself.
-            Hash hTMP = Detail(querys.GetInt("StorageId"));
-            if (hTMP.GetInt("StorageId") <= 0)
+            Hash hStorage = Detail(querys.GetInt("StorageId"));
+            if (hStorage.GetInt("StorageId") <= 0)
             {
                 return new Result(Result.FAIL, "要修改的网络硬盘不存在");
             }
 
-            if (Exists(hTMP.GetInt("StorageId"), querys.GetString("Name"), ""))
+            if (Exists(hStorage.GetInt("StorageId"), querys.GetString("Name"), ""))
             {
                 return new Result(Result.FAIL, "网络硬盘名称[" + querys.GetString("Name") + "]已存在");
             }
@@ -208,17 +208,17 @@ namespace TeldeRen.Db.Manage
             querys["Share"] = querys.GetInt("Share", 1);
             // A disk cannot be shrunk below the space it already uses. A size equal to Used is
             // allowed.
-            if (querys.GetLong("Capacity") >= hTMP.GetLong("Used"))
+            if (querys.GetLong("Capacity") >= hStorage.GetLong("Used"))
             {
                 using (SqlProvider hSP = new SqlProvider(Global.ConnectionString))
                 {
-                    if (hSP.DoUpdate("TR_STORAGE", querys, true, "StorageId=" + hTMP.GetInt("StorageId")) > 0)
+                    if (hSP.DoUpdate("TR_STORAGE", querys, true, "StorageId=" + hStorage.GetInt("StorageId")) > 0)
                     {
                         // Sharing is pushed down to the disk's contents only when the Share value
                         // actually changes. SetChild decides whether child items follow.
-                        if (hTMP.GetInt("Share") != querys.GetInt("Share"))
+                        if (hStorage.GetInt("Share") != querys.GetInt("Share"))
                         {
-                            Popem.SetShare(querys.GetInt("Share"), hTMP.GetInt("StorageId"), 1, querys.GetInt("SetChild"));
+                            Popem.SetShare(querys.GetInt("Share"), hStorage.GetInt("StorageId"), 1, querys.GetInt("SetChild"));
                         }
                         Capacity();
 
@@ -229,7 +229,7 @@ namespace TeldeRen.Db.Manage
                 }
             }
 
-            return new Result(Result.FAIL, "硬盘空间[" + Base.ToSize(querys.GetLong("Capacity")) + "]不能小于已用空间[ " + Base.ToSize(hTMP.GetLong("Used")) + "]");
+            return new Result(Result.FAIL, "硬盘空间[" + Base.ToSize(querys.GetLong("Capacity")) + "]不能小于已用空间[ " + Base.ToSize(hStorage.GetLong("Used")) + "]");
         }
 
         /// <summary>
@@ -244,13 +244,13 @@ namespace TeldeRen.Db.Manage
                 return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
 
-            Hash hTMP = Detail(querys.GetInt("StorageId"));
-            if (hTMP.GetInt("StorageId") <= 0)
+            Hash hStorage = Detail(querys.GetInt("StorageId"));
+            if (hStorage.GetInt("StorageId") <= 0)
             {
                 return new Result(Result.FAIL, "要修改路径的网络硬盘不存在");
             }
 
-            if (Exists(hTMP.GetInt("StorageId"), "", querys.GetString("Path")))
+            if (Exists(hStorage.GetInt("StorageId"), "", querys.GetString("Path")))
             {
                 return new Result(Result.FAIL, "物理路径[" + querys.GetString("Path") + "]已被使用");
             }
@@ -264,11 +264,11 @@ namespace TeldeRen.Db.Manage
             {
                 // The path change also carries a new capacity, which is held to the same rule of
                 // not going below Used.
-                if (querys.GetLong("Capacity") >= hTMP.GetLong("Used"))
+                if (querys.GetLong("Capacity") >= hStorage.GetLong("Used"))
                 {
                     using (SqlProvider hSP = new SqlProvider(Global.ConnectionString))
                     {
-                        if (hSP.DoUpdate("TR_STORAGE", querys, true, "StorageId=" + hTMP.GetInt("StorageId")) > 0)
+                        if (hSP.DoUpdate("TR_STORAGE", querys, true, "StorageId=" + hStorage.GetInt("StorageId")) > 0)
                         {
                             Capacity();
 
@@ -279,7 +279,7 @@ namespace TeldeRen.Db.Manage
                     }
                 }
 
-                return new Result(Result.FAIL, "硬盘空间[" + Base.ToSize(querys.GetLong("Capacity")) + "]不能小于已用空间[ " + Base.ToSize(hTMP.GetLong("Used")) + "]");
+                return new Result(Result.FAIL, "硬盘空间[" + Base.ToSize(querys.GetLong("Capacity")) + "]不能小于已用空间[ " + Base.ToSize(hStorage.GetLong("Used")) + "]");
             }
             return new Result(Result.FAIL, "物理路径[" + querys.GetString("Path") + "]不存在或无法访问");
         }
@@ -296,18 +296,18 @@ namespace TeldeRen.Db.Manage
                 return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
 
-            Hash hTMP = Detail(querys.GetInt("StorageId"));
-            if (hTMP.GetInt("StorageId") <= 0)
+            Hash hStorage = Detail(querys.GetInt("StorageId"));
+            if (hStorage.GetInt("StorageId") <= 0)
             {
                 return new Result(Result.FAIL, "要设置共享信息的网络硬盘不存在");
             }
 
             using (SqlProvider hSP = new SqlProvider(Global.ConnectionString))
             {
-                if (Popem.SetShare(querys.GetInt("Share", 1), hTMP.GetInt("StorageId"), 1, querys.GetInt("SetChild")).Code == Result.SUCCESS)
+                if (Popem.SetShare(querys.GetInt("Share", 1), hStorage.GetInt("StorageId"), 1, querys.GetInt("SetChild")).Code == Result.SUCCESS)
                 {
                     // Share value 2 is logged as not shared, and any other value as shared.
-                    Log.Append("设置网络硬盘(" + hTMP.GetString("Name") + ")为(" + (querys.GetInt("Share") == 2 ? "不共享" : "共享") + ")");
+                    Log.Append("设置网络硬盘(" + hStorage.GetString("Name") + ")为(" + (querys.GetInt("Share") == 2 ? "不共享" : "共享") + ")");
                     return new Result(Result.SUCCESS, "设置网络硬盘共享信息成功");
                 }
                 return new Result(Result.FAIL, "设置网络硬盘共享信息失败");
@@ -326,14 +326,14 @@ namespace TeldeRen.Db.Manage
                 return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
 
-            Hash hTMP = Detail(querys.GetInt("StorageId"));
-            if (hTMP.GetInt("StorageId") <= 0)
+            Hash hStorage = Detail(querys.GetInt("StorageId"));
+            if (hStorage.GetInt("StorageId") <= 0)
             {
                 return new Result(Result.FAIL, "要添加共享权限的网络硬盘不存在");
             }
             // This runs before the owner code is checked, so the disk is set to shared even when
             // the request is then rejected.
-            Popem.SetShare(1, hTMP.GetInt("StorageId"), 1, querys.GetInt("SetChild"));
+            Popem.SetShare(1, hStorage.GetInt("StorageId"), 1, querys.GetInt("SetChild"));
 
             // OwnerId comes as "id|type". The type is 2 for a user and anything else for a group.
             // Any other number of parts is rejected.
@@ -344,24 +344,24 @@ namespace TeldeRen.Db.Manage
             }
 
             // The same user or group can be granted only once per disk.
-            if (Popem.Exists(hTMP.GetInt("StorageId"), 1, Base.ToInt(hOwner[0]), Base.ToInt(hOwner[1])))
+            if (Popem.Exists(hStorage.GetInt("StorageId"), 1, Base.ToInt(hOwner[0]), Base.ToInt(hOwner[1])))
             {
                 return new Result(Result.FAIL, "网络硬盘已对此用户/分组共享");
             }
 
             // A new grant starts with the four right flags at 0 and no password. The rights are
             // set later through PopemEdit.
-            if (Popem.AddPopem(hTMP.GetInt("StorageId"), 1, Base.ToInt(hOwner[0]), Base.ToInt(hOwner[1]), querys.GetInt("SetChild"), 0, 0, 0, 0, null).Code == Result.SUCCESS)
+            if (Popem.AddPopem(hStorage.GetInt("StorageId"), 1, Base.ToInt(hOwner[0]), Base.ToInt(hOwner[1]), querys.GetInt("SetChild"), 0, 0, 0, 0, null).Code == Result.SUCCESS)
             {
                 if (Base.ToInt(hOwner[1]) == 2)
                 {
                     Hash hUser = User.Detail(Base.ToInt(hOwner[0]));
-                    Log.Append("设置网络硬盘(" + hTMP.GetString("Name") + ")对用户(" + hUser.GetString("Nick") + "[" + hUser.GetString("Username") + "])的共享权限");
+                    Log.Append("设置网络硬盘(" + hStorage.GetString("Name") + ")对用户(" + hUser.GetString("Nick") + "[" + hUser.GetString("Username") + "])的共享权限");
                 }
                 else
                 {
                     Hash hGrade = Grade.Detail(Base.ToInt(hOwner[0]));
-                    Log.Append("设置网络硬盘(" + hTMP.GetString("Name") + ")对分组(" + hGrade.GetString("Name") + ")的共享权限");
+                    Log.Append("设置网络硬盘(" + hStorage.GetString("Name") + ")对分组(" + hGrade.GetString("Name") + ")的共享权限");
                 }
                 return new Result(Result.SUCCESS, "设置网络硬盘对用户/分组共享成功");
             }
@@ -380,28 +380,28 @@ namespace TeldeRen.Db.Manage
                 return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
 
-            Hash hTMP = Detail(querys.GetInt("StorageId"));
-            if (hTMP.GetInt("StorageId") <= 0)
+            Hash hStorage = Detail(querys.GetInt("StorageId"));
+            if (hStorage.GetInt("StorageId") <= 0)
             {
                 return new Result(Result.FAIL, "要设置共享权限的网络硬盘不存在");
             }
-            Popem.SetShare(1, hTMP.GetInt("StorageId"), 1, querys.GetInt("SetChild"));
+            Popem.SetShare(1, hStorage.GetInt("StorageId"), 1, querys.GetInt("SetChild"));
 
             // The rights are saved with the same AddPopem call that PopemAdd uses, this time with
             // the form's Download, Manage, Upload, Create and Password values.
-            if (Popem.AddPopem(hTMP.GetInt("StorageId"), 1, querys.GetInt("OwnerId"), querys.GetInt("OwnerType"), querys.GetInt("SetChild"), querys.GetInt("Download"), querys.GetInt("Manage"), querys.GetInt("Upload"), querys.GetInt("Create"), querys.GetString("Password")).Code == Result.SUCCESS)
+            if (Popem.AddPopem(hStorage.GetInt("StorageId"), 1, querys.GetInt("OwnerId"), querys.GetInt("OwnerType"), querys.GetInt("SetChild"), querys.GetInt("Download"), querys.GetInt("Manage"), querys.GetInt("Upload"), querys.GetInt("Create"), querys.GetString("Password")).Code == Result.SUCCESS)
             {
                 // OwnerType 2 is a user, and anything else is a group. This only affects which
                 // name is written to the log.
                 if (querys.GetInt("OwnerType") == 2)
                 {
                     Hash hUser = User.Detail(querys.GetInt("OwnerId"));
-                    Log.Append("设置网络硬盘(" + hTMP.GetString("Name") + ")对用户(" + hUser.GetString("Nick") + "[" + hUser.GetString("Username") + "])可共享的权限项目");
+                    Log.Append("设置网络硬盘(" + hStorage.GetString("Name") + ")对用户(" + hUser.GetString("Nick") + "[" + hUser.GetString("Username") + "])可共享的权限项目");
                 }
                 else
                 {
                     Hash hGrade = Grade.Detail(querys.GetInt("OwnerId"));
-                    Log.Append("设置网络硬盘(" + hTMP.GetString("Name") + ")对分组(" + hGrade.GetString("Name") + ")可共享的权限项目");
+                    Log.Append("设置网络硬盘(" + hStorage.GetString("Name") + ")对分组(" + hGrade.GetString("Name") + ")可共享的权限项目");
                 }
                 return new Result(Result.SUCCESS, "设置网络硬盘的用户/分组共享项目成功");
             }
@@ -420,25 +420,25 @@ namespace TeldeRen.Db.Manage
                 return new Result(Result.FAIL, "不安全的网页请求，请返回上一页重试");
             }
 
-            Hash hTMP = Detail(querys.GetInt("StorageId"));
-            if (hTMP.GetInt("StorageId") <= 0)
+            Hash hStorage = Detail(querys.GetInt("StorageId"));
+            if (hStorage.GetInt("StorageId") <= 0)
             {
                 return new Result(Result.FAIL, "要取消共享权限的网络硬盘不存在");
             }
             // Sharing is set to 1 before the grant is removed, just as in the add and edit paths.
-            Popem.SetShare(1, hTMP.GetInt("StorageId"), 1, querys.GetInt("SetChild"));
+            Popem.SetShare(1, hStorage.GetInt("StorageId"), 1, querys.GetInt("SetChild"));
 
-            if (Popem.RemovePopem(hTMP.GetInt("StorageId"), 1, querys.GetInt("OwnerId"), querys.GetInt("OwnerType"), querys.GetInt("SetChild")).Code == Result.SUCCESS)
+            if (Popem.RemovePopem(hStorage.GetInt("StorageId"), 1, querys.GetInt("OwnerId"), querys.GetInt("OwnerType"), querys.GetInt("SetChild")).Code == Result.SUCCESS)
             {
                 if (querys.GetInt("OwnerType") == 2)
                 {
                     Hash hUser = User.Detail(querys.GetInt("OwnerId"));
-                    Log.Append("取消网络硬盘(" + hTMP.GetString("Name") + ")对用户(" + hUser.GetString("Nick") + "[" + hUser.GetString("Username") + "])的共享权限");
+                    Log.Append("取消网络硬盘(" + hStorage.GetString("Name") + ")对用户(" + hUser.GetString("Nick") + "[" + hUser.GetString("Username") + "])的共享权限");
                 }
                 else
                 {
                     Hash hGrade = Grade.Detail(querys.GetInt("OwnerId"));
-                    Log.Append("取消网络硬盘(" + hTMP.GetString("Name") + ")对分组(" + hGrade.GetString("Name") + ")的共享权限");
+                    Log.Append("取消网络硬盘(" + hStorage.GetString("Name") + ")对分组(" + hGrade.GetString("Name") + ")的共享权限");
                 }
                 return new Result(Result.SUCCESS, "取消网络硬盘的权限共享项目成功");
             }
@@ -462,7 +462,7 @@ namespace TeldeRen.Db.Manage
             {
                 return new Result(Result.FAIL, "要设为默认的网络硬盘不存在");
             }
-            Hash hTMP = Detail(hId);
+            Hash hStorage = Detail(hId);
 
             using (SqlProvider hSP = new SqlProvider(Global.ConnectionString))
             {
@@ -478,7 +478,7 @@ namespace TeldeRen.Db.Manage
                     Popem.AddPopem(hId, 1, 0, 1, 0, 0, 0, 0, 0, "");
                     Popem.SetShare(1, hId, 1, 0);
 
-                    Log.Append("设置网络硬盘(" + hTMP.GetString("Name") + ")为默认");
+                    Log.Append("设置网络硬盘(" + hStorage.GetString("Name") + ")为默认");
                     return new Result(Result.SUCCESS, "设置网络硬盘为默认成功");
                 }
                 return new Result(Result.FAIL, "设置网络硬盘为默认失败");
@@ -502,10 +502,10 @@ namespace TeldeRen.Db.Manage
             {
                 return new Result(Result.FAIL, "要删除的网络硬盘不存在");
             }
-            Hash hTMP = Detail(hId);
+            Hash hStorage = Detail(hId);
 
             // Only an empty disk can be deleted. Any used space blocks it.
-            if (hTMP.GetLong("Used") > 0)
+            if (hStorage.GetLong("Used") > 0)
             {
                 return new Result(Result.FAIL, "网络硬盘下还有文件不能删除");
             }
@@ -519,7 +519,7 @@ namespace TeldeRen.Db.Manage
                     hSP.DoDelete("TR_POPEM", true, "ResourceId=" + hId, "ResourceType=1");
                     Capacity();
 
-                    Log.Append("删除网络硬盘(" + hTMP.GetString("Name") + ")");
+                    Log.Append("删除网络硬盘(" + hStorage.GetString("Name") + ")");
                     return new Result(Result.SUCCESS, "删除网络硬盘成功");
                 }
                 return new Result(Result.FAIL, "删除网络硬盘失败");
