@@ -335,7 +335,7 @@ namespace TeldeRen.Db.Resource
 						
 						using(SqlProvider provider = new SqlProvider(Global.ConnectionString))
 						{
-							if(exists == true)
+							if(exists)
 							{
 								//更新文件信息
 								if(provider.DoUpdate("TR_FILE",hash,true,"FileId="+fileId) > 0)
