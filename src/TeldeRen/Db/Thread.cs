@@ -224,7 +224,7 @@ namespace TeldeRen.Db
                                 Result result;
                                 if (hashFile.GetInt("Treat") == 0 && hashFile.GetString("TreatRemark") == "正在处理..")
                                 {
-                                    result = new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行删除操作</label>");
+                                    result = new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行删除操作</label>");
                                 }
                                 else
                                 {
@@ -236,7 +236,7 @@ namespace TeldeRen.Db
                         }
                     }
                 }
-                AppendStatus(task, new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源删除完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看删除日志"));
+                AppendStatus(task, new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源删除完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看删除日志"));
             }
             catch (Exception ex)
             {
@@ -424,7 +424,7 @@ namespace TeldeRen.Db
                                     else
                                     {
                                         Hash hashSourceFolder = sqlProvider.SqlReader("Select * From TR_FOLDER Where FolderId=" + Base.ToInt(resource[0]));
-                                        AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashSourceFolder.GetString("Name") + " ] 移动失败，目标路径不允许创建文件夹</label>"));
+                                        AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashSourceFolder.GetString("Name") + " ] 移动失败，目标路径不允许创建文件夹</label>"));
                                     }
                                 }
                                 else
@@ -436,7 +436,7 @@ namespace TeldeRen.Db
                                         Result result;
                                         if (hashFile.GetInt("Treat") == 0 && hashFile.GetString("TreatRemark") == "正在处理..")
                                         {
-                                            result = new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行移动操作</label>");
+                                            result = new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行移动操作</label>");
                                         }
                                         else
                                         {
@@ -448,7 +448,7 @@ namespace TeldeRen.Db
                                     else
                                     {
                                         Hash hashFile = sqlProvider.SqlReader("Select * From TR_FILE Where FileId=" + Base.ToInt(resource[0]));
-                                        AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，目标路径不允许上传文件</label>"));
+                                        AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 移动失败，目标路径不允许上传文件</label>"));
                                     }
                                 }
                             }
@@ -456,10 +456,10 @@ namespace TeldeRen.Db
                     }
                     else
                     {
-                        AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">资源移动失败，目标路径不正确</label>"));
+                        AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">资源移动失败，目标路径不正确</label>"));
                     }
                 }
-                AppendStatus(task, new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源移动完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看移动日志"));
+                AppendStatus(task, new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源移动完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看移动日志"));
             }
             catch (Exception ex)
             {
@@ -786,7 +786,7 @@ namespace TeldeRen.Db
                                         else
                                         {
                                             Hash hashSourceFolder = sqlProvider.SqlReader("Select * From TR_FOLDER Where FolderId=" + Base.ToInt(resource[0]));
-                                            AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashSourceFolder.GetString("Name") + " ] 粘贴失败，目标路径不允许创建文件夹</label>"));
+                                            AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件夹 [ " + hashSourceFolder.GetString("Name") + " ] 粘贴失败，目标路径不允许创建文件夹</label>"));
                                         }
                                     }
                                     else
@@ -798,7 +798,7 @@ namespace TeldeRen.Db
                                             Result result;
                                             if (hashFile.GetInt("Treat") == 0 && hashFile.GetString("TreatRemark") == "正在处理..")
                                             {
-                                                result = new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行粘贴操作</label>");
+                                                result = new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件正在处理中，无法执行粘贴操作</label>");
                                             }
                                             else
                                             {
@@ -810,7 +810,7 @@ namespace TeldeRen.Db
                                         else
                                         {
                                             Hash hashFile = sqlProvider.SqlReader("Select * From TR_FILE Where FileId=" + Base.ToInt(resource[0]));
-                                            AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，目标路径不允许上传文件</label>"));
+                                            AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">文件 [ " + hashFile.GetString("Name") + " ] 粘贴失败，目标路径不允许上传文件</label>"));
                                         }
                                     }
                                 }
@@ -818,15 +818,15 @@ namespace TeldeRen.Db
                         }
                         else
                         {
-                            AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">资源粘贴失败，目标路径不正确</label>"));
+                            AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">资源粘贴失败，目标路径不正确</label>"));
                         }
                     }
                     else
                     {
-                        AppendStatus(task, new Result(Result.SUCCESS, "[" + DateTime.Now.ToString() + "] <label class=\"error\">资源粘贴失败，剪贴板内容不正确</label>"));
+                        AppendStatus(task, new Result(0, "[" + DateTime.Now.ToString() + "] <label class=\"error\">资源粘贴失败，剪贴板内容不正确</label>"));
                     }
                 }
-                AppendStatus(task, new Result(Result.FAIL, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源粘贴完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看粘贴日志"));
+                AppendStatus(task, new Result(1, "[" + DateTime.Now.ToString() + "] <label class=\"success\">资源粘贴完毕</label><br />点击“<b>关 闭</b>”刷新文件列表，点击“<b>详细信息</b>”查看粘贴日志"));
             }
             catch (Exception ex)
             {

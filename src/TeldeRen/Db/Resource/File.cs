@@ -634,7 +634,7 @@ namespace TeldeRen.Db.Resource
 				{
 					return new Result(Result.SUCCESS,"修改 "+k+" 个文件扩展信息成功");
 				}
-				return new Result(Result.SUCCESS,"修改文件扩展信息失败");
+				return new Result(0,"修改文件扩展信息失败");
 			}
 			return new Result(Result.FAIL,"不安全的网页请求，请返回上一页重试");
 		}
