@@ -32,6 +32,9 @@ namespace TeldeRen
 
         public const string SOFTEXTENSION = "{EXE},{DLL},{MSI}";
 
+        // Each entry pairs an initial letter with the character that starts that letter's
+        // pinyin range. The entries must stay in ascending order, because each range ends
+        // where the next entry begins.
         public const string CHINESECHARS = "A_吖,B_八,C_嚓,D_咑,E_妸,F_发,G_旮,H_铪,J_丌,K_咔,L_垃,M_嘸,N_拏,O_噢,P_妑,Q_七,R_呥,S_仨,T_他,W_屲,X_夕,Y_丫,Z_帀";
 
         public const string CONFIGPATH = @"Data\Config\App.Config";

@@ -57,12 +57,8 @@ namespace TeldeRen.Db.Manage
 		{
 			using( SqlProvider provider = new SqlProvider( Global.ConnectionString ) )
 			{
-				// Each entry pairs an initial letter with the character that starts that letter's
-				// pinyin range. The entries must stay in ascending order, because each range ends
-				// where the next entry begins.
-				String rangeText = Global.CHINESECHARS;
 				char[] sep={Convert.ToChar(",")};
-				String[] ranges = rangeText.Split(sep);
+				String[] ranges = Global.CHINESECHARS.Split(sep);
 
 				string sql = "Select * From TS_TAG Where TagId>0 ";
 				string countSql = "Select Count(*) From TS_TAG Where TagId>0 ";
