@@ -38,11 +38,6 @@ namespace SXCL.IO
         /// <summary>Copies a file, creating the target folder: 0 ok, 1 source missing, 2 target exists, 3 failed.</summary>
         public static int FileCopyTo(string source, string target, bool overwrite)
         {
-            return Copy(source, target, overwrite);
-        }
-
-        private static int Copy(string source, string target, bool overwrite)
-        {
             try
             {
                 source = Local(source);
